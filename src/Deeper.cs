@@ -1,0 +1,279 @@
+using UnityEngine;
+
+/// <summary>
+/// A room that wakes itself up. The knight walks in, the gate slams down behind him, and everything
+/// that was asleep on that side of it wakes up together.
+/// </summary>
+[RequireComponent(typeof(BoxCollider))]
+public class ArenaTrap : MonoBehaviour
+{
+    /// <summary>
+    /// Waiting until the knight enters, Closing while the gate drops, Fighting until every woken
+    /// foe is dead, Opening while it rises, then Done, or back to Waiting if the knight died
+    /// inside.
+    /// </summary>
+    public enum State { Waiting, Closing, Fighting, Opening, Done }
+
+    [Header("Gate")]
+    [Tooltip("Starts raised, out of the way. Drops by this much to close.")]
+    public Transform gate;
+    /// <summary>
+    /// Closed position is the open one minus this on world Y, so with 5 a gate raised at y=7 closes
+    /// at y=2.
+    /// </summary>
+    public float gateDrop = 5f;
+    public float closeTime = 0.4f;
+    public float openTime = 1.2f;
+
+    [Header("Ambush")]
+    public GameObject[] enemies;
+    public MagicExplosion wakeEffect;
+
+    /// <summary>
+    /// Health of every foe woken so far; only the fight's end condition reads it, and it is never
+    /// cleared, so a foe killed in an earlier attempt still counts as down.
+    /// </summary>
+    private readonly System.Collections.Generic.List<Health> foes = new System.Collections.Generic.List<Health>();
+    private float timer;
+    private Vector3 gateOpenPos, gateClosedPos;
+    /// <summary>
+    /// Set by a player death mid-fight so the next finished opening returns to Waiting instead of
+    /// Done.
+    /// </summary>
+    private bool rearm;
+    private Health player;
+
+    public State Current { get; private set; }
+
+    private void Awake()
+    {
+        // Forced so the room box detects the knight rather than blocking him.
+        GetComponent<BoxCollider>().isTrigger = true;
+        if (gate != null)
+        {
+            // Read once here, so the gate must already stand raised in the scene; moving it later
+            // does not move either end of its travel.
+            gateOpenPos = gate.position;
+            gateClosedPos = gateOpenPos + Vector3.down * gateDrop;
+        }
+        // Enemies stay inactive until the trap springs; Spring is what turns them on.
+        foreach (GameObject foe in enemies)
+            if (foe != null) foe.SetActive(false);
+    }
+
+    private void Start()
+    {
+        PlayerController pc = FindAnyObjectByType<PlayerController>();
+        if (pc != null)
+        {
+            player = pc.GetComponent<Health>();
+            // Unhooked in OnDestroy so a destroyed trap is not called back by a knight that
+            // outlives it.
+            if (player != null) player.Died += OnPlayerDied;
+        }
+    }
+
+    private void OnDestroy()
+    {
+        if (player != null) player.Died -= OnPlayerDied;
+    }
+
+    /// <summary>
+    /// A death with the gate sealed and the foes standing is a softlock unless the fight resets with
+    /// the knight. Put every foe still alive back the way the level was built — dormant — and open
+    /// the gate again. A foe that was already killed is left as it is.
+    /// </summary>
+    private void OnPlayerDied()
+    {
+        // Deaths outside a fight in progress leave the room alone; Opening or Done have nothing to
+        // undo.
+        if (Current != State.Closing && Current != State.Fighting) return;
+        foreach (GameObject foe in enemies)
+        {
+            if (foe == null) continue;
+            Health hp = foe.GetComponent<Health>();
+            if (hp != null && hp.IsDead) continue;
+            foe.SetActive(false);
+        }
+        Current = State.Opening;
+        // Opening starts from the fully closed pose even if the gate was still dropping.
+        timer = 0f;
+        rearm = true;
+    }
+
+    private void OnTriggerEnter(Collider other)
+    {
+        // Only an idle trap can spring, so re-entering during or after a fight does nothing.
+        if (Current != State.Waiting) return;
+        // Only the knight himself, not anything else in the room.
+        if (other.GetComponentInParent<PlayerController>() == null) return;
+        Spring();
+    }
+
+    private void Spring()
+    {
+        Current = State.Closing;
+        timer = 0f;
+        foreach (GameObject dormant in enemies)
+        {
+            if (dormant == null) continue;
+            dormant.SetActive(true);
+            Health hp = dormant.GetComponent<Health>();
+            // Contains guards against the same foe being listed again when a reset room is sprung
+            // a second time.
+            if (hp != null && !foes.Contains(hp)) foes.Add(hp);
+            if (wakeEffect != null)
+                Instantiate(wakeEffect, dormant.transform.position + Vector3.up, Quaternion.identity);
+        }
+        GameAudio.DoorOpen();
+    }
+
+    private void Update()
+    {
+        float dt = Time.deltaTime;
+        switch (Current)
+        {
+            case State.Closing:
+                timer += dt;
+                if (gate != null)
+                    gate.position = Vector3.Lerp(gateOpenPos, gateClosedPos, Mathf.SmoothStep(0f, 1f, timer / closeTime));
+                if (timer >= closeTime)
+                {
+                    Current = State.Fighting;
+                    GameAudio.Land();
+                }
+                break;
+
+            case State.Fighting:
+                // A room with no Health-bearing foes counts as cleared at once, so the gate
+                // reopens the moment it closes.
+                if (AllDown())
+                {
+                    Current = State.Opening;
+                    timer = 0f;
+                    GameAudio.DoorOpen();
+                }
+                break;
+
+            case State.Opening:
+                timer += dt;
+                if (gate != null)
+                    gate.position = Vector3.Lerp(gateClosedPos, gateOpenPos, Mathf.SmoothStep(0f, 1f, timer / openTime));
+                if (timer >= openTime)
+                {
+                    // A reset fight rearms the trap; a won fight ends for good.
+                    Current = rearm ? State.Waiting : State.Done;
+                    rearm = false;
+                }
+                break;
+        }
+    }
+
+    private bool AllDown()
+    {
+        foreach (Health hp in foes)
+            if (hp != null && !hp.IsDead) return false;
+        return true;
+    }
+}
+
+/// <summary>
+/// A wall that fires arrows at the knight.
+/// </summary>
+public class ArrowTrap : MonoBehaviour
+{
+    /// <summary>
+    /// Sign of world X the arrow flies along; the muzzle offset and arrowhead are mirrored by it
+    /// too, so -1 fires left.
+    /// </summary>
+    public int direction = -1;
+    public float interval = 2.2f;
+    public float arrowSpeed = 11f;
+    public float arrowLife = 1.6f;
+    public float damage = 1f;
+    public Vector3 muzzleOffset = new Vector3(0.5f, 0f, 0f);
+
+    [Tooltip("Only shoots while the knight is this close, so the level is not full of arrows flying where nobody can see them.")]
+    public float activeRange = 15f;
+    /// <summary>
+    /// Starting clock value, so traps sharing an interval can fire out of step.
+    /// </summary>
+    public float phase;
+    public Material arrowMaterial;
+
+    private float clock;
+    private Transform player;
+
+    private void Start()
+    {
+        clock = phase;
+        PlayerController p = FindAnyObjectByType<PlayerController>();
+        if (p != null) player = p.transform;
+    }
+
+    private void Update()
+    {
+        // Out of range the clock is frozen, not reset, so firing resumes where it left off.
+        if (player == null || Mathf.Abs(player.position.x - transform.position.x) > activeRange) return;
+        clock += Time.deltaTime;
+        if (clock < interval) return;
+        // Subtracting rather than zeroing keeps the long-run rate at one arrow per interval
+        // despite frame jitter.
+        clock -= interval;
+        Fire();
+    }
+
+    private void Fire()
+    {
+        GameObject arrow = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        arrow.name = "Arrow";
+        // Colliders removed so the arrow cannot push the knight; hits come only from the HitBox
+        // and CheckSphere tests below.
+        Destroy(arrow.GetComponent<Collider>());
+        arrow.transform.position = transform.position + new Vector3(muzzleOffset.x * direction, muzzleOffset.y, muzzleOffset.z);
+        arrow.transform.localScale = new Vector3(0.9f, 0.08f, 0.08f);
+        if (arrowMaterial != null) arrow.GetComponent<Renderer>().sharedMaterial = arrowMaterial;
+
+        // A head you can read as pointing.
+        GameObject head = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        Destroy(head.GetComponent<Collider>());
+        head.transform.SetParent(arrow.transform, false);
+        head.transform.localPosition = new Vector3(0.5f * direction, 0f, 0f);
+        // Scale is relative to the thin shaft, so 2.2 of 0.08 gives a head about 0.18 units wide.
+        head.transform.localScale = new Vector3(0.18f, 2.2f, 2.2f);
+        head.transform.localRotation = Quaternion.Euler(0f, 0f, 45f);
+        if (arrowMaterial != null) head.GetComponent<Renderer>().sharedMaterial = arrowMaterial;
+
+        Arrow a = arrow.AddComponent<Arrow>();
+        a.velocity = new Vector3(arrowSpeed * direction, 0f, 0f);
+        a.life = arrowLife;
+        a.damage = damage;
+    }
+
+    public class Arrow : MonoBehaviour
+    {
+        public Vector3 velocity;
+        public float life;
+        public float damage;
+        private float born;
+
+        private void Start() { born = Time.time; }
+
+        private void Update()
+        {
+            transform.position += velocity * Time.deltaTime;
+            // Age runs on Time.time from Start, so an arrow dies about arrowLife seconds after its
+            // first frame.
+            if (Time.time - born > life) { Destroy(gameObject); return; }
+
+            // The last argument is a point one unit behind the arrow along its flight.
+            if (TrapDamage.HitBox(transform.position, new Vector3(0.45f, 0.25f, 0.6f), damage, transform.position - velocity.normalized))
+            { Destroy(gameObject); return; }
+
+            // Walls and ground stop an arrow.
+            Vector3 ahead = transform.position + velocity.normalized * 0.45f;
+            if (Physics.CheckSphere(ahead, 0.1f, PlayerController.EnvironmentMask, QueryTriggerInteraction.Ignore))
+                Destroy(gameObject);
+        }
+    }
+}
