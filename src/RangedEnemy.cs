@@ -7,7 +7,7 @@ using UnityEngine;
 /// Moves only on the level's flat plane; its depth is locked where it starts.
 /// </summary>
 [RequireComponent(typeof(CharacterController), typeof(Health))]
-public class RangedEnemy : MonoBehaviour
+public class RangedEnemy : MonoBehaviour, IKnockbackTarget
 {
     /// <summary>
     /// Idle waits for the knight inside fireRange; Aim faces him, backs off and casts when the

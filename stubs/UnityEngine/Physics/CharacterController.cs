@@ -1,0 +1,147 @@
+// Stand-in for the Unity engine: CharacterController (an upright capsule moved by Move, stopped by
+// colliders axis by axis, stepping up low ledges) and ControllerColliderHit. Headless; no drawing.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    /// <summary>An upright capsule moved only by Move. It does not fall by itself.</summary>
+    public class CharacterController : Collider
+    {
+        public Vector3 center { get; set; }
+        public float radius { get; set; } = 0.5f;
+        public float height { get; set; } = 2f;
+        public float skinWidth { get; set; } = 0.08f;
+        public float stepOffset { get; set; } = 0.3f;
+        public float slopeLimit { get; set; } = 45f;
+        public float minMoveDistance { get; set; } = 0.001f;
+
+        /// <summary>Whether the last Move touched ground below.</summary>
+        public bool isGrounded { get; private set; }
+        public CollisionFlags collisionFlags { get; private set; }
+        /// <summary>The last Move's actual displacement over Time.deltaTime.</summary>
+        public Vector3 velocity { get; private set; }
+
+        /// <summary>The capsule's box: the radius follows the larger horizontal scale, the height the vertical
+        /// one; the capsule stays upright whatever the rotation.</summary>
+        internal override Aabb WorldBox()
+        {
+            Vector3 s = transform.lossyScale;
+            float r = Math.Abs(radius) * MaxAbs(s.x, s.z);
+            float half = Math.Max(Math.Abs(height * s.y) * 0.5f, r);
+            Vector3 c = LocalBoxToWorld(center, new Vector3(0f, 0f, 0f)).Min;
+            var e = new Vector3(r, half, r);
+            return new Aabb(c - e, c + e);
+        }
+
+        /// <summary>Moves by motion, stopping against solid colliders: up first, then sideways (lifted by
+        /// stepOffset when it stood on ground, so low ledges are climbed), then down. Sends
+        /// OnControllerColliderHit to its own scripts for each collider it was stopped by.</summary>
+        public CollisionFlags Move(Vector3 motion)
+        {
+            if (!Live) return CollisionFlags.None;
+            if ((float)Math.Sqrt(motion.x * motion.x + motion.y * motion.y + motion.z * motion.z) < minMoveDistance)
+                motion = new Vector3(0f, 0f, 0f);
+
+            Vector3 start = transform.position;
+            Aabb box = WorldBox(), startBox = box;
+            bool sideways = motion.x != 0f || motion.z != 0f;
+            float stepUp = isGrounded && motion.y <= 0f && sideways ? Math.Max(0f, stepOffset) : 0f;
+
+            // Everything solid that this move could reach, except its own colliders and ignored ones.
+            Aabb reach = box.Union(box.Offset(motion)).Grow(stepUp + PhysicsWorld.Gap * 4f);
+            var blockers = new List<Blocker>();
+            foreach (var c in PhysicsWorld.LiveColliders())
+            {
+                if (c.isTrigger || ReferenceEquals(c, this)) continue;
+                if (PhysicsWorld.InHierarchy(c.transform, transform)) continue;
+                Aabb b = c.WorldBox();
+                if (!b.Touches(reach) || PhysicsWorld.Ignored(this, c)) continue;
+                blockers.Add(new Blocker { Col = c, Box = b });
+            }
+
+            var flags = CollisionFlags.None;
+            var hits = new List<ControllerColliderHit>();
+            var touched = new List<int>();
+            Vector3 direction = Normalized(motion);
+
+            void Pass(int axis, float d, CollisionFlags flag)
+            {
+                PhysicsWorld.Sweep(ref box, axis, d, blockers, touched);
+                if (touched.Count == 0) return;
+                flags |= flag;
+                Vector3 normal = Aabb.Set(new Vector3(0f, 0f, 0f), axis, d > 0f ? -1f : 1f);
+                Vector3 mid = (box.Min + box.Max) * 0.5f;
+                foreach (int k in touched)
+                {
+                    Aabb o = blockers[k].Box;
+                    Vector3 point = Aabb.Set(o.Clamp(mid), axis, d > 0f ? o.MinOf(axis) : o.MaxOf(axis));
+                    hits.Add(new ControllerColliderHit(this, blockers[k].Col, point, normal, direction,
+                        Distance(box.Min, startBox.Min)));
+                }
+            }
+
+            if (motion.y > 0f) Pass(1, motion.y, CollisionFlags.Above);
+            float lift = stepUp > 0f ? PhysicsWorld.Sweep(ref box, 1, stepUp, blockers, touched) : 0f;
+            Pass(0, motion.x, CollisionFlags.Sides);
+            Pass(2, motion.z, CollisionFlags.Sides);
+            float down = Math.Min(motion.y, 0f) - lift;
+            if (down < 0f) Pass(1, down, CollisionFlags.Below);
+            else if (motion.y <= 0f)
+            {
+                // Not moving down: still standing if the ground is right underneath.
+                Aabb probe = box;
+                PhysicsWorld.Sweep(ref probe, 1, -PhysicsWorld.Gap * 2f, blockers, touched);
+                if (touched.Count > 0) flags |= CollisionFlags.Below;
+            }
+
+            Vector3 end = start + (box.Min - startBox.Min);
+            transform.position = end;
+            collisionFlags = flags;
+            isGrounded = (flags & CollisionFlags.Below) != 0;
+            float dt = Time.deltaTime;
+            velocity = dt > 0f ? (end - start) * (1f / dt) : new Vector3(0f, 0f, 0f);
+
+            foreach (var hit in hits)
+                if (gameObject != null) gameObject.SendToScripts("OnControllerColliderHit", hit);
+            return flags;
+        }
+
+        static Vector3 Normalized(Vector3 v)
+        {
+            float m = (float)Math.Sqrt(v.x * v.x + v.y * v.y + v.z * v.z);
+            return m > 1e-6f ? v * (1f / m) : new Vector3(0f, 0f, 0f);
+        }
+
+        static float Distance(Vector3 a, Vector3 b)
+        {
+            Vector3 d = a - b;
+            return (float)Math.Sqrt(d.x * d.x + d.y * d.y + d.z * d.z);
+        }
+    }
+
+    /// <summary>Sent with OnControllerColliderHit: what a CharacterController.Move ran into.</summary>
+    public class ControllerColliderHit
+    {
+        internal ControllerColliderHit(CharacterController controller, Collider collider, Vector3 point, Vector3 normal,
+            Vector3 moveDirection, float moveLength)
+        {
+            this.controller = controller;
+            this.collider = collider;
+            this.point = point;
+            this.normal = normal;
+            this.moveDirection = moveDirection;
+            this.moveLength = moveLength;
+        }
+
+        public CharacterController controller { get; }
+        public Collider collider { get; }
+        public GameObject gameObject => collider != null ? collider.gameObject : null;
+        public Transform transform => collider != null ? collider.transform : null;
+        public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
+        public Vector3 point { get; }
+        public Vector3 normal { get; }
+        public Vector3 moveDirection { get; }
+        public float moveLength { get; }
+    }
+}
