@@ -21,12 +21,14 @@ using UnityEngine.SceneManagement;
 static class Program
 {
     static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
+    const string PrefsVariable = "UNITY_PLAYERPREFS_PATH";
 
     static int Main()
     {
         Console.OutputEncoding = System.Text.Encoding.UTF8;
-        if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable(PlayerPrefsPathVariable)))
-            PlayerPrefs.FilePath = Path.Combine(Path.GetTempPath(), "knight-host-playerprefs.txt");
+        // Saved gold, experience and the rest go beside the host's build, unless the caller says where.
+        if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable(PrefsVariable)))
+            Environment.SetEnvironmentVariable(PrefsVariable, Path.Combine(AppContext.BaseDirectory, "playerprefs.txt"));
 
         InputSystem.AddDevice<Keyboard>();
         InputSystem.AddDevice<Mouse>();

@@ -9,6 +9,14 @@ namespace UnityEngine
     public class Component : Object
     {
         internal GameObject m_gameObject;
+        internal bool m_awoken, m_deferAwake;
+
+        /// <summary>Seam for the other parts: called once when the component first sits on an active GameObject
+        /// (when a script would get Awake: added while active, first activation, or a clone waking).</summary>
+        internal virtual void OnEngineAwake() { }
+
+        /// <summary>Seam for the other parts: called when the component (or its GameObject) is really destroyed.</summary>
+        internal virtual void OnEngineDestroy() { }
 
         internal override bool Alive => !m_destroyed && m_gameObject != null;
 
@@ -58,7 +66,7 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
-        internal bool m_awoken, m_enabledState, m_started, m_startQueued, m_deferAwake;
+        internal bool m_enabledState, m_started, m_startQueued;
         internal Messages.Set m_msgs;
         internal readonly List<Coroutine> m_coroutines = new List<Coroutine>();
 

@@ -102,7 +102,7 @@ namespace UnityEngine
             try { c = (Component)Activator.CreateInstance(componentType, true); }
             catch (TargetInvocationException e) when (e.InnerException != null) { throw e.InnerException; }
             Attach(c);
-            if (c is MonoBehaviour mb && activeInHierarchy) Engine.Awaken(mb);
+            if (activeInHierarchy) Engine.Awaken(c);
             return c;
         }
 

@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Text;
 
 namespace UnityEngine
@@ -76,7 +77,7 @@ namespace UnityEngine
                 var dir = Path.GetDirectoryName(path);
                 if (!string.IsNullOrEmpty(dir)) Directory.CreateDirectory(dir);
                 var sb = new StringBuilder();
-                foreach (var kv in Values)
+                foreach (var kv in Values.OrderBy(k => k.Key, StringComparer.Ordinal))
                     sb.Append(kv.Value.type).Append('\t').Append(Escape(kv.Key)).Append('\t').Append(Escape(kv.Value.value)).Append('\n');
                 File.WriteAllText(path, sb.ToString(), new UTF8Encoding(false));
             }

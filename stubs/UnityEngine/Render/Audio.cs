@@ -104,6 +104,12 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Starts the clip on awake when playOnAwake is set and a clip is assigned.</summary>
+        internal override void OnEngineAwake()
+        {
+            if (playOnAwake && clip != null) Play();
+        }
+
         public void Play()
         {
             paused = false;

@@ -91,11 +91,8 @@ namespace UnityEngine
         public static int PropertyToID(string name)
         {
             if (name == null) name = "";
-            lock (ids)
-            {
-                if (!ids.TryGetValue(name, out int id)) ids[name] = id = ids.Count + 1;
-                return id;
-            }
+            if (!ids.TryGetValue(name, out int id)) ids[name] = id = ids.Count + 1;
+            return id;
         }
 
         public static void SetGlobalFloat(int nameID, float value) => globals.Set(nameID, value);

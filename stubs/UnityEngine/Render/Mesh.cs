@@ -14,6 +14,8 @@ namespace UnityEngine
         readonly Vector4[][] uvs = new Vector4[8][];
         List<int[]> submeshes = new List<int[]> { new int[0] };
 
+        internal MeshFilter instanceOwner; // set when a MeshFilter made this copy through .mesh
+
         public Mesh() { name = ""; }
 
         public Bounds bounds { get; set; }
@@ -229,18 +231,14 @@ namespace UnityEngine
             get
             {
                 var s = sharedMesh;
-                if (s != null && ownedCopyFor == this && s == ownedCopy) return s;
-                var copy = new Mesh();
+                if (s != null && s.instanceOwner == this) return s;
+                var copy = new Mesh { instanceOwner = this };
                 if (s != null) { copy.CopyFrom(s); copy.name = s.name + " Instance"; }
-                ownedCopy = copy;
-                ownedCopyFor = this;
                 sharedMesh = copy;
                 return copy;
             }
             set => sharedMesh = value;
         }
-        Mesh ownedCopy;
-        MeshFilter ownedCopyFor;
 
         // CreatePrimitive names the object after its type and gives it the matching collider; a filter not
         // yet assigned on such an object is taken to be the primitive's.

@@ -21,7 +21,7 @@ namespace UnityEngine
     public sealed class ParticleSystem : Component
     {
         // ---- settings (plain fields, so a copied component keeps them) ----
-        float duration = 5f, gravityModifierMul = 0f, simulationSpeed = 1f;
+        float duration = 5f, simulationSpeed = 1f;
         bool loop = true, playOnAwake = true, startRotation3D, useUnscaledTime;
         int maxParticles = 1000;
         ParticleSystemSimulationSpace simulationSpace = ParticleSystemSimulationSpace.Local;
@@ -37,34 +37,21 @@ namespace UnityEngine
         bool rotEnabled; MinMaxCurve rotX = 0f, rotY = 0f, rotZ = 0.7853982f;
 
         // ---- state ----
-        ParticleSystem awakeFor;     // this, once awake; a copy made by Instantiate wakes on first use
         bool playing;
         float playStart, stopAt = float.PositiveInfinity, clearedAt = float.NegativeInfinity;
         float[] emittedDeaths = new float[0]; // death times of Emit()ed particles; replaced, never edited in place
 
-        public ParticleSystem() { Wake(); }
-
         float Now => useUnscaledTime ? Time.unscaledTime : Time.time;
 
-        // Play on awake (as Unity does when the component appears) and make sure the renderer exists.
-        void Wake()
+        /// <summary>Plays on awake (added to an active object, first activation, or an Instantiate copy waking).</summary>
+        internal override void OnEngineAwake()
         {
-            if (awakeFor == this) return;
-            awakeFor = this;
             playing = false;
             stopAt = float.PositiveInfinity;
             clearedAt = float.NegativeInfinity;
             emittedDeaths = new float[0];
             if (playOnAwake) StartSelf();
         }
-
-        void EnsureRenderer()
-        {
-            var go = gameObject;
-            if (go != null && go.GetComponent<ParticleSystemRenderer>() == null) go.AddComponent<ParticleSystemRenderer>();
-        }
-
-        void Touch() { Wake(); EnsureRenderer(); }
 
         static float Longest(MinMaxCurve c)
         {
@@ -115,25 +102,24 @@ namespace UnityEngine
             withChildren && gameObject != null ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this };
 
         // ---- API ----
-        public MainModule main { get { Touch(); return new MainModule(this); } }
-        public EmissionModule emission { get { Touch(); return new EmissionModule(this); } }
-        public ShapeModule shape { get { Touch(); return new ShapeModule(this); } }
-        public ColorOverLifetimeModule colorOverLifetime { get { Touch(); return new ColorOverLifetimeModule(this); } }
-        public SizeOverLifetimeModule sizeOverLifetime { get { Touch(); return new SizeOverLifetimeModule(this); } }
-        public RotationOverLifetimeModule rotationOverLifetime { get { Touch(); return new RotationOverLifetimeModule(this); } }
+        public MainModule main => new MainModule(this);
+        public EmissionModule emission => new EmissionModule(this);
+        public ShapeModule shape => new ShapeModule(this);
+        public ColorOverLifetimeModule colorOverLifetime => new ColorOverLifetimeModule(this);
+        public SizeOverLifetimeModule sizeOverLifetime => new SizeOverLifetimeModule(this);
+        public RotationOverLifetimeModule rotationOverLifetime => new RotationOverLifetimeModule(this);
 
         /// <summary>True from Play until Stop, or (when not looping) until main.duration plus the longest
         /// start lifetime has passed.</summary>
-        public bool isPlaying { get { Touch(); return IsPlayingSelf(); } }
-        public bool isEmitting { get { Touch(); return IsPlayingSelf() && (loop || Now < playStart + duration); } }
-        public bool isStopped { get { Touch(); return !IsPlayingSelf() && particleCount == 0; } }
+        public bool isPlaying => IsPlayingSelf();
+        public bool isEmitting => IsPlayingSelf() && (loop || Now < playStart + duration);
+        public bool isStopped => !IsPlayingSelf() && particleCount == 0;
 
         /// <summary>Seconds since Play (within the current loop when looping).</summary>
         public float time
         {
             get
             {
-                Touch();
                 if (!IsPlayingSelf()) return 0f;
                 float t = Now - playStart;
                 return loop && duration > 0f ? t % duration : Math.Min(t, duration);
@@ -146,7 +132,6 @@ namespace UnityEngine
         {
             get
             {
-                Touch();
                 float now = Now;
                 int n = 0;
                 foreach (float d in emittedDeaths) if (d > now) n++;
@@ -172,24 +157,23 @@ namespace UnityEngine
         }
 
         public void Play() => Play(true);
-        public void Play(bool withChildren) { foreach (var ps in Targets(withChildren)) { ps.Touch(); ps.StartSelf(); } }
+        public void Play(bool withChildren) { foreach (var ps in Targets(withChildren)) { ps.StartSelf(); } }
 
         public void Stop() => Stop(true, ParticleSystemStopBehavior.StopEmitting);
         public void Stop(bool withChildren) => Stop(withChildren, ParticleSystemStopBehavior.StopEmitting);
         public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior)
         {
-            foreach (var ps in Targets(withChildren)) { ps.Touch(); ps.StopSelf(stopBehavior); }
+            foreach (var ps in Targets(withChildren)) { ps.StopSelf(stopBehavior); }
         }
 
         public void Clear() => Clear(true);
-        public void Clear(bool withChildren) { foreach (var ps in Targets(withChildren)) { ps.Touch(); ps.ClearSelf(); } }
+        public void Clear(bool withChildren) { foreach (var ps in Targets(withChildren)) { ps.ClearSelf(); } }
 
         public void Emit(int count) => Emit(new EmitParams(), count);
 
         /// <summary>Adds count particles living emitParams.startLifetime (if set) or the longest start lifetime.</summary>
         public void Emit(EmitParams emitParams, int count)
         {
-            Touch();
             if (count <= 0) return;
             float now = Now;
             float life = emitParams.lifetimeSet ? emitParams.startLifetime : LongestLifetime;

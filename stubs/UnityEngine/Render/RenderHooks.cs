@@ -4,12 +4,14 @@ namespace UnityEngine
     internal static class RenderHooks
     {
         /// <summary>Runs once when the assembly loads: video players advance each frame, statics clear on Engine.Reset.</summary>
+#pragma warning disable CA2255 // a module initializer is how the stand-in's parts join the frame loop
         [System.Runtime.CompilerServices.ModuleInitializer]
         internal static void Init()
         {
             EngineHooks.BeginFrame += UnityEngine.Video.VideoPlayer.TickAll;
             EngineHooks.Reset += ResetAll;
         }
+#pragma warning restore CA2255
 
         static void ResetAll()
         {

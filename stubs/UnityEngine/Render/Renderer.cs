@@ -17,7 +17,6 @@ namespace UnityEngine
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
         public bool receiveShadows { get; set; } = true;
         public LightProbeUsage lightProbeUsage { get; set; } = LightProbeUsage.BlendProbes;
-        public int sortingOrder { get; set; }
 
         /// <summary>Material a new renderer of this kind starts with when none was assigned.</summary>
         internal virtual Material DefaultMaterial() => null;

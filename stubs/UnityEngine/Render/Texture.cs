@@ -18,7 +18,6 @@ namespace UnityEngine
         public int height => h;
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         public TextureWrapMode wrapMode { get; set; } = TextureWrapMode.Repeat;
-        public int anisoLevel { get; set; } = 1;
     }
 
     public sealed class Texture2D : Texture

@@ -55,6 +55,12 @@ namespace UnityEngine.Video
 
         void Track() { if (!live.Contains(this)) live.Add(this); }
 
+        /// <summary>Starts the clip on awake when playOnAwake is set and a clip is assigned.</summary>
+        internal override void OnEngineAwake()
+        {
+            if (playOnAwake && clip != null) Play();
+        }
+
         /// <summary>Readies the clip; prepareCompleted is raised at the start of the next frame.</summary>
         public void Prepare()
         {
