@@ -35,7 +35,7 @@ static class Program
         Scenes.RegisterAll();
         Purchases.Use(new StoreStandIn());
         SceneManager.LoadScene("Intro");
-        Run(1f);   // the intro has no film: it fades out and opens "SampleScene"
+        Engine.Run(1f);   // the intro has no film: it fades out and opens "SampleScene"
         Status();
 
         string line;
@@ -61,7 +61,7 @@ static class Program
                 var keys = Keys(words[1]);
                 if (keys == null) return false;
                 foreach (var k in keys) k.Press();
-                Run(seconds);
+                Engine.Run(seconds);
                 foreach (var k in keys) k.Release();
                 return true;
             }
@@ -76,7 +76,7 @@ static class Program
                 return true;
             }
             case "wait" when words.Length == 2 && TrySeconds(words[1], out seconds):
-                Run(seconds);
+                Engine.Run(seconds);
                 return true;
             case "click" when words.Length >= 2:
             {
@@ -116,13 +116,6 @@ static class Program
     static bool TrySeconds(string text, out float seconds)
     {
         return float.TryParse(text, NumberStyles.Float, Inv, out seconds) && seconds >= 0f && seconds <= 600f;
-    }
-
-    /// <summary>Runs the frame loop for that many seconds of unscaled time.</summary>
-    static void Run(float seconds)
-    {
-        int frames = Mathf.RoundToInt(seconds / Engine.FrameSeconds);
-        for (int i = 0; i < frames; i++) Engine.Step();
     }
 
     /// <summary>One line: scene, the knight's position, health, gold, level and experience, crystals, key, timeScale.</summary>

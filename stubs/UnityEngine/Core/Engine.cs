@@ -385,7 +385,7 @@ namespace UnityEngine
         }
 
         static readonly Dictionary<Type, Set> sets = new Dictionary<Type, Set>();
-        static readonly Dictionary<(Type, string), (MethodInfo none, MethodInfo one)> named = new Dictionary<(Type, string), (MethodInfo, MethodInfo)>();
+        static readonly Dictionary<(Type, string), (MethodInfo none, MethodInfo one, Type arg)> named = new Dictionary<(Type, string), (MethodInfo, MethodInfo, Type)>();
         const BindingFlags Declared = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
         internal static Set For(Type t)
@@ -433,13 +433,13 @@ namespace UnityEngine
                 MethodInfo none = Find(key.Item1, message), one = null;
                 for (var b = key.Item1; one == null && !IsEngineBase(b); b = b.BaseType)
                     one = b.GetMethods(Declared).FirstOrDefault(m => m.Name == message && m.GetParameters().Length == 1);
-                named[key] = pair = (none, one);
+                named[key] = pair = (none, one, one?.GetParameters()[0].ParameterType);
             }
             try
             {
                 if (pair.one != null && (arg != null || pair.none == null))
                 {
-                    if (arg == null || pair.one.GetParameters()[0].ParameterType.IsInstanceOfType(arg))
+                    if (arg == null || pair.arg.IsInstanceOfType(arg))
                         pair.one.Invoke(mb, new[] { arg });
                 }
                 else pair.none?.Invoke(mb, null);

@@ -11,8 +11,6 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; internal set; }
-        public float progress => isDone ? 1f : 0f;
-        public bool allowSceneActivation { get; set; } = true;
     }
 
     /// <summary>One loaded scene and its root objects in order.</summary>
@@ -56,7 +54,9 @@ namespace UnityEngine
         /// <summary>Destroys every root at once (OnDisable, OnDestroy) and marks the scene unloaded.</summary>
         internal void Unload()
         {
-            foreach (var go in roots.ToArray()) Engine.DestroyNow(go);
+            // Objects made by OnDestroy handlers while unloading land here too, so go round until empty.
+            for (int pass = 0; pass < 100 && roots.Count > 0; pass++)
+                foreach (var go in roots.ToArray()) Engine.DestroyNow(go);
             roots.Clear();
             loaded = false;
             s_loaded.Remove(this);

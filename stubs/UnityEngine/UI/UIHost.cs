@@ -9,6 +9,8 @@
 //  - PointerUp(name): sends OnPointerUp to what the held press went to (and, for an interactable Button, the
 //    click); without a held press on that name, only OnPointerUp to the object's handlers.
 //  - VisibleTexts(): the text of every active, enabled UI Text, in hierarchy order.
+//  - ScreenCentre(name): where the first active object of that name with a RectTransform sits on screen
+//    (pixels), e.g. to put a Touchscreen finger on an on-screen pad; null when there is none.
 // Reachable means: activeInHierarchy; every enabled CanvasGroup on it or above it is interactable and blocks
 // raycasts; and the nearest Canvas at or above it has an enabled GraphicRaycaster (as in Unity, where a canvas
 // without one, or with it disabled, takes no pointer events). A Button also has to be interactable (its own flag
@@ -116,6 +118,15 @@ namespace UnityEngine.EventSystems
                     if (b is Text t)
                         result.Add(t.text);
             return result.ToArray();
+        }
+
+        /// <summary>The screen centre (pixels) of the first active object of that name with a RectTransform, or null.</summary>
+        public static Vector2? ScreenCentre(string objectName)
+        {
+            foreach (var go in ActiveHierarchy())
+                if (go.name == objectName && go.transform is RectTransform rt)
+                    return rt.ScreenCentre();
+            return null;
         }
 
         /// <summary>A press made through PointerDown is still held on a live, active object.</summary>

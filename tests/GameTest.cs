@@ -1,0 +1,47 @@
+using System;
+using System.IO;
+using System.Runtime.CompilerServices;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using Xunit;
+
+// The engine stand-in is one process-wide world: tests take turns.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Each test starts afresh: a new engine world, empty PlayerPrefs (kept in a file of the test run's own),
+/// the game's saved totals wiped, the full version locked, a keyboard plugged in.
+/// </summary>
+public abstract class GameTest
+{
+    [ModuleInitializer]
+    internal static void UsePrivatePrefs()
+    {
+        Environment.SetEnvironmentVariable("UNITY_PLAYERPREFS_PATH",
+            Path.Combine(Path.GetTempPath(), "program-tests-" + Environment.ProcessId, "playerprefs.txt"));
+    }
+
+    protected readonly Keyboard keyboard;
+
+    protected GameTest()
+    {
+        Engine.Reset();
+        PlayerPrefs.DeleteAll();
+        Wallet.ResetAll();
+        Experience.ResetAll();
+        Purchases.Revoke();
+        TouchInput.Clear();
+        keyboard = InputSystem.AddDevice<Keyboard>();
+    }
+
+    /// <summary>Runs frames for that many unscaled seconds.</summary>
+    protected static void Run(float seconds) => Engine.Run(seconds);
+
+    /// <summary>Loads a scene the way the game does, and runs its first frame.</summary>
+    protected static void Load(string scene, Action build)
+    {
+        Engine.RegisterScene(scene, build);
+        UnityEngine.SceneManagement.SceneManager.LoadScene(scene);
+        Engine.Step();
+    }
+}
