@@ -14,15 +14,16 @@ public static class Scenes
         ("floor",      25f,  -0.5f, 70f, 1f),      // x -10 .. 60, top at 0
         ("crystal",     4f,   1f,   0f,  0f),
         ("crystal",     7f,   1f,   0f,  0f),
-        ("platform",   12f,   2.25f, 4f, 0.3f),    // underside 2.1 (he walks under), top 2.4
-        ("crystal",    12f,   3.4f, 0f,  0f),      // on the platform: jump for it
-        ("crystal",    16f,   1f,   0f,  0f),
-        ("checkpoint", 20f,   0f,   0f,  0f),
-        ("enemy",      28f,   0f,   0f,  0f),
-        ("health",     34f,   1f,   0f,  0f),
-        ("merchant",   40f,   0f,   0f,  0f),
-        ("paywall",    48f,   0f,   0f,  0f),
-        ("portal",     54f,   0f,   0f,  0f),      // behind the paywall: the way on, for the full version
+        ("platform",   12.5f, 0.5f, 3f,  1f),      // a step up: top at 1
+        ("platform",   15.5f, 1f,   3f,  2f),      // and another: top at 2
+        ("crystal",    15.5f, 3f,   0f,  0f),      // on the upper step
+        ("crystal",    19f,   1f,   0f,  0f),
+        ("checkpoint", 22f,   0f,   0f,  0f),
+        ("enemy",      30f,   0f,   0f,  0f),
+        ("health",     36f,   1f,   0f,  0f),
+        ("merchant",   42f,   0f,   0f,  0f),
+        ("paywall",    50f,   0f,   0f,  0f),
+        ("portal",     55f,   0f,   0f,  0f),      // behind the paywall: the way on, for the full version
         ("wall",       60.5f, 4f,   1f,  8f),
     };
 

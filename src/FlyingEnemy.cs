@@ -56,8 +56,8 @@ public class FlyingEnemy : MonoBehaviour, IKnockbackTarget
     [Header("Contact")]
     [Tooltip("Damage of touching it while it dives or stalls; once per dive.")]
     public float damage = 1f;
-    [Tooltip("Reach of that touch, from its centre.")]
-    public float contactRadius = 0.7f;
+    [Tooltip("How far beyond its body that touch reaches.")]
+    public float contactReach = 0.25f;
 
     [Header("Reactions")]
     public float hitStunTime = 0.35f;
@@ -277,7 +277,11 @@ public class FlyingEnemy : MonoBehaviour, IKnockbackTarget
     void Bite()
     {
         if (bitThisDive || playerHealth == null || playerHealth.IsDead) return;
-        var hits = Physics.OverlapSphere(transform.position, contactRadius, ~0, QueryTriggerInteraction.Collide);
+        // Measured from its body, whatever shape the controller gives it, so a dive stopped on his
+        // shoulder still lands.
+        Bounds body = controller.bounds;
+        var hits = Physics.OverlapBox(body.center, body.extents + Vector3.one * contactReach, Quaternion.identity,
+            ~0, QueryTriggerInteraction.Collide);
         foreach (var c in hits)
         {
             var h = c.GetComponentInParent<Health>();

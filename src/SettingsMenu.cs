@@ -97,6 +97,17 @@ public class SettingsMenu : MonoBehaviour
         if (instance == this) instance = null;
     }
 
+    /// <summary>
+    /// Runs when the game starts, even with domain reload off in the editor, so a play session
+    /// never begins behind a menu the last one left open.
+    /// </summary>
+    [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.SubsystemRegistration)]
+    static void Forget()
+    {
+        IsOpen = false;
+        instance = null;
+    }
+
     // ---------------------------------------------------------------
     // The options.
     // ---------------------------------------------------------------

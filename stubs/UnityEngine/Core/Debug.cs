@@ -2,6 +2,7 @@
 // nothing; built-in resources are named empty instances). Headless; no drawing.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 
 namespace UnityEngine
@@ -18,7 +19,12 @@ namespace UnityEngine
         public static void LogException(Exception exception)
         {
             while (exception is TargetInvocationException && exception.InnerException != null) exception = exception.InnerException;
-            Console.WriteLine("Error: " + exception);
+            if (exception == null) { LogError("Null exception"); return; }
+            // The reflection frames that called the script differ from run to run (JIT tiers): leave them out.
+            var lines = exception.ToString().Split('\n')
+                .Where(l => !l.Contains(" System.Reflection.") && !l.Contains("InvokeStub_"))
+                .Select(l => l.TrimEnd('\r'));
+            Console.WriteLine("Error: " + string.Join("\n", lines));
         }
 
         static string Text(object message) => message == null ? "Null" : message.ToString();

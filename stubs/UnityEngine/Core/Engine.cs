@@ -223,13 +223,12 @@ namespace UnityEngine
             catch (Exception e) { Debug.LogException(e); }
             finally { building--; SceneData.s_loading = previous; }
             if (building > 0) return;
-            int end = components.Count;
-            for (int i = first; i < end; i++) components[i].m_deferAwake = false;
-            for (int i = first; i < end && i < components.Count; i++)
-            {
-                var c = components[i];
+            // Woken in execution order, then creation order, as Unity does for the objects of a loaded scene.
+            var made = components.GetRange(first, components.Count - first)
+                .OrderBy(c => c is MonoBehaviour mb ? mb.m_msgs.Order : 0).ToArray();
+            foreach (var c in made) c.m_deferAwake = false;
+            foreach (var c in made)
                 if (!c.m_awoken && c.Alive && c.m_gameObject.activeInHierarchy) Awaken(c);
-            }
         }
 
         internal static void SendQuit()
@@ -261,7 +260,7 @@ namespace UnityEngine
         static void RunStarts()
         {
             if (pendingStart.Count == 0) return;
-            var batch = pendingStart.ToArray();
+            var batch = pendingStart.OrderBy(m => m.m_msgs.Order).ToArray();
             pendingStart.Clear();
             foreach (var mb in batch)
             {

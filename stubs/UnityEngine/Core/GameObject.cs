@@ -100,7 +100,11 @@ namespace UnityEngine
 
             Component c;
             try { c = (Component)Activator.CreateInstance(componentType, true); }
-            catch (TargetInvocationException e) when (e.InnerException != null) { throw e.InnerException; }
+            catch (TargetInvocationException e) when (e.InnerException != null)
+            {
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+                throw;
+            }
             Attach(c);
             if (activeInHierarchy) Engine.Awaken(c);
             return c;

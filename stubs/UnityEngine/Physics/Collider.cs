@@ -27,6 +27,9 @@ namespace UnityEngine
         /// <summary>Local shape to world box; the base collider is a point at the transform.</summary>
         internal virtual Aabb WorldBox() => LocalBoxToWorld(new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 0f));
 
+        internal override void OnEngineAwake() => PhysicsWorld.Register(this);
+        internal override void OnEngineDestroy() => PhysicsWorld.Unregister(this);
+
         /// <summary>Not destroyed, enabled and on an active GameObject.</summary>
         internal bool Live => this != null && enabled && gameObject != null && gameObject.activeInHierarchy;
 
@@ -36,16 +39,9 @@ namespace UnityEngine
         {
             Transform t = transform;
             Vector3 s = t.lossyScale;
-            Quaternion r = t.rotation;
-            Vector3 c = t.position + r * new Vector3(localCenter.x * s.x, localCenter.y * s.y, localCenter.z * s.z);
-            Vector3 ax = r * new Vector3(Math.Abs(localHalf.x * s.x), 0f, 0f);
-            Vector3 ay = r * new Vector3(0f, Math.Abs(localHalf.y * s.y), 0f);
-            Vector3 az = r * new Vector3(0f, 0f, Math.Abs(localHalf.z * s.z));
-            var e = new Vector3(
-                Math.Abs(ax.x) + Math.Abs(ay.x) + Math.Abs(az.x),
-                Math.Abs(ax.y) + Math.Abs(ay.y) + Math.Abs(az.y),
-                Math.Abs(ax.z) + Math.Abs(ay.z) + Math.Abs(az.z));
-            return new Aabb(c - e, c + e);
+            return Aabb.Around(t.position, t.rotation,
+                new Vector3(localCenter.x * s.x, localCenter.y * s.y, localCenter.z * s.z),
+                new Vector3(Math.Abs(localHalf.x * s.x), Math.Abs(localHalf.y * s.y), Math.Abs(localHalf.z * s.z)));
         }
 
         internal static float MaxAbs(float a, float b) => Math.Max(Math.Abs(a), Math.Abs(b));
@@ -110,14 +106,8 @@ namespace UnityEngine
             if (direction == 0) { r *= MaxAbs(s.y, s.z); local = new Vector3(Math.Max(half * Math.Abs(s.x), r), r, r); }
             else if (direction == 2) { r *= MaxAbs(s.x, s.y); local = new Vector3(r, r, Math.Max(half * Math.Abs(s.z), r)); }
             else { r *= MaxAbs(s.x, s.z); local = new Vector3(r, Math.Max(half * Math.Abs(s.y), r), r); }
-            Vector3 c = LocalBoxToWorld(center, new Vector3(0f, 0f, 0f)).Min;
-            Quaternion q = transform.rotation;
-            Vector3 ax = q * new Vector3(local.x, 0f, 0f), ay = q * new Vector3(0f, local.y, 0f), az = q * new Vector3(0f, 0f, local.z);
-            var e = new Vector3(
-                Math.Abs(ax.x) + Math.Abs(ay.x) + Math.Abs(az.x),
-                Math.Abs(ax.y) + Math.Abs(ay.y) + Math.Abs(az.y),
-                Math.Abs(ax.z) + Math.Abs(ay.z) + Math.Abs(az.z));
-            return new Aabb(c - e, c + e);
+            Vector3 sc = new Vector3(center.x * s.x, center.y * s.y, center.z * s.z);
+            return Aabb.Around(transform.position, transform.rotation, sc, local);
         }
     }
 
@@ -166,6 +156,34 @@ namespace UnityEngine
         public bool Overlaps(Aabb o, float tol) =>
             Min.x < o.Max.x - tol && Max.x > o.Min.x + tol && Min.y < o.Max.y - tol && Max.y > o.Min.y + tol
             && Min.z < o.Max.z - tol && Max.z > o.Min.z + tol;
+
+        /// <summary>The box enclosing a box of half size half, centred at offset from position, turned by rotation.</summary>
+        public static Aabb Around(Vector3 position, Quaternion rotation, Vector3 offset, Vector3 half)
+        {
+            float x = rotation.x, y = rotation.y, z = rotation.z, w = rotation.w;
+            if (x == 0f && y == 0f && z == 0f)
+            {
+                Vector3 c0 = position + offset;
+                return new Aabb(c0 - half, c0 + half);
+            }
+            // Rotation matrix of the (normalised) quaternion.
+            float n = x * x + y * y + z * z + w * w;
+            float k = n > 0f ? 2f / n : 0f;
+            float xx = x * x * k, yy = y * y * k, zz = z * z * k, xy = x * y * k, xz = x * z * k, yz = y * z * k;
+            float wx = w * x * k, wy = w * y * k, wz = w * z * k;
+            float m00 = 1f - yy - zz, m01 = xy - wz, m02 = xz + wy;
+            float m10 = xy + wz, m11 = 1f - xx - zz, m12 = yz - wx;
+            float m20 = xz - wy, m21 = yz + wx, m22 = 1f - xx - yy;
+            var c = new Vector3(
+                position.x + m00 * offset.x + m01 * offset.y + m02 * offset.z,
+                position.y + m10 * offset.x + m11 * offset.y + m12 * offset.z,
+                position.z + m20 * offset.x + m21 * offset.y + m22 * offset.z);
+            var e = new Vector3(
+                Math.Abs(m00) * half.x + Math.Abs(m01) * half.y + Math.Abs(m02) * half.z,
+                Math.Abs(m10) * half.x + Math.Abs(m11) * half.y + Math.Abs(m12) * half.z,
+                Math.Abs(m20) * half.x + Math.Abs(m21) * half.y + Math.Abs(m22) * half.z);
+            return new Aabb(c - e, c + e);
+        }
 
         public Vector3 Clamp(Vector3 p) => new Vector3(
             Math.Clamp(p.x, Min.x, Max.x), Math.Clamp(p.y, Min.y, Max.y), Math.Clamp(p.z, Min.z, Max.z));

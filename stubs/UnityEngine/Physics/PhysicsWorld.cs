@@ -53,6 +53,7 @@ namespace UnityEngine
 
         static void Reset()
         {
+            registry.Clear();
             ignoredPairs.Clear();
             Array.Clear(ignoredLayers, 0, ignoredLayers.Length);
             triggerPairs.Clear();
@@ -89,12 +90,27 @@ namespace UnityEngine
 
         // ---- gathering ----
 
+        /// <summary>Every collider that has woken on an active GameObject, in creation order.</summary>
+        static readonly List<Collider> registry = new List<Collider>();
+
+        internal static void Register(Collider c)
+        {
+            int id = c.GetInstanceID(), i = registry.Count;
+            while (i > 0 && registry[i - 1].GetInstanceID() > id) i--;
+            registry.Insert(i, c);
+        }
+
+        internal static void Unregister(Collider c)
+        {
+            int i = registry.IndexOf(c);
+            if (i >= 0) registry.RemoveAt(i);
+        }
+
         /// <summary>Every enabled collider on an active GameObject, in creation order.</summary>
         internal static List<Collider> LiveColliders()
         {
-            var all = Object.FindObjectsByType<Collider>(FindObjectsSortMode.None);
-            var list = new List<Collider>(all.Length);
-            foreach (var c in all) if (c.Live) list.Add(c);
+            var list = new List<Collider>(registry.Count);
+            foreach (var c in registry) if (c.Live) list.Add(c);
             return list;
         }
 

@@ -1,0 +1,351 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+/// <summary>The knight's side of a fight: his health, his sword, his powers and what he throws back.</summary>
+public class CombatTests : GameTest
+{
+    GameObject knight;
+    Health kh;
+
+    /// <summary>A floor from -20 to 20 with the knight at the origin, plus whatever <paramref name="more"/> puts up.</summary>
+    void Arena(System.Action more = null, float floorTo = 20f)
+    {
+        Load("T", () => { Scenes.Floor(-20f, floorTo); knight = Scenes.Knight(Vector3.zero); more?.Invoke(); });
+        kh = knight.GetComponent<Health>();
+    }
+
+    /// <summary>An enemy that stands where it is put: it neither patrols nor gives chase.</summary>
+    static Health Dummy(float x, float hp = 3f)
+    {
+        var e = Scenes.Enemy(new Vector3(x, 0f, 0f));
+        var en = e.GetComponent<Enemy>();
+        en.patrolSpeed = 0f;
+        en.detectRange = 0f;
+        var h = e.GetComponent<Health>();
+        h.maxHealth = hp;
+        return h;
+    }
+
+    void PressJ(float thenRun)
+    {
+        keyboard.FindKey("j").Press();
+        Engine.Step();
+        keyboard.FindKey("j").Release();
+        Run(thenRun);
+    }
+
+    [Fact]
+    public void J11_DamageImmunityArmourAndHealing()
+    {
+        Arena();
+        knight.GetComponent<Defence>().basePhysical = 10f;
+        Run(0.1f);
+
+        Assert.True(kh.TakeDamage(2f, new Vector3(-1f, 1f, 0f)));
+        Assert.Equal(2f, kh.Current, 3);                       // armour 10 at softness 10 halves it
+        Assert.False(kh.TakeDamage(2f, new Vector3(-1f, 1f, 0f)));
+        Assert.True(knight.GetComponent<PlayerController>().IsStunned);
+        Run(0.6f);
+        Assert.True(knight.transform.position.x > 0.5f);       // thrown away from the blow
+        kh.Heal(5f);
+        Assert.Equal(3f, kh.Current);
+    }
+
+    [Fact]
+    public void Health_RefusesEmptyBlowsAndHealsOnlyTheLiving()
+    {
+        Arena();
+        int died = 0;
+        kh.Died += () => died++;
+        Assert.False(kh.TakeDamage(0f, Vector3.zero));
+        Assert.False(kh.TakeDamage(-1f, Vector3.zero));
+        Assert.Equal(3f, kh.Current);
+
+        Assert.True(kh.TakeDamage(9f, Vector3.zero));
+        Assert.Equal(0f, kh.Current);
+        Assert.True(kh.IsDead);
+        Run(0.6f);
+        Assert.False(kh.TakeDamage(1f, Vector3.zero));
+        kh.Heal(2f);
+        Assert.Equal(0f, kh.Current);
+        Assert.Equal(1, died);
+    }
+
+    [Fact]
+    public void Defence_SoftensOnlyItsOwnKind()
+    {
+        Arena();
+        knight.GetComponent<Defence>().basePhysical = 30f;
+        Assert.True(kh.TakeDamage(2f, Vector3.zero, DamageKind.Magic));
+        Assert.Equal(1f, kh.Current, 3);                       // physical armour does nothing to magic
+        Run(0.6f);
+        Assert.True(kh.TakeDamage(4f, Vector3.zero));
+        Assert.Equal(0f, kh.Current, 3);                       // 30 armour quarters it: 4 -> 1
+    }
+
+    [Fact]
+    public void J12_SwordComboDamagesEnemy()
+    {
+        Health foe = null;
+        Arena(() => foe = Dummy(1.2f));
+        Run(0.1f);
+        float x = foe.transform.position.x;
+
+        PressJ(0.15f);
+        Assert.Equal(2f, foe.Current);
+        Assert.Equal(Enemy.State.Hit, foe.GetComponent<Enemy>().CurrentState);
+        Assert.Equal(2, Experience.Total);
+        Assert.True(foe.transform.position.x > x + 0.1f);     // knocked away from the knight
+    }
+
+    [Fact]
+    public void Combo_ThirdStepDealsTwo_ButImmunitySwallowsQuickHits()
+    {
+        Health open = null, guarded = null;
+        Arena(() => { open = Dummy(1.2f, 8f); open.invulnerabilityTime = 0f; });
+        Run(0.1f);
+        for (int i = 0; i < 40; i++)
+        {
+            TouchInput.PressAttack();
+            Engine.Step();
+        }
+        Assert.Equal(4f, 8f - open.Current);                   // 1 + 1 + 2
+
+        Arena(() => guarded = Dummy(1.2f, 8f));
+        Run(0.1f);
+        for (int i = 0; i < 24; i++)
+        {
+            TouchInput.PressAttack();
+            Engine.Step();
+        }
+        Assert.Equal(1f, 8f - guarded.Current);                // the second swing lands inside 0.5 s
+    }
+
+    [Fact]
+    public void J13_ChargedHeavySwingBreaksShield()
+    {
+        Health foe = null;
+        Arena(() =>
+        {
+            foe = Dummy(2.3f, 6f);
+            foe.GetComponent<Enemy>().hasShield = true;
+        }, floorTo: 2.8f);                                     // at the ledge it turns to face him
+        Run(0.2f);
+        var combat = knight.GetComponent<PlayerCombat>();
+
+        TouchInput.PressAttack();
+        TouchInput.AttackHeld = true;
+        Run(0.8f);
+        Assert.True(combat.IsCharging);
+        Run(0.6f);
+        TouchInput.AttackHeld = false;
+        Run(0.4f);
+
+        Assert.Equal(2f, foe.Current, 3);                      // full charge: 4
+        Assert.False(foe.GetComponent<Enemy>().hasShield);
+    }
+
+    [Fact]
+    public void J14_PogoDownStab()
+    {
+        Health foe = null;
+        Arena(() => { foe = Dummy(0f); knight.transform.position = new Vector3(0f, 4.5f, 0f); });
+        var pc = knight.GetComponent<PlayerController>();
+        keyboard.FindKey("s").Press();
+        PressJ(0.1f);
+        keyboard.FindKey("s").Release();
+
+        Assert.Equal(2f, foe.Current);
+        Assert.True(pc.VerticalVelocity > 8f);                 // bounced up off the stab
+    }
+
+    [Fact]
+    public void J15_AxePickupRaisesDamage()
+    {
+        GameObject axe = null;
+        Health foe = null;
+        Arena(() =>
+        {
+            axe = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            axe.transform.position = new Vector3(1.5f, 1f, 0f);
+            axe.AddComponent<AxePickup>();
+            foe = Dummy(3.5f);
+        });
+        TouchInput.Horizontal = 1f;
+        Run(0.8f);
+        TouchInput.Horizontal = 0f;
+        Run(0.3f);
+
+        Assert.True(WeaponUpgrade.HasAxe);
+        Assert.Equal(1.4f, knight.GetComponent<PlayerCombat>().damageMultiplier);
+        Assert.True(axe == null);
+        PressJ(0.2f);
+        Assert.Equal(1.6f, foe.Current, 3);
+    }
+
+    [Fact]
+    public void J16_CrystalSpellUnlocksAndCasts()
+    {
+        ForgetCrystals();
+        Health a = null, b = null;
+        Arena(() =>
+        {
+            for (int i = 0; i < 4; i++) Scenes.Crystal(new Vector3(0.8f + i * 0.6f, 1f, 0f));
+            for (int i = 0; i < 4; i++) Scenes.Crystal(new Vector3(-15f + i, 1f, 0f));
+            a = Dummy(6f);
+            b = Dummy(7.5f);
+        });
+        Assert.False(CrystalSpell.Unlocked);
+        TouchInput.Horizontal = 1f;
+        Run(0.6f);
+        TouchInput.Horizontal = 0f;
+        Run(0.3f);
+        Assert.Equal(4, CrystalCounter.Count);
+        Assert.Equal(4, CrystalSpell.Needed);
+        Assert.True(CrystalSpell.Unlocked);
+
+        keyboard.FindKey("e").Press();
+        Engine.Step();
+        keyboard.FindKey("e").Release();
+        Engine.Step();
+        Assert.True(a.IsDead && b.IsDead);                     // 4 magic each
+        Assert.InRange(CrystalSpell.CooldownLeft, 11.5f, 12f);
+        Assert.False(CrystalSpell.Ready);
+    }
+
+    /// <summary>Crystals left registered by earlier tests' worlds (dropped without OnDisable) would count here.</summary>
+    static void ForgetCrystals()
+    {
+        var live = (HashSet<Crystal>)typeof(CrystalCounter)
+            .GetField("live", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+        live.Clear();
+        CrystalCounter.ResetCollected();
+    }
+
+    [Fact]
+    public void J17_TimeSlow()
+    {
+        Arena();
+        Run(0.1f);
+        keyboard.FindKey("q").Press();
+        Engine.Step();
+        keyboard.FindKey("q").Release();
+        Engine.Step();
+        Assert.True(TimeSlow.Active);
+        Assert.Equal(0.3f, Time.timeScale, 3);
+        Assert.Equal(0f, TimeSlow.Charge);
+        Run(2.7f);
+        Assert.False(TimeSlow.Active);
+        Assert.Equal(1f, Time.timeScale);
+    }
+
+    [Fact]
+    public void TimeSlow_NeedsAFullChargeThatKillsRefill()
+    {
+        var foes = new List<Health>();
+        Arena(() => { for (int i = 0; i < 3; i++) foes.Add(Dummy(8f + i * 2f)); });
+        Run(0.1f);
+        TouchInput.PressTime();
+        Run(2.8f);
+        TouchInput.PressTime();
+        Engine.Step();
+        Assert.False(TimeSlow.Active);                         // charge spent
+
+        foes[0].TakeDamage(5f, Vector3.zero);
+        foes[1].TakeDamage(5f, Vector3.zero);
+        Assert.Equal(0.68f, TimeSlow.Charge, 3);
+        TouchInput.PressTime();
+        Engine.Step();
+        Assert.False(TimeSlow.Active);
+        foes[2].TakeDamage(5f, Vector3.zero);
+        Run(0.2f);
+        TouchInput.PressTime();
+        Engine.Step();
+        Assert.True(TimeSlow.Active);
+    }
+
+    [Fact]
+    public void J18_MagicBoltHitsOnceAndDetonates()
+    {
+        Health foe = null;
+        Arena(() => foe = Dummy(3f));
+        Run(0.1f);
+        var bolt = new GameObject("Bolt").AddComponent<MagicProjectile>();
+        bolt.transform.position = new Vector3(0.5f, 1f, 0f);
+        bolt.Launch(Vector3.right, kh, 2f);
+        float x = foe.transform.position.x;
+        Run(0.3f);
+
+        Assert.Equal(1f, foe.Current);
+        Assert.True(bolt == null);                             // stopped on the hit
+        Assert.Equal(4, Experience.Total);                     // the knight cast it
+        Assert.True(foe.transform.position.x > x + 0.2f);
+    }
+
+    [Fact]
+    public void Bolt_FromAFoePassesTheKnightWhenNotMeantForHim_AndStopsAtWalls()
+    {
+        Health caster = null;
+        Arena(() =>
+        {
+            caster = Dummy(-4f);
+            Scenes.Block("Wall", new Vector3(6f, 2f, 0f), new Vector3(1f, 4f, 4f));
+        });
+        Run(0.1f);
+        var bolt = new GameObject("Bolt").AddComponent<MagicProjectile>();
+        bolt.transform.position = new Vector3(-3f, 1f, 0f);
+        bolt.hitsEnemies = false;
+        bolt.Launch(Vector3.right, caster, 1f);
+        Run(0.4f);
+        Assert.Equal(3f, kh.Current);                          // hitsPlayer is off
+        Assert.True(bolt != null);
+        Run(0.3f);
+        Assert.True(bolt == null);                             // met the wall before its 0.9 s were up
+    }
+
+    [Fact]
+    public void J24_BombBattedBackAtEnemy()
+    {
+        Health foe = null;
+        GameObject bomb = null;
+        Arena(() =>
+        {
+            foe = Dummy(5f);
+            bomb = GameObject.CreatePrimitive(PrimitiveType.Sphere);
+            bomb.transform.position = new Vector3(1.1f, 0.8f, 0f);
+            bomb.transform.localScale = Vector3.one * 0.5f;
+            bomb.AddComponent<Rigidbody>();
+            bomb.AddComponent<Health>().maxHealth = 1f;
+            bomb.AddComponent<Bomb>();
+        });
+        Run(0.1f);
+        PressJ(0.1f);
+        Assert.True(bomb.GetComponent<Rigidbody>().linearVelocity.x > 5f);
+        Run(1.2f);
+        Assert.True(bomb == null);
+        Assert.True(foe.IsDead);                               // 3 to a 3-hp enemy
+        Assert.Equal(3f, kh.Current);
+    }
+
+    [Fact]
+    public void Bomb_LeftAloneBlowsUpOnTheKnightOnce()
+    {
+        GameObject bomb = null;
+        Arena(() =>
+        {
+            bomb = GameObject.CreatePrimitive(PrimitiveType.Sphere);
+            bomb.transform.position = new Vector3(-1f, 0.3f, 0f);
+            bomb.transform.localScale = Vector3.one * 0.5f;
+            bomb.AddComponent<Bomb>();
+        });
+        kh.invulnerabilityTime = 0f;
+        Run(1.9f);
+        Assert.Equal(3f, kh.Current);
+        Run(0.2f);
+        Assert.True(bomb == null);
+        Assert.Equal(2f, kh.Current);
+        Run(1f);
+        Assert.Equal(2f, kh.Current);
+    }
+}
