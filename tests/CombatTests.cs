@@ -103,14 +103,16 @@ public class CombatTests : GameTest
     public void Combo_ThirdStepDealsTwo_ButImmunitySwallowsQuickHits()
     {
         Health open = null, guarded = null;
+        var blows = new List<float>();
         Arena(() => { open = Dummy(1.2f, 8f); open.invulnerabilityTime = 0f; });
+        open.Damaged += (amount, from) => blows.Add(amount);
         Run(0.1f);
         for (int i = 0; i < 40; i++)
         {
             TouchInput.PressAttack();
             Engine.Step();
         }
-        Assert.Equal(4f, 8f - open.Current);                   // 1 + 1 + 2
+        Assert.Equal(new[] { 1f, 1f, 2f, 1f }, blows);         // the chain loops back after the third
 
         Arena(() => guarded = Dummy(1.2f, 8f));
         Run(0.1f);
@@ -153,11 +155,14 @@ public class CombatTests : GameTest
         Arena(() => { foe = Dummy(0f); knight.transform.position = new Vector3(0f, 4.5f, 0f); });
         var pc = knight.GetComponent<PlayerController>();
         keyboard.FindKey("s").Press();
-        PressJ(0.1f);
-        keyboard.FindKey("s").Release();
+        keyboard.FindKey("j").Press();
+        for (int i = 0; i < 30 && foe.Current == 3f; i++) Engine.Step();
 
         Assert.Equal(2f, foe.Current);
-        Assert.True(pc.VerticalVelocity > 8f);                 // bounced up off the stab
+        Assert.True(pc.VerticalVelocity > 10f);                // bounced up off the stab
+        float y = knight.transform.position.y;
+        Run(0.15f);
+        Assert.True(knight.transform.position.y > y + 0.5f);
     }
 
     [Fact]

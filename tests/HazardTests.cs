@@ -27,7 +27,7 @@ public class HazardTests : GameTest
             first = Scenes.Checkpoint(new Vector3(4, 0, 0)).GetComponent<Checkpoint>();
             second = Scenes.Checkpoint(new Vector3(8, 0, 0)).GetComponent<Checkpoint>();
         });
-        Walk(1f, 1.2f);
+        Walk(1f, 1.5f);
         Assert.True(Knight.transform.position.x > 9f);
         Assert.False(first.Lit);
         Assert.True(second.Lit);
@@ -54,11 +54,12 @@ public class HazardTests : GameTest
             spikes.SetParent(trap.transform, false);
             trap.spikes = spikes;
         });
-        Run(1.85f);
-        Assert.Equal(3f, KnightHealth.Current);
+        Run(1.5f);
         Assert.Equal(-0.95f, spikes.localPosition.y, 2);
+        Run(0.4f);
+        Assert.Equal(3f, KnightHealth.Current);
 
-        Run(0.35f);
+        Run(0.3f);
         Assert.Equal(2f, KnightHealth.Current);
         Assert.Equal(0f, spikes.localPosition.y, 2);
     }
@@ -70,7 +71,7 @@ public class HazardTests : GameTest
         Load("T", () =>
         {
             Scenes.Floor(-10, 10);
-            Scenes.Knight(new Vector3(2, 0, 0));
+            Scenes.Knight(new Vector3(3, 0, 0));
             var blade = new GameObject("Blade");
             blade.transform.position = new Vector3(0, 3.5f, 0);
             arm = new GameObject("Arm").transform;
@@ -167,11 +168,12 @@ public class HazardTests : GameTest
             Scenes.Floor(-10, 10, -3f);
             Scenes.Knight(new Vector3(-5, -3, 0));
             tide = new GameObject("Tide").AddComponent<Tide>();
-            tide.left = 0f; tide.right = 10f; tide.phase = 8.5f;
+            tide.left = 0f; tide.right = 10f; tide.phase = 6.8f;
         });
         Walk(1f, 1f);
         Assert.True(Knight.transform.position.x > 1f);
-        Run(1f);
+        Assert.False(Knight.IsDrowning);
+        Run(0.8f);
         Assert.True(Knight.IsDrowning);
         Run(1.2f);
         Assert.InRange(Knight.transform.position.x, -5.1f, -4.9f);

@@ -248,7 +248,7 @@ public class MovementTests : GameTest
         GameObject enemy = null;
         Scene(new Vector3(0.1f, 3f, 0f), () => enemy = Scenes.Enemy(Vector3.zero));
         bool onTop = false;
-        for (int i = 0; i < 30; i++) { Engine.Step(); onTop |= Pos.y > 1.9f && pc.IsGrounded; }
+        for (int i = 0; i < 30; i++) { Engine.Step(); Console.WriteLine($"DBG49 {Pos} g={pc.IsGrounded} e={enemy.transform.position}"); onTop |= Pos.y > 1.9f && pc.IsGrounded; }
         Run(0.7f);
         Assert.True(Math.Abs(Pos.x - enemy.transform.position.x) > 0.79f);
         Assert.InRange(Pos.y, -0.05f, 0.3f);                 // down on the floor beside it
@@ -295,6 +295,7 @@ public class MovementTests : GameTest
             Assert.InRange(Pos.x, 0.9f, 1.15f);
         }
         Frames(6);
+        Console.WriteLine($"DBG4 {Pos} c={pc.IsWallClimbing} s={pc.IsWallSliding} vy={pc.VerticalVelocity}");
         TouchInput.PressJump(); Engine.Step();                 // the fourth: a leap away instead
         Assert.InRange(SpeedOver(0.1f), -7.5f, -6f);
 
@@ -322,7 +323,9 @@ public class MovementTests : GameTest
         TouchInput.PressDash(); Engine.Step();
         Assert.True(pc.IsDashing);                             // one in the air
         Run(0.5f);
+        Console.WriteLine($"DBG {Pos} g={pc.IsGrounded} vy={pc.VerticalVelocity}");
         TouchInput.PressDash(); Engine.Step();
+        Console.WriteLine($"DBG {Pos} g={pc.IsGrounded} vy={pc.VerticalVelocity} d={pc.IsDashing}");
         Assert.False(pc.IsDashing);                            // not two
         Assert.True(Until(() => pc.IsGrounded, 120));
         Engine.Step();

@@ -51,12 +51,12 @@ namespace UnityEngine
             // Everything solid that this move could reach, except its own colliders and ignored ones.
             Aabb reach = box.Union(box.Offset(motion)).Grow(stepUp + PhysicsWorld.Gap * 4f);
             var blockers = new List<Blocker>();
-            foreach (var c in PhysicsWorld.LiveColliders())
+            foreach (var c in PhysicsWorld.Registered)
             {
-                if (c.isTrigger || ReferenceEquals(c, this)) continue;
-                if (PhysicsWorld.InHierarchy(c.transform, transform)) continue;
+                if (c.isTrigger || !c.enabled || ReferenceEquals(c, this)) continue;
                 Aabb b = c.WorldBox();
-                if (!b.Touches(reach) || PhysicsWorld.Ignored(this, c)) continue;
+                if (!b.Touches(reach) || !c.Live) continue;
+                if (PhysicsWorld.InHierarchy(c.transform, transform) || PhysicsWorld.Ignored(this, c)) continue;
                 blockers.Add(new Blocker { Col = c, Box = b });
             }
 

@@ -60,9 +60,10 @@ namespace UnityEngine
             Vector3 dir = direction * (1f / len);
             bool found = false;
             float best = float.MaxValue;
-            foreach (var c in Candidates(layerMask, queryTriggerInteraction))
+            float t = 0f;
+            int axis = 0;
+            foreach (var (c, _) in Candidates(layerMask, queryTriggerInteraction, b => RayBox(b, origin, dir, out t, out axis)))
             {
-                if (!RayBox(c.WorldBox(), origin, dir, out float t, out int axis)) continue;
                 if (t > maxDistance || t >= best) continue;
                 best = t;
                 found = true;
@@ -94,11 +95,12 @@ namespace UnityEngine
         {
             var found = new List<Collider>();
             float r2 = radius * radius;
-            foreach (var c in Candidates(layerMask, queryTriggerInteraction))
+            foreach (var (c, _) in Candidates(layerMask, queryTriggerInteraction, b =>
             {
-                Vector3 d = c.WorldBox().Clamp(position) - position;
-                if (d.x * d.x + d.y * d.y + d.z * d.z <= r2) found.Add(c);
-            }
+                Vector3 d = b.Clamp(position) - position;
+                return d.x * d.x + d.y * d.y + d.z * d.z <= r2;
+            }))
+                found.Add(c);
             return found.ToArray();
         }
 
@@ -115,8 +117,8 @@ namespace UnityEngine
                 Math.Abs(ax.z) + Math.Abs(ay.z) + Math.Abs(az.z));
             var query = new Aabb(center - e, center + e);
             var found = new List<Collider>();
-            foreach (var c in Candidates(layerMask, queryTriggerInteraction))
-                if (c.WorldBox().Touches(query)) found.Add(c);
+            foreach (var (c, _) in Candidates(layerMask, queryTriggerInteraction, b => b.Touches(query)))
+                found.Add(c);
             return found.ToArray();
         }
 
@@ -124,15 +126,20 @@ namespace UnityEngine
             QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
             OverlapSphere(position, radius, layerMask, queryTriggerInteraction).Length > 0;
 
-        static IEnumerable<Collider> Candidates(int layerMask, QueryTriggerInteraction q)
+        /// <summary>Colliders on the mask, triggers only when asked, whose box passes test; live ones only.</summary>
+        static IEnumerable<(Collider, Aabb)> Candidates(int layerMask, QueryTriggerInteraction q, Func<Aabb, bool> test)
         {
             bool triggers = q == QueryTriggerInteraction.Collide || (q == QueryTriggerInteraction.UseGlobal && queriesHitTriggers);
-            foreach (var c in PhysicsWorld.LiveColliders())
+            var all = PhysicsWorld.Registered;
+            for (int i = 0; i < all.Count; i++)
             {
+                Collider c = all[i];
+                if (!c.enabled || (c.isTrigger && !triggers)) continue;
+                Aabb box = c.WorldBox();
+                if (!test(box) || !c.Live) continue;
                 int layer = c.gameObject.layer;
                 if (layer < 0 || layer > 31 || (layerMask & (1 << layer)) == 0) continue;
-                if (c.isTrigger && !triggers) continue;
-                yield return c;
+                yield return (c, box);
             }
         }
 

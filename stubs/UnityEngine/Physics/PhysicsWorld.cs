@@ -54,6 +54,7 @@ namespace UnityEngine
         static void Reset()
         {
             registry.Clear();
+            bodies.Clear();
             ignoredPairs.Clear();
             Array.Clear(ignoredLayers, 0, ignoredLayers.Length);
             triggerPairs.Clear();
@@ -93,18 +94,27 @@ namespace UnityEngine
         /// <summary>Every collider that has woken on an active GameObject, in creation order.</summary>
         static readonly List<Collider> registry = new List<Collider>();
 
-        internal static void Register(Collider c)
+        /// <summary>Every Rigidbody that has woken, in creation order.</summary>
+        static readonly List<Rigidbody> bodies = new List<Rigidbody>();
+
+        internal static void Register(Collider c) => Insert(registry, c);
+        internal static void Unregister(Collider c) => registry.Remove(c);
+        internal static void Register(Rigidbody rb) => Insert(bodies, rb);
+        internal static void Unregister(Rigidbody rb) => bodies.Remove(rb);
+
+        static void Insert<T>(List<T> list, T item) where T : Object
         {
-            int id = c.GetInstanceID(), i = registry.Count;
-            while (i > 0 && registry[i - 1].GetInstanceID() > id) i--;
-            registry.Insert(i, c);
+            int id = item.GetInstanceID(), i = list.Count;
+            while (i > 0 && list[i - 1].GetInstanceID() > id) i--;
+            list.Insert(i, item);
         }
 
-        internal static void Unregister(Collider c)
-        {
-            int i = registry.IndexOf(c);
-            if (i >= 0) registry.RemoveAt(i);
-        }
+        /// <summary>The collider's body, skipping the search while no body exists.</summary>
+        internal static Rigidbody BodyOf(Collider c) => bodies.Count > 0 ? c.attachedRigidbody : null;
+
+        /// <summary>Every collider that has woken (live or not), in creation order: callers test cheap things
+        /// first and Live last.</summary>
+        internal static List<Collider> Registered => registry;
 
         /// <summary>Every enabled collider on an active GameObject, in creation order.</summary>
         internal static List<Collider> LiveColliders()
@@ -177,11 +187,11 @@ namespace UnityEngine
             var cols = LiveColliders();
             var boxes = new Aabb[cols.Count];
             var bodyOf = new Rigidbody[cols.Count];
-            for (int i = 0; i < cols.Count; i++) { boxes[i] = cols[i].WorldBox(); bodyOf[i] = cols[i].attachedRigidbody; }
+            for (int i = 0; i < cols.Count; i++) { boxes[i] = cols[i].WorldBox(); bodyOf[i] = BodyOf(cols[i]); }
 
             var newContacts = new List<Contact>();
             var newSet = new HashSet<ColliderPair>();
-            foreach (var rb in Object.FindObjectsByType<Rigidbody>(FindObjectsSortMode.None))
+            foreach (var rb in bodies.ToArray())
                 MoveBody(rb, dt, cols, boxes, bodyOf, newContacts, newSet);
 
             // Contacts from the last step that were not hit again stay while the two still touch.
@@ -369,7 +379,7 @@ namespace UnityEngine
             for (int i = 0; i < n; i++)
             {
                 boxes[i] = cols[i].WorldBox();
-                body[i] = cols[i].attachedRigidbody;
+                body[i] = BodyOf(cols[i]);
                 moving[i] = cols[i] is CharacterController || body[i] != null;
             }
 

@@ -45,6 +45,9 @@ namespace UnityEngine
             }
         }
 
+        internal override void OnEngineAwake() => PhysicsWorld.Register(this);
+        internal override void OnEngineDestroy() => PhysicsWorld.Unregister(this);
+
         internal Vector3 TakePendingAcceleration() { Vector3 a = pendingAcceleration; pendingAcceleration = new Vector3(0f, 0f, 0f); return a; }
         internal Vector3 TakePendingAngularAcceleration() { Vector3 a = pendingAngular; pendingAngular = new Vector3(0f, 0f, 0f); return a; }
         internal void ClearPending() { TakePendingAcceleration(); TakePendingAngularAcceleration(); }
