@@ -8,9 +8,12 @@ namespace UnityEngine
     /// <summary>An upright capsule moved only by Move. It does not fall by itself.</summary>
     public class CharacterController : Collider
     {
-        public Vector3 center { get; set; }
-        public float radius { get; set; } = 0.5f;
-        public float height { get; set; } = 2f;
+        Vector3 _center;
+        float _radius = 0.5f, _height = 2f;
+
+        public Vector3 center { get => _center; set { _center = value; ShapeChanged(); } }
+        public float radius { get => _radius; set { _radius = value; ShapeChanged(); } }
+        public float height { get => _height; set { _height = value; ShapeChanged(); } }
         public float skinWidth { get; set; } = 0.08f;
         public float stepOffset { get; set; } = 0.3f;
         public float slopeLimit { get; set; } = 45f;
@@ -24,12 +27,11 @@ namespace UnityEngine
 
         /// <summary>The capsule's box: the radius follows the larger horizontal scale, the height the vertical
         /// one; the capsule stays upright whatever the rotation.</summary>
-        internal override Aabb WorldBox()
+        internal override Aabb ComputeBox(Vector3 position, Quaternion rotation, Vector3 s)
         {
-            Vector3 s = transform.lossyScale;
-            float r = Math.Abs(radius) * MaxAbs(s.x, s.z);
-            float half = Math.Max(Math.Abs(height * s.y) * 0.5f, r);
-            Vector3 c = LocalBoxToWorld(center, new Vector3(0f, 0f, 0f)).Min;
+            float r = Math.Abs(_radius) * MaxAbs(s.x, s.z);
+            float half = Math.Max(Math.Abs(_height * s.y) * 0.5f, r);
+            Vector3 c = WorldPoint(position, rotation, s, _center);
             var e = new Vector3(r, half, r);
             return new Aabb(c - e, c + e);
         }

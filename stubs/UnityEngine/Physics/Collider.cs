@@ -12,10 +12,15 @@ namespace UnityEngine
         public bool isTrigger { get; set; }
         public PhysicsMaterial sharedMaterial { get; set; }
 
-        /// <summary>The world-space box enclosing the collider.</summary>
+        /// <summary>The world-space box enclosing the collider; empty while it is disabled or inactive, as in Unity.</summary>
         public Bounds bounds
         {
-            get { var b = WorldBox(); return new Bounds((b.Min + b.Max) * 0.5f, b.Max - b.Min); }
+            get
+            {
+                if (!Live) return new Bounds(new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 0f));
+                var b = WorldBox();
+                return new Bounds((b.Min + b.Max) * 0.5f, b.Max - b.Min);
+            }
         }
 
         /// <summary>The Rigidbody on this GameObject or the nearest parent, or null.</summary>
@@ -24,8 +29,38 @@ namespace UnityEngine
         /// <summary>The point of the collider's box nearest to position (position itself when inside).</summary>
         public Vector3 ClosestPoint(Vector3 position) => WorldBox().Clamp(position);
 
+        Aabb cachedBox;
+        Vector3 cachedPosition, cachedScale;
+        Quaternion cachedRotation;
+        bool cacheValid;
+
+        /// <summary>The world box, recomputed only when the transform or the shape changed.</summary>
+        internal Aabb WorldBox()
+        {
+            Transform t = transform;
+            Vector3 p = t.position, sc = t.lossyScale;
+            Quaternion r = t.rotation;
+            if (cacheValid && Same(p, cachedPosition) && Same(sc, cachedScale)
+                && r.x == cachedRotation.x && r.y == cachedRotation.y && r.z == cachedRotation.z && r.w == cachedRotation.w)
+                return cachedBox;
+            cachedBox = ComputeBox(p, r, sc);
+            cachedPosition = p;
+            cachedScale = sc;
+            cachedRotation = r;
+            cacheValid = Cacheable;
+            return cachedBox;
+        }
+
+        static bool Same(Vector3 a, Vector3 b) => a.x == b.x && a.y == b.y && a.z == b.z;
+
+        /// <summary>A shape property changed: the next WorldBox recomputes.</summary>
+        internal void ShapeChanged() => cacheValid = false;
+
+        internal virtual bool Cacheable => true;
+
         /// <summary>Local shape to world box; the base collider is a point at the transform.</summary>
-        internal virtual Aabb WorldBox() => LocalBoxToWorld(new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 0f));
+        internal virtual Aabb ComputeBox(Vector3 position, Quaternion rotation, Vector3 scale) =>
+            Aabb.Around(position, rotation, new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 0f));
 
         internal override void OnEngineAwake() => PhysicsWorld.Register(this);
         internal override void OnEngineDestroy() => PhysicsWorld.Unregister(this);
@@ -35,14 +70,14 @@ namespace UnityEngine
 
         /// <summary>A local box (centre, half size) through position, rotation and lossy scale; a rotated
         /// box becomes the box enclosing it.</summary>
-        internal Aabb LocalBoxToWorld(Vector3 localCenter, Vector3 localHalf)
-        {
-            Transform t = transform;
-            Vector3 s = t.lossyScale;
-            return Aabb.Around(t.position, t.rotation,
+        internal static Aabb LocalBoxToWorld(Vector3 position, Quaternion rotation, Vector3 s, Vector3 localCenter, Vector3 localHalf) =>
+            Aabb.Around(position, rotation,
                 new Vector3(localCenter.x * s.x, localCenter.y * s.y, localCenter.z * s.z),
                 new Vector3(Math.Abs(localHalf.x * s.x), Math.Abs(localHalf.y * s.y), Math.Abs(localHalf.z * s.z)));
-        }
+
+        /// <summary>Where a local point lands: position + rotation * (point scaled).</summary>
+        internal static Vector3 WorldPoint(Vector3 position, Quaternion rotation, Vector3 s, Vector3 local) =>
+            Aabb.Around(position, rotation, new Vector3(local.x * s.x, local.y * s.y, local.z * s.z), new Vector3(0f, 0f, 0f)).Min;
 
         internal static float MaxAbs(float a, float b) => Math.Max(Math.Abs(a), Math.Abs(b));
     }
@@ -54,8 +89,8 @@ namespace UnityEngine
         Vector3 _center, _size = new Vector3(1f, 1f, 1f);
         bool sized;
 
-        public Vector3 center { get { FitMesh(); return _center; } set { sized = true; _center = value; } }
-        public Vector3 size { get { FitMesh(); return _size; } set { sized = true; _size = value; } }
+        public Vector3 center { get { FitMesh(); return _center; } set { sized = true; _center = value; ShapeChanged(); } }
+        public Vector3 size { get { FitMesh(); return _size; } set { sized = true; _size = value; ShapeChanged(); } }
 
         void FitMesh()
         {
@@ -68,22 +103,26 @@ namespace UnityEngine
             if (b.size.x == 0f && b.size.y == 0f && b.size.z == 0f) return;
             _center = b.center;
             _size = b.size;
+            ShapeChanged();
         }
 
-        internal override Aabb WorldBox() => LocalBoxToWorld(center, size * 0.5f);
+        internal override Aabb ComputeBox(Vector3 position, Quaternion rotation, Vector3 scale) =>
+            LocalBoxToWorld(position, rotation, scale, center, size * 0.5f);
     }
 
     /// <summary>A sphere; its radius scales with the largest axis of the lossy scale.</summary>
     public class SphereCollider : Collider
     {
-        public Vector3 center { get; set; }
-        public float radius { get; set; } = 0.5f;
+        Vector3 _center;
+        float _radius = 0.5f;
 
-        internal override Aabb WorldBox()
+        public Vector3 center { get => _center; set { _center = value; ShapeChanged(); } }
+        public float radius { get => _radius; set { _radius = value; ShapeChanged(); } }
+
+        internal override Aabb ComputeBox(Vector3 position, Quaternion rotation, Vector3 s)
         {
-            Vector3 s = transform.lossyScale;
-            float r = Math.Abs(radius) * Math.Max(Math.Abs(s.x), Math.Max(Math.Abs(s.y), Math.Abs(s.z)));
-            Vector3 c = LocalBoxToWorld(center, new Vector3(0f, 0f, 0f)).Min;
+            float r = Math.Abs(_radius) * Math.Max(Math.Abs(s.x), Math.Max(Math.Abs(s.y), Math.Abs(s.z)));
+            Vector3 c = WorldPoint(position, rotation, s, _center);
             var e = new Vector3(r, r, r);
             return new Aabb(c - e, c + e);
         }
@@ -92,22 +131,24 @@ namespace UnityEngine
     /// <summary>A capsule along local X (0), Y (1) or Z (2).</summary>
     public class CapsuleCollider : Collider
     {
-        public Vector3 center { get; set; }
-        public float radius { get; set; } = 0.5f;
-        public float height { get; set; } = 2f;
-        public int direction { get; set; } = 1;
+        Vector3 _center;
+        float _radius = 0.5f, _height = 2f;
+        int _direction = 1;
 
-        internal override Aabb WorldBox()
+        public Vector3 center { get => _center; set { _center = value; ShapeChanged(); } }
+        public float radius { get => _radius; set { _radius = value; ShapeChanged(); } }
+        public float height { get => _height; set { _height = value; ShapeChanged(); } }
+        public int direction { get => _direction; set { _direction = value; ShapeChanged(); } }
+
+        internal override Aabb ComputeBox(Vector3 position, Quaternion rotation, Vector3 s)
         {
-            Vector3 s = transform.lossyScale;
-            float r = Math.Abs(radius), half = Math.Abs(height) * 0.5f;
+            float r = Math.Abs(_radius), half = Math.Abs(_height) * 0.5f;
             Vector3 local;
-            // The radius scales with the larger of the two cross axes; the box is then built in local units.
-            if (direction == 0) { r *= MaxAbs(s.y, s.z); local = new Vector3(Math.Max(half * Math.Abs(s.x), r), r, r); }
-            else if (direction == 2) { r *= MaxAbs(s.x, s.y); local = new Vector3(r, r, Math.Max(half * Math.Abs(s.z), r)); }
+            // The radius scales with the larger of the two cross axes; the box is then built in world units.
+            if (_direction == 0) { r *= MaxAbs(s.y, s.z); local = new Vector3(Math.Max(half * Math.Abs(s.x), r), r, r); }
+            else if (_direction == 2) { r *= MaxAbs(s.x, s.y); local = new Vector3(r, r, Math.Max(half * Math.Abs(s.z), r)); }
             else { r *= MaxAbs(s.x, s.z); local = new Vector3(r, Math.Max(half * Math.Abs(s.y), r), r); }
-            Vector3 sc = new Vector3(center.x * s.x, center.y * s.y, center.z * s.z);
-            return Aabb.Around(transform.position, transform.rotation, sc, local);
+            return Aabb.Around(position, rotation, new Vector3(_center.x * s.x, _center.y * s.y, _center.z * s.z), local);
         }
     }
 
@@ -116,13 +157,16 @@ namespace UnityEngine
     {
         public Mesh sharedMesh { get; set; }
 
-        internal override Aabb WorldBox()
+        /// <summary>The mesh's bounds can change under it, so the box is never kept.</summary>
+        internal override bool Cacheable => false;
+
+        internal override Aabb ComputeBox(Vector3 position, Quaternion rotation, Vector3 scale)
         {
             Mesh mesh = sharedMesh;
             if (mesh == null) { var f = GetComponent<MeshFilter>(); if (f != null) mesh = f.sharedMesh; }
-            if (mesh == null) return base.WorldBox();
+            if (mesh == null) return base.ComputeBox(position, rotation, scale);
             Bounds b = mesh.bounds;
-            return LocalBoxToWorld(b.center, b.extents);
+            return LocalBoxToWorld(position, rotation, scale, b.center, b.extents);
         }
     }
 

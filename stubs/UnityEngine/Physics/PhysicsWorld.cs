@@ -134,7 +134,7 @@ namespace UnityEngine
         // ---- sweeping ----
 
         /// <summary>Moves box along one axis by d, stopping Gap short of the nearest blocker ahead of it.
-        /// Blockers already overlapping the box are passed through, so nothing gets stuck inside another.
+        /// A blocker the box already overlaps lets it move out but not further in, so nothing gets stuck.
         /// touched receives the indices of the blockers it ends up against. Returns the signed distance moved.</summary>
         internal static float Sweep(ref Aabb box, int axis, float d, List<Blocker> blockers, List<int> touched)
         {
@@ -150,14 +150,21 @@ namespace UnityEngine
                 if (!(box.MinOf(a1) < o.MaxOf(a1) - Tol && box.MaxOf(a1) > o.MinOf(a1) + Tol)) continue;
                 if (!(box.MinOf(a2) < o.MaxOf(a2) - Tol && box.MaxOf(a2) > o.MinOf(a2) + Tol)) continue;
                 float dist;
-                if (d > 0f)
+                if (o.MinOf(axis) < box.MaxOf(axis) - Tol && o.MaxOf(axis) > box.MinOf(axis) + Tol)
                 {
-                    if (o.MinOf(axis) < box.MaxOf(axis) - Tol) continue;   // behind, or already inside
+                    // Already inside it: free to leave, but not to go deeper (towards its middle).
+                    float mine = box.MinOf(axis) + box.MaxOf(axis), its = o.MinOf(axis) + o.MaxOf(axis);
+                    if (d > 0f ? mine >= its : mine <= its) continue;
+                    dist = 0f;
+                }
+                else if (d > 0f)
+                {
+                    if (o.MinOf(axis) < box.MaxOf(axis)) continue;   // behind
                     dist = o.MinOf(axis) - box.MaxOf(axis) - Gap;
                 }
                 else
                 {
-                    if (o.MaxOf(axis) > box.MinOf(axis) + Tol) continue;
+                    if (o.MaxOf(axis) > box.MinOf(axis)) continue;
                     dist = box.MinOf(axis) - o.MaxOf(axis) - Gap;
                 }
                 if (dist < 0f) dist = 0f;
