@@ -73,11 +73,14 @@ namespace UnityEngine
             for (int i = 0; i < frames && !Application.s_quitRequested; i++) Step();
         }
 
-        /// <summary>Forgets everything: every GameObject (DontDestroyOnLoad ones too) is dropped without messages,
-        /// scenes and registered builders are cleared, Time goes back to 0 and timeScale to 1, the other parts
-        /// reset (EngineHooks.Reset), and the RuntimeInitializeOnLoadMethod hooks will run again.</summary>
+        /// <summary>Forgets everything, as leaving play mode does: every GameObject (DontDestroyOnLoad ones too) is
+        /// destroyed with its OnDisable and OnDestroy, so the game's static registries let go of it; scenes and
+        /// registered builders are cleared, Time goes back to 0 and timeScale to 1, the other parts reset
+        /// (EngineHooks.Reset), and the RuntimeInitializeOnLoadMethod hooks will run again.</summary>
         public static void Reset()
         {
+            foreach (var go in gameObjects.ToArray())
+                if (!go.m_destroyed && go.m_transform.m_parent == null) DestroyNow(go);
             foreach (var c in components)
             {
                 c.m_destroyed = true;
