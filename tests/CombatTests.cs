@@ -192,7 +192,6 @@ public class CombatTests : GameTest
     [Fact]
     public void J16_CrystalSpellUnlocksAndCasts()
     {
-        ForgetCrystals();
         Health a = null, b = null;
         Arena(() =>
         {
@@ -217,15 +216,6 @@ public class CombatTests : GameTest
         Assert.True(a.IsDead && b.IsDead);                     // 4 magic each
         Assert.InRange(CrystalSpell.CooldownLeft, 11.5f, 12f);
         Assert.False(CrystalSpell.Ready);
-    }
-
-    /// <summary>Crystals left registered by earlier tests' worlds (dropped without OnDisable) would count here.</summary>
-    static void ForgetCrystals()
-    {
-        var live = (HashSet<Crystal>)typeof(CrystalCounter)
-            .GetField("live", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
-        live.Clear();
-        CrystalCounter.ResetCollected();
     }
 
     [Fact]

@@ -78,22 +78,14 @@ public class FlowTests : GameTest
         int raised = 0;
         Action count = () => raised++;
         GameSettings.Changed += count;
-        try
-        {
-            GameSettings.Music = 0.4f;
-            GameSettings.Controls = GameSettings.Scheme.Joystick;
-            GameSettings.Music = 3f;
-            Assert.Equal(3, raised);
-            Assert.Equal(1f, GameSettings.Music);
-            Assert.Equal(1f, PlayerPrefs.GetFloat("music_level"));
-            Assert.Equal((int)GameSettings.Scheme.Joystick, PlayerPrefs.GetInt("controls_scheme"));
-        }
-        finally
-        {
-            GameSettings.Changed -= count;
-            GameSettings.Controls = GameSettings.Scheme.Pads;
-            GameSettings.Music = 1f;
-        }
+        GameSettings.Music = 0.4f;
+        GameSettings.Controls = GameSettings.Scheme.Joystick;
+        GameSettings.Music = 3f;
+        Assert.Equal(3, raised);
+        Assert.Equal(1f, GameSettings.Music);
+        Assert.Equal(1f, PlayerPrefs.GetFloat("music_level"));
+        Assert.Equal((int)GameSettings.Scheme.Joystick, PlayerPrefs.GetInt("controls_scheme"));
+        GameSettings.Changed -= count;
     }
 
     [Fact]

@@ -10,7 +10,7 @@ using Xunit;
 
 /// <summary>
 /// Each test starts afresh: a new engine world, empty PlayerPrefs (kept in a file of the test run's own),
-/// the game's saved totals wiped, the full version locked, a keyboard plugged in.
+/// the game's saved totals and settings wiped, the full version locked behind the store stand-in, a keyboard plugged in.
 /// </summary>
 public abstract class GameTest
 {
@@ -26,11 +26,16 @@ public abstract class GameTest
     protected GameTest()
     {
         Engine.Reset();
+        GameSettings.Controls = GameSettings.Scheme.Pads;
+        GameSettings.Music = 1f;
         PlayerPrefs.DeleteAll();
         Wallet.ResetAll();
         Experience.ResetAll();
         Purchases.Revoke();
+        Purchases.Use(new StoreStandIn());
         TouchInput.Clear();
+        CrystalCounter.ResetCollected();
+        PlayerInventory.Clear();
         keyboard = InputSystem.AddDevice<Keyboard>();
     }
 

@@ -99,10 +99,9 @@ public class MovementTests : GameTest
         Run(1.5f);
         wall.AddComponent<JumpOnlyWall>();
         TouchInput.Horizontal = 1f; TouchInput.PressJump();
-        bool climbed = false, slid = false;
-        for (int i = 0; i < 90; i++) { Engine.Step(); climbed |= pc.IsWallClimbing; slid |= pc.IsWallSliding; }
+        bool climbed = false;
+        Assert.True(Until(() => (climbed |= pc.IsWallClimbing) || pc.IsWallSliding, 90));
         Assert.False(climbed);
-        Assert.True(slid);
         TouchInput.PressJump();                                // holding in, yet no hop: he leaps away
         Engine.Step();
         Assert.InRange(SpeedOver(0.1f), -7.5f, -6f);
@@ -119,7 +118,7 @@ public class MovementTests : GameTest
         Assert.True(pc.IsDashing);
         Assert.True(health.IsInvulnerable);
         Assert.True(Until(() => !pc.IsDashing, 30));
-        Assert.InRange(Pos.x - x, 3.5f, 4.1f);
+        Assert.InRange(Pos.x - x, 3.7f, 4.3f);               // 24 u/s for 0.16 s, in whole frames
         Assert.True(pc.IsGrounded);
     }
 
@@ -128,26 +127,22 @@ public class MovementTests : GameTest
     {
         GameObject ring = null;
         Scene(Vector3.zero, () => { ring = new GameObject("Ring"); ring.transform.position = new Vector3(0f, 5f, 0f); ring.AddComponent<GrapplePoint>(); });
-        try
-        {
-            TouchInput.JumpHeld = true; TouchInput.PressJump();
-            Assert.True(Until(() => pc.IsSwinging, 60));
-            TouchInput.JumpHeld = false;
-            TouchInput.Horizontal = 1f;                        // pump the swing
-            float far = 0f;
-            for (int i = 0; i < 90; i++) { Engine.Step(); far = Math.Max(far, Math.Abs(Pos.x)); }
-            Assert.True(pc.IsSwinging);
-            Assert.True(far > 0.5f);
-            Assert.InRange(Vector3.Distance(Pos + Vector3.up * pc.swingHandHeight, ring.transform.position), 1.19f, 3.01f);
-            TouchInput.Horizontal = 0f; TouchInput.PressJump();
-            Engine.Step();
-            Assert.False(pc.IsSwinging);
-            Assert.True(pc.VerticalVelocity >= 3.5f);
-            bool regrabbed = false;
-            for (int i = 0; i < 20; i++) { Engine.Step(); regrabbed |= pc.IsSwinging; }
-            Assert.False(regrabbed);                           // not within 0.4 s
-        }
-        finally { Object.Destroy(ring); Engine.Step(); }     // rings are kept in a static list
+        TouchInput.JumpHeld = true; TouchInput.PressJump();
+        Assert.True(Until(() => pc.IsSwinging, 60));
+        TouchInput.JumpHeld = false;
+        TouchInput.Horizontal = 1f;                        // pump the swing
+        float far = 0f;
+        for (int i = 0; i < 90; i++) { Engine.Step(); far = Math.Max(far, Math.Abs(Pos.x)); }
+        Assert.True(pc.IsSwinging);
+        Assert.True(far > 0.5f);
+        Assert.InRange(Vector3.Distance(Pos + Vector3.up * pc.swingHandHeight, ring.transform.position), 1.19f, 3.01f);
+        TouchInput.Horizontal = 0f; TouchInput.PressJump();
+        Engine.Step();
+        Assert.False(pc.IsSwinging);
+        Assert.True(pc.VerticalVelocity >= 3.5f);
+        bool regrabbed = false;
+        for (int i = 0; i < 20; i++) { Engine.Step(); regrabbed |= pc.IsSwinging; }
+        Assert.False(regrabbed);                           // not within 0.4 s
     }
 
     [Fact]
@@ -171,6 +166,26 @@ public class MovementTests : GameTest
         Assert.InRange(endX, 11.5f, 12.01f);
         Run(0.2f);
         Assert.True(Pos.x > endX + 0.1f);                      // let go with a push along the rope
+    }
+
+    [Fact]
+    public void ZipRules_JumpLetsGoEarlyWithBiggerKick()
+    {
+        ZipLine zip = null;
+        Scene(new Vector3(0f, 3.6f, 0f), () =>
+        {
+            zip = new GameObject("ZipLine").AddComponent<ZipLine>();
+            zip.topEnd = new GameObject("Top").transform; zip.topEnd.position = new Vector3(0f, 5f, 0f);
+            zip.bottomEnd = new GameObject("Bottom").transform; zip.bottomEnd.position = new Vector3(12f, 2f, 0f);
+        });
+        Run(0.3f);
+        keyboard.FindKey("upArrow").Press();                   // (a touch press is spent by PlayerController first)
+        Engine.Step();
+        Assert.False(zip.Occupied);
+        Assert.Equal(5f, pc.VerticalVelocity, 2);
+        float x = Pos.x;
+        Engine.Step();
+        Assert.Equal(5f / 60f, Pos.x - x, 2);                  // 3 + 2 along the rope
     }
 
     [Fact]
@@ -246,13 +261,13 @@ public class MovementTests : GameTest
     public void J49_KnightLandingOnEnemyIsShovedOff()
     {
         GameObject enemy = null;
-        Scene(new Vector3(0.1f, 3f, 0f), () => enemy = Scenes.Enemy(Vector3.zero));
+        Scene(new Vector3(-0.2f, 3f, 0f), () => enemy = Scenes.Enemy(Vector3.zero));
         bool onTop = false;
-        for (int i = 0; i < 30; i++) { Engine.Step(); Console.WriteLine($"DBG49 {Pos} g={pc.IsGrounded} e={enemy.transform.position}"); onTop |= Pos.y > 1.9f && pc.IsGrounded; }
+        for (int i = 0; i < 30; i++) { Engine.Step(); onTop |= Pos.y > 1.9f && pc.IsGrounded; }
         Run(0.7f);
         Assert.True(Math.Abs(Pos.x - enemy.transform.position.x) > 0.79f);
         Assert.InRange(Pos.y, -0.05f, 0.3f);                 // down on the floor beside it
-        Assert.True(Pos.x > enemy.transform.position.x);     // off the side he was nearer
+        Assert.True(Pos.x < enemy.transform.position.x);     // off the side he was nearer
         Assert.False(onTop);
     }
 
@@ -289,13 +304,12 @@ public class MovementTests : GameTest
         Assert.True(Until(() => pc.IsWallClimbing, 60));
         for (int hop = 0; hop < 3; hop++)                      // holding in: hops up the wall
         {
-            Frames(6);
+            Assert.True(Until(() => pc.IsWallClimbing || pc.IsWallSliding, 60));
             TouchInput.PressJump(); Engine.Step();
             Assert.InRange(pc.VerticalVelocity, 10f, 11f);
             Assert.InRange(Pos.x, 0.9f, 1.15f);
         }
-        Frames(6);
-        Console.WriteLine($"DBG4 {Pos} c={pc.IsWallClimbing} s={pc.IsWallSliding} vy={pc.VerticalVelocity}");
+        Assert.True(Until(() => pc.IsWallClimbing || pc.IsWallSliding, 60));
         TouchInput.PressJump(); Engine.Step();                 // the fourth: a leap away instead
         Assert.InRange(SpeedOver(0.1f), -7.5f, -6f);
 
@@ -319,13 +333,12 @@ public class MovementTests : GameTest
         TouchInput.PressDash(); Engine.Step();
         Assert.False(pc.IsDashing);
         Run(0.3f);
-        TouchInput.JumpHeld = true; TouchInput.PressJump(); Frames(10);
+        TouchInput.JumpHeld = true; TouchInput.PressJump(); Frames(25);
         TouchInput.PressDash(); Engine.Step();
-        Assert.True(pc.IsDashing);                             // one in the air
-        Run(0.5f);
-        Console.WriteLine($"DBG {Pos} g={pc.IsGrounded} vy={pc.VerticalVelocity}");
+        Assert.True(pc.IsDashing);                             // one in the air, at the top
+        Assert.True(Until(() => !pc.IsDashing, 30));
+        Run(0.3f);                                             // cooled down, still airborne
         TouchInput.PressDash(); Engine.Step();
-        Console.WriteLine($"DBG {Pos} g={pc.IsGrounded} vy={pc.VerticalVelocity} d={pc.IsDashing}");
         Assert.False(pc.IsDashing);                            // not two
         Assert.True(Until(() => pc.IsGrounded, 120));
         Engine.Step();

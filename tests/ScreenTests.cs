@@ -61,27 +61,22 @@ public class ScreenTests : GameTest
     [Fact]
     public void J40_HostLevelPaywallBuyUnpaidThenBack()
     {
-        Purchases.Use(new StoreStandIn());
-        try
-        {
-            Load("SampleScene", Scenes.BuildSampleScene);
-            Knight().WarpTo(new Vector3(45f, 0f, 0f));
-            Walk("d", 1f);
-            Assert.NotNull(PaywallOverlay.Current);
+        Load("SampleScene", Scenes.BuildSampleScene);
+        Knight().WarpTo(new Vector3(45f, 0f, 0f));
+        Walk("d", 1f);
+        Assert.NotNull(PaywallOverlay.Current);
 
-            Assert.True(UIHost.Click("Buy"));
-            Engine.Step();
-            Assert.Contains("Satın alma tamamlanmadı.", UIHost.VisibleTexts());
-            Assert.False(Purchases.HasFullVersion);
-            Assert.Equal(0f, Time.timeScale);
+        Assert.True(UIHost.Click("Buy"));
+        Engine.Step();
+        Assert.Contains("Satın alma tamamlanmadı.", UIHost.VisibleTexts());
+        Assert.False(Purchases.HasFullVersion);
+        Assert.Equal(0f, Time.timeScale);
 
-            Assert.True(UIHost.Click("Back"));
-            Run(0.2f);
-            Assert.Null(PaywallOverlay.Current);
-            Assert.Equal(1f, Time.timeScale);
-            Assert.InRange(Knight().transform.position.x, -0.5f, 0.5f);   // the level from its start
-        }
-        finally { Purchases.Use(new FakeStoreProvider()); }
+        Assert.True(UIHost.Click("Back"));
+        Run(0.2f);
+        Assert.Null(PaywallOverlay.Current);
+        Assert.Equal(1f, Time.timeScale);
+        Assert.InRange(Knight().transform.position.x, -0.5f, 0.5f);   // the level from its start
     }
 
     [Fact]
@@ -286,33 +281,29 @@ public class ScreenTests : GameTest
     public void SettingsGearPausesSchemeSwitchesToJoystickCloseResumes()
     {
         GameSettings.Controls = GameSettings.Scheme.Pads;
-        try
+        Load("Menu", () =>
         {
-            Load("Menu", () =>
-            {
-                Scenes.Floor(-5, 5);
-                Scenes.Knight(Vector3.zero);
-                new GameObject("TouchControls").AddComponent<TouchControls>().forceShow = true;
-            });
-            Assert.NotNull(Named("Left"));
-            Assert.True(UIHost.Click("Settings"));
-            Engine.Step();
-            Assert.True(SettingsMenu.IsOpen);
-            Assert.Equal(0f, Time.timeScale);
+            Scenes.Floor(-5, 5);
+            Scenes.Knight(Vector3.zero);
+            new GameObject("TouchControls").AddComponent<TouchControls>().forceShow = true;
+        });
+        Assert.NotNull(Named("Left"));
+        Assert.True(UIHost.Click("Settings"));
+        Engine.Step();
+        Assert.True(SettingsMenu.IsOpen);
+        Assert.Equal(0f, Time.timeScale);
 
-            Assert.True(UIHost.Click("Scheme"));
-            Engine.Step();
-            Assert.Equal(GameSettings.Scheme.Joystick, GameSettings.Controls);
-            Assert.NotNull(Named("Stick"));
-            Assert.Null(Named("Left"));
-            Assert.Contains("Kontroller: Joystick", UIHost.VisibleTexts());
+        Assert.True(UIHost.Click("Scheme"));
+        Engine.Step();
+        Assert.Equal(GameSettings.Scheme.Joystick, GameSettings.Controls);
+        Assert.NotNull(Named("Stick"));
+        Assert.Null(Named("Left"));
+        Assert.Contains("Kontroller: Joystick", UIHost.VisibleTexts());
 
-            Assert.True(UIHost.Click("Close"));
-            Engine.Step();
-            Assert.False(SettingsMenu.IsOpen);
-            Assert.Equal(1f, Time.timeScale);
-        }
-        finally { GameSettings.Controls = GameSettings.Scheme.Pads; }
+        Assert.True(UIHost.Click("Close"));
+        Engine.Step();
+        Assert.False(SettingsMenu.IsOpen);
+        Assert.Equal(1f, Time.timeScale);
     }
 
     [Fact]
@@ -377,31 +368,27 @@ public class ScreenTests : GameTest
             new GameObject("TouchControls").AddComponent<TouchControls>();
             new GameObject("Music").AddComponent<MusicPlayer>();
         });
-        try
-        {
-            Tap("q");
-            Assert.True(TimeSlow.Active);
-            Assert.True(UIHost.Click("Settings"));
-            SettingsMenu.Open();                            // already open: nothing
-            Assert.Equal(0f, Time.timeScale);
+        Tap("q");
+        Assert.True(TimeSlow.Active);
+        Assert.True(UIHost.Click("Settings"));
+        SettingsMenu.Open();                            // already open: nothing
+        Assert.Equal(0f, Time.timeScale);
 
-            UIHost.Click("MusicDown");
-            UIHost.Click("MusicDown");
-            Assert.Equal(0.8f, GameSettings.Music, 3);
-            Assert.Contains("Müzik sesi: %80", UIHost.VisibleTexts());
-            UIHost.Click("MusicUp"); UIHost.Click("MusicUp"); UIHost.Click("MusicUp");
-            Assert.Equal(1f, GameSettings.Music);
-            UIHost.Click("Mute");
-            Assert.True(MusicPlayer.Instance.Muted);
-            Assert.Contains("Müzik: Kapalı", UIHost.VisibleTexts());
+        UIHost.Click("MusicDown");
+        UIHost.Click("MusicDown");
+        Assert.Equal(0.8f, GameSettings.Music, 3);
+        Assert.Contains("Müzik sesi: %80", UIHost.VisibleTexts());
+        UIHost.Click("MusicUp"); UIHost.Click("MusicUp"); UIHost.Click("MusicUp");
+        Assert.Equal(1f, GameSettings.Music);
+        UIHost.Click("Mute");
+        Assert.True(MusicPlayer.Instance.Muted);
+        Assert.Contains("Müzik: Kapalı", UIHost.VisibleTexts());
 
-            Tap("escape");
-            Assert.False(SettingsMenu.IsOpen);
-            Assert.Equal(0.3f, Time.timeScale, 3);          // the slow still running keeps its scale
-            Run(2.6f);
-            Assert.Equal(1f, Time.timeScale);
-        }
-        finally { GameSettings.Music = 1f; }
+        Tap("escape");
+        Assert.False(SettingsMenu.IsOpen);
+        Assert.Equal(0.3f, Time.timeScale, 3);          // the slow still running keeps its scale
+        Run(2.6f);
+        Assert.Equal(1f, Time.timeScale);
     }
 
     [Fact]
