@@ -126,6 +126,9 @@ public class KillRewards : MonoBehaviour
     /// <summary>Called by a Health as it dies, with what it was.</summary>
     public static void Report(GameObject victim, Vector3 at)
     {
+        // OnDisable gives the role up, and nothing claimed it back when the knight came on again
+        // (a level held behind a side room); the one in the scene now takes it.
+        if (instance == null) instance = FindAnyObjectByType<KillRewards>();
         // With no KillRewards in the scene, kills pay nothing.
         if (instance == null) return;       // not in this scene
         instance.Pay(victim, at);

@@ -42,6 +42,18 @@ public abstract class GameTest
     /// <summary>Runs frames for that many unscaled seconds.</summary>
     protected static void Run(float seconds) => Engine.Run(seconds);
 
+    /// <summary>The knight of the scene that is running.</summary>
+    protected static PlayerController Knight => UnityEngine.Object.FindAnyObjectByType<PlayerController>();
+    protected static Health KnightHealth => Knight.GetComponent<Health>();
+
+    /// <summary>Holds the move pads at <paramref name="h"/> for that long, as the pads set it, then lets go.</summary>
+    protected static void Walk(float h, float seconds)
+    {
+        TouchInput.Horizontal = h;
+        Run(seconds);
+        TouchInput.Horizontal = 0f;
+    }
+
     /// <summary>Loads a scene the way the game does, and runs its first frame.</summary>
     protected static void Load(string scene, Action build)
     {

@@ -5,15 +5,13 @@ using Xunit;
 /// <summary>Traps, hazards and the level's ways on: J10, J25-J29, J36, J37, J39.</summary>
 public class HazardTests : GameTest
 {
-    static PlayerController Knight => Object.FindAnyObjectByType<PlayerController>();
-    static Health KnightHealth => Knight.GetComponent<Health>();
-
-    /// <summary>Holds the touch pad at <paramref name="h"/> for that long, as the move pads set it, then lets go.</summary>
-    static void Walk(float h, float seconds)
+    /// <summary>A guardian standing at <paramref name="at"/>: controller, health and the boss brain.</summary>
+    static Boss Boss(Vector3 at)
     {
-        TouchInput.Horizontal = h;
-        Run(seconds);
-        TouchInput.Horizontal = 0f;
+        var boss = new GameObject("Boss");
+        boss.transform.position = at;
+        boss.AddComponent<CharacterController>().center = Vector3.up;
+        return boss.AddComponent<Boss>();
     }
 
     [Fact]
@@ -27,7 +25,9 @@ public class HazardTests : GameTest
             first = Scenes.Checkpoint(new Vector3(4, 0, 0)).GetComponent<Checkpoint>();
             second = Scenes.Checkpoint(new Vector3(8, 0, 0)).GetComponent<Checkpoint>();
         });
-        Walk(1f, 1.5f);
+        Walk(1f, 0.8f);
+        Assert.True(first.Lit);
+        Walk(1f, 0.7f);
         Assert.True(Knight.transform.position.x > 9f);
         Assert.False(first.Lit);
         Assert.True(second.Lit);
@@ -182,19 +182,319 @@ public class HazardTests : GameTest
         {
             Scenes.Floor(230, 290);
             Scenes.Knight(new Vector3(250, 0, 0));
-            var boss = new GameObject("Kraken");
-            boss.transform.position = new Vector3(262, 0, 0);
-            var cc = boss.AddComponent<CharacterController>();
-            cc.center = Vector3.up;
-            boss.AddComponent<Boss>();
+            Boss(new Vector3(262, 0, 0));
             tide = new GameObject("Tide").AddComponent<Tide>();
             tide.left = 235f; tide.right = 285f;
             new GameObject("KrakenTide").AddComponent<KrakenTide>();
         });
-        Run(0.5f);
+        Run(0.1f);
         Assert.True(tide.ForcedHigh);
+        Assert.Equal(7.5f, tide.ForcedLevel);   // the Kraken wakes with a volley: a surge
+        Run(1.3f);
         Assert.Equal(6.8f, tide.ForcedLevel);
+        Run(0.5f);
+        Assert.InRange(tide.Level, 6.5f, 7.0f);
+    }
+
+    /// <summary>One sword swing on the keyboard's J, left to run its course.</summary>
+    void Strike()
+    {
+        keyboard.FindKey("j").Press();
+        Engine.Step();
+        keyboard.FindKey("j").Release();
+        Run(0.6f);   // past the target's half second of immunity
+    }
+
+    [Fact]
+    public void J36_SecretDoorStruckOpenLeadsToSideRoom()
+    {
+        SecretDoor door = null;
+        LevelPortal way = null;
+        GameObject hoard = null;
+        Engine.RegisterScene("Vault", () =>
+        {
+            Scenes.Floor(-10, 10);
+            Scenes.Knight(Vector3.zero);
+        });
+        Load("T", () =>
+        {
+            Scenes.Floor(-10, 20);
+            Scenes.Knight(Vector3.zero);
+            var go = new GameObject("SecretDoor");
+            go.transform.position = new Vector3(1.3f, 0, 0);
+            var shell = go.AddComponent<BoxCollider>();
+            shell.isTrigger = true;
+            shell.center = new Vector3(0, 1.5f, 0);
+            shell.size = new Vector3(0.6f, 3, 2);
+            Scenes.Block("Leaf", new Vector3(1.3f, 1.5f, 0), new Vector3(0.6f, 3, 2)).transform.SetParent(go.transform, true);
+            hoard = new GameObject("Hoard");
+            way = Scenes.LevelPortal(new Vector3(3, 0, 0), "Vault").GetComponent<LevelPortal>();
+            way.opensASideRoom = true;
+            door = go.AddComponent<SecretDoor>();
+            door.hoard = hoard;
+            door.way = way;
+        });
+        Assert.False(way.armed);
+        Assert.False(hoard.activeSelf);
+        for (int i = 0; i < 3 && !door.IsOpen; i++) Strike();
+        Assert.True(door.IsOpen);
+        Assert.True(way.armed);
+        Assert.True(hoard.activeSelf);
+
+        Run(1.2f);
+        Walk(1f, 0.5f);
         Run(2f);
-        Assert.InRange(tide.Level, 6.5f, 7.7f);
+        Assert.True(SideRoom.Inside);
+        Assert.Equal("Vault", SceneManager.GetActiveScene().name);
+        Assert.False(hoard.activeInHierarchy);
+    }
+
+    [Fact]
+    public void J37_BreakableWallShattersIntoRubble()
+    {
+        Health wall = null;
+        Load("T", () =>
+        {
+            Scenes.Floor(-10, 20);
+            Scenes.Knight(Vector3.zero);
+            var go = Scenes.Block("Wall", new Vector3(1.3f, 1.5f, 0), new Vector3(0.6f, 3, 2));
+            go.AddComponent<BreakableWall>();
+            wall = go.GetComponent<Health>();
+        });
+        Strike();
+        Assert.Equal(2f, wall.Current);
+        for (int i = 0; i < 3 && wall != null; i++) Strike();
+        Assert.True(wall == null);
+        Assert.NotEmpty(Object.FindObjectsByType<BreakableWall.Rubble>(FindObjectsSortMode.None));
+    }
+
+    [Fact]
+    public void J39_LevelPortalFadesIntoNextLevel()
+    {
+        Engine.RegisterScene("Level2", () => Scenes.Floor(-10, 10));
+        Load("T", () =>
+        {
+            Scenes.Floor(-10, 20);
+            Scenes.Knight(Vector3.zero);
+            Scenes.LevelPortal(new Vector3(4, 0, 0), "Level2");
+        });
+        Walk(1f, 0.6f);
+        var fade = Object.FindAnyObjectByType<CanvasGroup>();
+        Assert.NotNull(fade);
+        Assert.Equal("T", SceneManager.GetActiveScene().name);
+        Run(1f);
+        Assert.Equal("Level2", SceneManager.GetActiveScene().name);
+    }
+
+    [Fact]
+    public void ArenaTrap_KnightDeathRearmsRoomAndKeepsTheKilledDown()
+    {
+        ArenaTrap arena = null;
+        GameObject gate = null, a = null, b = null;
+        Load("T", () =>
+        {
+            Scenes.Floor(-10, 30);
+            Scenes.Knight(Vector3.zero);
+            a = Scenes.Enemy(new Vector3(14, 0, 0));
+            b = Scenes.Enemy(new Vector3(16, 0, 0));
+            gate = Scenes.Block("Gate", new Vector3(10, 7, 0), new Vector3(1, 5, 4));
+            var room = new GameObject("Arena");
+            room.transform.position = new Vector3(6, 1.5f, 0);
+            room.AddComponent<BoxCollider>().size = new Vector3(4, 3, 4);
+            arena = room.AddComponent<ArenaTrap>();
+            arena.gate = gate.transform;
+            arena.enemies = new[] { a, b };
+        });
+        Walk(1f, 0.8f);
+        Run(0.5f);
+        a.GetComponent<Health>().TakeDamage(10f, Vector3.zero);
+        KnightHealth.TakeDamage(3f, Knight.transform.position + Vector3.right);
+        Assert.Equal(ArenaTrap.State.Opening, arena.Current);
+        Assert.False(b.activeSelf);
+        Run(1.3f);
+        Assert.Equal(ArenaTrap.State.Waiting, arena.Current);
+        Assert.Equal(7f, gate.transform.position.y, 2);
+
+        Run(0.6f);   // he is back at the start
+        Walk(1f, 0.8f);
+        Assert.Equal(ArenaTrap.State.Closing, arena.Current);
+        Assert.True(b.activeSelf);
+        Run(0.5f);
+        b.GetComponent<Health>().TakeDamage(10f, Vector3.zero);
+        Run(1.4f);
+        Assert.Equal(ArenaTrap.State.Done, arena.Current);
+    }
+
+    [Fact]
+    public void KrakenTide_KnightDeathDrainsBossDeathReleasesForGood()
+    {
+        Tide tide = null;
+        Boss boss = null;
+        Load("Kraken", () =>
+        {
+            Scenes.Floor(230, 290);
+            Scenes.Knight(new Vector3(250, 0, 0));
+            boss = Boss(new Vector3(262, 0, 0));
+            tide = new GameObject("Tide").AddComponent<Tide>();
+            tide.left = 235f; tide.right = 285f;
+            new GameObject("KrakenTide").AddComponent<KrakenTide>();
+        });
+        Run(0.1f);
+        KnightHealth.TakeDamage(3f, Knight.transform.position + Vector3.right);
+        Assert.False(tide.ForcedHigh);
+        Assert.True(float.IsNaN(tide.ForcedLevel));
+        Run(2.5f);
+        Assert.False(Knight.IsDead);
+        Assert.True(tide.ForcedHigh);   // back, and the sea with him
+
+        boss.GetComponent<Health>().TakeDamage(10f, Vector3.zero);
+        Assert.False(tide.ForcedHigh);
+        Run(1.5f);
+        Assert.False(tide.ForcedHigh);
+        Assert.True(float.IsNaN(tide.ForcedLevel));
+    }
+
+    [Fact]
+    public void LevelPortal_DisarmedEmptyOrDeadGoesNowhereStayCatchesArming()
+    {
+        Engine.RegisterScene("Level2", () => Scenes.Floor(-10, 10));
+        LevelPortal shut = null;
+        Load("T", () =>
+        {
+            Scenes.Floor(-10, 20);
+            Scenes.Knight(new Vector3(3, 0, 0));
+            var go = Scenes.LevelPortal(new Vector3(3, 0, 0), "Level2");
+            go.GetComponent<BoxCollider>().size = new Vector3(4, 3, 4);
+            shut = go.GetComponent<LevelPortal>();
+            shut.armed = false;
+            Scenes.LevelPortal(new Vector3(8, 0, 0), "");
+        });
+        Walk(1f, 0.8f);
+        Walk(-1f, 0.8f);
+        Assert.Null(Object.FindAnyObjectByType<CanvasGroup>());
+
+        KnightHealth.TakeDamage(3f, Knight.transform.position);
+        shut.armed = true;
+        Run(1f);
+        Assert.Equal("T", SceneManager.GetActiveScene().name);
+        Run(2f);   // respawned inside the portal: Stay takes him
+        Assert.Equal("Level2", SceneManager.GetActiveScene().name);
+    }
+
+    [Fact]
+    public void SideRoom_LeavingRestoresLevelAndKnightAtTheDoor()
+    {
+        Engine.RegisterScene("Vault", () =>
+        {
+            Scenes.Floor(-10, 10);
+            Scenes.Knight(Vector3.zero);
+            Scenes.LevelPortal(new Vector3(3, 0, 0), "T").GetComponent<LevelPortal>().leadsBackOut = true;
+        });
+        Load("T", () =>
+        {
+            Scenes.Floor(-10, 40);
+            Scenes.Knight(Vector3.zero);
+            Scenes.Enemy(new Vector3(30, 0, 0));
+            Scenes.LevelPortal(new Vector3(6, 1.2f, 0), "Vault").GetComponent<LevelPortal>().opensASideRoom = true;
+        });
+        Walk(1f, 1f);
+        Run(2f);
+        Assert.True(SideRoom.Inside);
+        Walk(1f, 0.6f);
+        Run(2f);
+        Assert.False(SideRoom.Inside);
+        Assert.Equal("T", SceneManager.GetActiveScene().name);
+        Assert.Single(Object.FindObjectsByType<PlayerController>(FindObjectsSortMode.None));
+        Assert.Equal(3f, Knight.transform.position.x, 1);
+
+        Object.FindAnyObjectByType<Enemy>().GetComponent<Health>().TakeDamage(10f, Vector3.zero);
+        Assert.Equal(1, KillRewards.Streak);   // a kill back in the level still pays
+    }
+
+    [Fact]
+    public void SecretDoor_TakesBlowsOnlyFromCloseAndWhileShut()
+    {
+        SecretDoor door = null;
+        Load("T", () => door = new GameObject("SecretDoor").AddComponent<SecretDoor>());
+        Assert.True(door.AllowDamage(new Vector3(4f, 0, 0), false));
+        Assert.False(door.AllowDamage(new Vector3(4.2f, 0, 0), true));
+        door.GetComponent<Health>().TakeDamage(10f, Vector3.zero);
+        Assert.True(door.IsOpen);
+        Assert.False(door.AllowDamage(Vector3.zero, true));
+    }
+
+    [Fact]
+    public void BreakableWall_SealedUntilItsBossDies()
+    {
+        Health wall = null;
+        Boss boss = null;
+        Load("T", () =>
+        {
+            Scenes.Floor(-10, 60);
+            Scenes.Knight(Vector3.zero);
+            boss = Boss(new Vector3(50, 0, 0));
+            var go = Scenes.Block("Wall", new Vector3(1.3f, 1.5f, 0), new Vector3(0.6f, 3, 2));
+            go.AddComponent<BreakableWall>().sealedUntilDead = boss;
+            wall = go.GetComponent<Health>();
+        });
+        Strike();
+        Assert.Equal(3f, wall.Current);
+        boss.GetComponent<Health>().TakeDamage(10f, Vector3.zero);
+        Run(0.5f);
+        Strike();
+        Assert.Equal(2f, wall.Current);
+    }
+
+    [Fact]
+    public void TrapDamage_SparesOthersAndAnImmuneKnight()
+    {
+        Health dummy = null;
+        Load("T", () =>
+        {
+            Scenes.Floor(-10, 10);
+            Scenes.Knight(Vector3.zero);
+            var go = new GameObject("Dummy");
+            go.layer = LayerMask.NameToLayer("Player");
+            go.transform.position = new Vector3(0.5f, 0.5f, 0);
+            go.AddComponent<BoxCollider>();
+            dummy = go.AddComponent<Health>();
+            new GameObject("SpikeTrap").AddComponent<SpikeTrap>();
+        });
+        KnightHealth.SetInvulnerable(3.2f);
+        Run(3.1f);
+        Assert.Equal(3f, KnightHealth.Current);
+        Assert.Equal(3f, dummy.Current);
+        Run(2.2f);   // the next rise, immunity over
+        Assert.Equal(2f, KnightHealth.Current);
+        Assert.Equal(3f, dummy.Current);
+    }
+
+    [Fact]
+    public void ArrowTrap_IdleOutOfRangeAndStoppedByWalls()
+    {
+        Load("T", () =>
+        {
+            Scenes.Floor(-10, 30);
+            Scenes.Knight(Vector3.zero);
+            Scenes.Block("Wall", new Vector3(12, 1.5f, 0), new Vector3(1, 3, 2));
+            var trap = new GameObject("ArrowTrap");
+            trap.transform.position = new Vector3(20, 1, 0);
+            trap.AddComponent<ArrowTrap>();
+        });
+        Run(2.5f);
+        Assert.Null(Object.FindAnyObjectByType<ArrowTrap.Arrow>());
+
+        Walk(1f, 0.9f);
+        float lowest = float.MaxValue;
+        bool fired = false;
+        for (int i = 0; i < 240; i++)
+        {
+            Engine.Step();
+            var arrow = Object.FindAnyObjectByType<ArrowTrap.Arrow>();
+            if (arrow != null) { fired = true; lowest = Mathf.Min(lowest, arrow.transform.position.x); }
+        }
+        Assert.True(fired);
+        Assert.InRange(lowest, 12.5f, 13.5f);   // stopped at the wall's face
+        Assert.Equal(3f, KnightHealth.Current);
     }
 }
