@@ -327,6 +327,7 @@ public class RangedEnemy : MonoBehaviour, IKnockbackTarget
 
         if (animator != null) animator.SetTrigger(DieHash);
         GameAudio.EnemyDeath(transform.position);
+        KillRewards.Report(gameObject, transform.position);
 
         // Colliders go off at once so the corpse stops blocking and taking hits during the despawn
         // delay.

@@ -27,14 +27,6 @@ public class CombatTests : GameTest
         return h;
     }
 
-    void PressJ(float thenRun)
-    {
-        keyboard.FindKey("j").Press();
-        Engine.Step();
-        keyboard.FindKey("j").Release();
-        Run(thenRun);
-    }
-
     [Fact]
     public void J11_DamageImmunityArmourAndHealing()
     {

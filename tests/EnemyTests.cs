@@ -15,14 +15,6 @@ public class EnemyTests : GameTest
         kh = knight.GetComponent<Health>();
     }
 
-    void PressJ(float thenRun)
-    {
-        keyboard.FindKey("j").Press();
-        Engine.Step();
-        keyboard.FindKey("j").Release();
-        Run(thenRun);
-    }
-
     /// <summary>A body for a script: on the Enemy layer, with a capsule and a Health, feet at <paramref name="at"/>.</summary>
     static T Body<T>(Vector3 at, float hp = 3f) where T : Component
     {
@@ -156,7 +148,7 @@ public class EnemyTests : GameTest
     }
 
     [Fact]
-    public void SwordHitPushesRangedEnemy()
+    public void SwordHitPushesRangedEnemy_AndItsDeathIsReported()
     {
         RangedEnemy caster = null;
         Arena(() => { caster = Body<RangedEnemy>(new Vector3(1.2f, 0f, 0f)); caster.roamDistance = 0f; });
@@ -165,6 +157,17 @@ public class EnemyTests : GameTest
         PressJ(0.3f);
         Assert.Equal(2f, caster.GetComponent<Health>().Current);
         Assert.True(caster.transform.position.x > x + 0.2f);
+
+        int reported = 0;
+        System.Action<GameObject, KillRewards.Tier, Vector3> count = (victim, tier, at) => { if (victim == caster.gameObject) reported++; };
+        KillRewards.Killed += count;
+        Run(0.6f);
+        PressJ(0.3f);
+        Run(0.6f);
+        PressJ(0.3f);
+        KillRewards.Killed -= count;
+        Assert.True(caster.GetComponent<Health>().IsDead);
+        Assert.Equal(1, reported);                             // its kill pays like any other
     }
 
     [Fact]

@@ -54,6 +54,15 @@ public abstract class GameTest
         TouchInput.Horizontal = 0f;
     }
 
+    /// <summary>One sword swing on the keyboard's J, then runs that long (0.6 s is past a target's half second of immunity).</summary>
+    protected void PressJ(float thenRun)
+    {
+        keyboard.FindKey("j").Press();
+        Engine.Step();
+        keyboard.FindKey("j").Release();
+        Run(thenRun);
+    }
+
     /// <summary>Loads a scene the way the game does, and runs its first frame.</summary>
     protected static void Load(string scene, Action build)
     {

@@ -196,15 +196,6 @@ public class HazardTests : GameTest
         Assert.InRange(tide.Level, 6.5f, 7.0f);
     }
 
-    /// <summary>One sword swing on the keyboard's J, left to run its course.</summary>
-    void Strike()
-    {
-        keyboard.FindKey("j").Press();
-        Engine.Step();
-        keyboard.FindKey("j").Release();
-        Run(0.6f);   // past the target's half second of immunity
-    }
-
     [Fact]
     public void J36_SecretDoorStruckOpenLeadsToSideRoom()
     {
@@ -236,7 +227,7 @@ public class HazardTests : GameTest
         });
         Assert.False(way.armed);
         Assert.False(hoard.activeSelf);
-        for (int i = 0; i < 3 && !door.IsOpen; i++) Strike();
+        for (int i = 0; i < 3 && !door.IsOpen; i++) PressJ(0.6f);
         Assert.True(door.IsOpen);
         Assert.True(way.armed);
         Assert.True(hoard.activeSelf);
@@ -261,9 +252,9 @@ public class HazardTests : GameTest
             go.AddComponent<BreakableWall>();
             wall = go.GetComponent<Health>();
         });
-        Strike();
+        PressJ(0.6f);
         Assert.Equal(2f, wall.Current);
-        for (int i = 0; i < 3 && wall != null; i++) Strike();
+        for (int i = 0; i < 3 && wall != null; i++) PressJ(0.6f);
         Assert.True(wall == null);
         Assert.NotEmpty(Object.FindObjectsByType<BreakableWall.Rubble>(FindObjectsSortMode.None));
     }
@@ -437,11 +428,11 @@ public class HazardTests : GameTest
             go.AddComponent<BreakableWall>().sealedUntilDead = boss;
             wall = go.GetComponent<Health>();
         });
-        Strike();
+        PressJ(0.6f);
         Assert.Equal(3f, wall.Current);
         boss.GetComponent<Health>().TakeDamage(10f, Vector3.zero);
         Run(0.5f);
-        Strike();
+        PressJ(0.6f);
         Assert.Equal(2f, wall.Current);
     }
 

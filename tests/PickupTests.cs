@@ -4,15 +4,6 @@ using Xunit;
 /// <summary>Pickups, loot and what they pay into: J30-J35, J38.</summary>
 public class PickupTests : GameTest
 {
-    /// <summary>One sword swing on the keyboard's J, run past the target's half second of immunity.</summary>
-    void Strike()
-    {
-        keyboard.FindKey("j").Press();
-        Engine.Step();
-        keyboard.FindKey("j").Release();
-        Run(0.6f);
-    }
-
     static T[] All<T>() where T : Object => Object.FindObjectsByType<T>(FindObjectsSortMode.None);
 
     [Fact]
@@ -135,9 +126,9 @@ public class PickupTests : GameTest
         var foe = Object.FindAnyObjectByType<Enemy>().GetComponent<Health>();
         int levelled = 0;
         Experience.LevelledUp += l => levelled = l;
-        Strike();
+        PressJ(0.6f);
         Assert.Equal(2, Experience.Total);
-        for (int i = 0; i < 4 && !foe.IsDead; i++) Strike();
+        for (int i = 0; i < 4 && !foe.IsDead; i++) PressJ(0.6f);
         Assert.True(foe.IsDead);
         Assert.Equal(16, Experience.Total);   // 2 a blow for three blows, 10 for the kill
         Assert.Equal(16, PlayerPrefs.GetInt("xp_total", 0));
@@ -195,7 +186,7 @@ public class PickupTests : GameTest
             barrel.transform.localScale = new Vector3(0.8f, 0.6f, 0.8f);
             barrel.AddComponent<BreakableBarrel>().drops = new[] { heart };
         });
-        for (int i = 0; i < 4 && barrel != null; i++) Strike();
+        for (int i = 0; i < 4 && barrel != null; i++) PressJ(0.6f);
         Assert.True(barrel == null);
         Assert.NotEmpty(All<BreakableWall.Rubble>());
         var loot = System.Array.Find(All<HealthPickup>(), h => h.transform.position.x < 50);
