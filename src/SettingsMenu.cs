@@ -26,7 +26,7 @@ public class SettingsMenu : MonoBehaviour
     [Tooltip("Sliced frame drawn round the panel. Left empty, the panel gets a gold outline.")]
     public Sprite frameSprite;
 
-    /// <summary>True while the screen is up; the pads, kill rewards and time slow defer to it.</summary>
+    /// <summary>True while the screen is up; the pads and kill rewards defer to it.</summary>
     public static bool IsOpen { get; private set; }
 
     static SettingsMenu instance;
@@ -40,7 +40,9 @@ public class SettingsMenu : MonoBehaviour
     static readonly Color Ink = new Color(1f, 0.93f, 0.78f, 1f);
     static readonly Color Wood = new Color(0.46f, 0.31f, 0.17f, 1f);
 
-    void Awake()
+    // On every enable, not once in Awake: after a side room that had its own menu, the level's
+    // one must take the gear back.
+    void OnEnable()
     {
         instance = this;
     }

@@ -162,7 +162,7 @@ public static class SideRoom
             fade.transform.SetParent(transform, false);
             var canvas = fade.GetComponent<Canvas>();
             canvas.renderMode = RenderMode.ScreenSpaceOverlay;
-            // The same order as a portal's own sheet, above every overlay the game builds.
+            // The same order as a portal's own sheet, above the pads and every menu.
             canvas.sortingOrder = 500;
             group = fade.GetComponent<CanvasGroup>();
             group.alpha = 0f;
