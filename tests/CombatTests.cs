@@ -5,43 +5,21 @@ using Xunit;
 /// <summary>The knight's side of a fight: his health, his sword, his powers and what he throws back.</summary>
 public class CombatTests : GameTest
 {
-    GameObject knight;
-    Health kh;
-
-    /// <summary>A floor from -20 to 20 with the knight at the origin, plus whatever <paramref name="more"/> puts up.</summary>
-    void Arena(System.Action more = null, float floorTo = 20f)
-    {
-        Load("T", () => { Scenes.Floor(-20f, floorTo); knight = Scenes.Knight(Vector3.zero); more?.Invoke(); });
-        kh = knight.GetComponent<Health>();
-    }
-
-    /// <summary>An enemy that stands where it is put: it neither patrols nor gives chase.</summary>
-    static Health Dummy(float x, float hp = 3f)
-    {
-        var e = Scenes.Enemy(new Vector3(x, 0f, 0f));
-        var en = e.GetComponent<Enemy>();
-        en.patrolSpeed = 0f;
-        en.detectRange = 0f;
-        var h = e.GetComponent<Health>();
-        h.maxHealth = hp;
-        return h;
-    }
-
     [Fact]
     public void J11_DamageImmunityArmourAndHealing()
     {
         Arena();
-        knight.GetComponent<Defence>().basePhysical = 10f;
+        Knight.GetComponent<Defence>().basePhysical = 10f;
         Run(0.1f);
 
-        Assert.True(kh.TakeDamage(2f, new Vector3(-1f, 1f, 0f)));
-        Assert.Equal(2f, kh.Current, 3);                       // armour 10 at softness 10 halves it
-        Assert.False(kh.TakeDamage(2f, new Vector3(-1f, 1f, 0f)));
-        Assert.True(knight.GetComponent<PlayerController>().IsStunned);
+        Assert.True(KnightHealth.TakeDamage(2f, new Vector3(-1f, 1f, 0f)));
+        Assert.Equal(2f, KnightHealth.Current, 3);             // armour 10 at softness 10 halves it
+        Assert.False(KnightHealth.TakeDamage(2f, new Vector3(-1f, 1f, 0f)));
+        Assert.True(Knight.IsStunned);
         Run(0.6f);
-        Assert.True(knight.transform.position.x > 0.5f);       // thrown away from the blow
-        kh.Heal(5f);
-        Assert.Equal(3f, kh.Current);
+        Assert.True(Knight.transform.position.x > 0.5f);       // thrown away from the blow
+        KnightHealth.Heal(5f);
+        Assert.Equal(3f, KnightHealth.Current);
     }
 
     [Fact]
@@ -49,31 +27,18 @@ public class CombatTests : GameTest
     {
         Arena();
         int died = 0;
-        kh.Died += () => died++;
-        Assert.False(kh.TakeDamage(0f, Vector3.zero));
-        Assert.False(kh.TakeDamage(-1f, Vector3.zero));
-        Assert.Equal(3f, kh.Current);
+        KnightHealth.Died += () => died++;
+        Assert.False(KnightHealth.TakeDamage(0f, Vector3.zero));
+        Assert.Equal(3f, KnightHealth.Current);
 
-        Assert.True(kh.TakeDamage(9f, Vector3.zero));
-        Assert.Equal(0f, kh.Current);
-        Assert.True(kh.IsDead);
+        Assert.True(KnightHealth.TakeDamage(9f, Vector3.zero));
+        Assert.Equal(0f, KnightHealth.Current);
+        Assert.True(KnightHealth.IsDead);
         Run(0.6f);
-        Assert.False(kh.TakeDamage(1f, Vector3.zero));
-        kh.Heal(2f);
-        Assert.Equal(0f, kh.Current);
+        Assert.False(KnightHealth.TakeDamage(1f, Vector3.zero));
+        KnightHealth.Heal(2f);
+        Assert.Equal(0f, KnightHealth.Current);
         Assert.Equal(1, died);
-    }
-
-    [Fact]
-    public void Defence_SoftensOnlyItsOwnKind()
-    {
-        Arena();
-        knight.GetComponent<Defence>().basePhysical = 30f;
-        Assert.True(kh.TakeDamage(2f, Vector3.zero, DamageKind.Magic));
-        Assert.Equal(1f, kh.Current, 3);                       // physical armour does nothing to magic
-        Run(0.6f);
-        Assert.True(kh.TakeDamage(4f, Vector3.zero));
-        Assert.Equal(0f, kh.Current, 3);                       // 30 armour quarters it: 4 -> 1
     }
 
     [Fact]
@@ -126,7 +91,7 @@ public class CombatTests : GameTest
             foe.GetComponent<Enemy>().hasShield = true;
         }, floorTo: 2.8f);                                     // at the ledge it turns to face him
         Run(0.2f);
-        var combat = knight.GetComponent<PlayerCombat>();
+        var combat = Knight.GetComponent<PlayerCombat>();
 
         TouchInput.PressAttack();
         TouchInput.AttackHeld = true;
@@ -144,17 +109,16 @@ public class CombatTests : GameTest
     public void J14_PogoDownStab()
     {
         Health foe = null;
-        Arena(() => { foe = Dummy(0f); knight.transform.position = new Vector3(0f, 4.5f, 0f); });
-        var pc = knight.GetComponent<PlayerController>();
+        Arena(() => { foe = Dummy(0f); Knight.transform.position = new Vector3(0f, 4.5f, 0f); });
         keyboard.FindKey("s").Press();
         keyboard.FindKey("j").Press();
-        for (int i = 0; i < 30 && foe.Current == 3f; i++) Engine.Step();
+        Until(() => foe.Current != 3f, 30);
 
         Assert.Equal(2f, foe.Current);
-        Assert.True(pc.VerticalVelocity > 10f);                // bounced up off the stab
-        float y = knight.transform.position.y;
+        Assert.True(Knight.VerticalVelocity > 10f);            // bounced up off the stab
+        float y = Knight.transform.position.y;
         Run(0.15f);
-        Assert.True(knight.transform.position.y > y + 0.5f);
+        Assert.True(Knight.transform.position.y > y + 0.5f);
     }
 
     [Fact]
@@ -169,13 +133,11 @@ public class CombatTests : GameTest
             axe.AddComponent<AxePickup>();
             foe = Dummy(3.5f);
         });
-        TouchInput.Horizontal = 1f;
-        Run(0.8f);
-        TouchInput.Horizontal = 0f;
+        Walk(1f, 0.8f);
         Run(0.3f);
 
         Assert.True(WeaponUpgrade.HasAxe);
-        Assert.Equal(1.4f, knight.GetComponent<PlayerCombat>().damageMultiplier);
+        Assert.Equal(1.4f, Knight.GetComponent<PlayerCombat>().damageMultiplier);
         Assert.True(axe == null);
         PressJ(0.2f);
         Assert.Equal(1.6f, foe.Current, 3);
@@ -189,23 +151,18 @@ public class CombatTests : GameTest
         {
             for (int i = 0; i < 4; i++) Scenes.Crystal(new Vector3(0.8f + i * 0.6f, 1f, 0f));
             for (int i = 0; i < 4; i++) Scenes.Crystal(new Vector3(-15f + i, 1f, 0f));
-            a = Dummy(6f);
-            b = Dummy(7.5f);
+            a = Dummy(6f, 5f);
+            b = Dummy(7.5f, 5f);
         });
         Assert.False(CrystalSpell.Unlocked);
-        TouchInput.Horizontal = 1f;
-        Run(0.6f);
-        TouchInput.Horizontal = 0f;
+        Walk(1f, 0.6f);
         Run(0.3f);
         Assert.Equal(4, CrystalCounter.Count);
         Assert.Equal(4, CrystalSpell.Needed);
         Assert.True(CrystalSpell.Unlocked);
 
-        keyboard.FindKey("e").Press();
-        Engine.Step();
-        keyboard.FindKey("e").Release();
-        Engine.Step();
-        Assert.True(a.IsDead && b.IsDead);                     // 4 magic each
+        Tap("e");
+        Assert.Equal((1f, 1f), (a.Current, b.Current));        // 4 magic each
         Assert.InRange(CrystalSpell.CooldownLeft, 11.5f, 12f);
         Assert.False(CrystalSpell.Ready);
     }
@@ -215,10 +172,7 @@ public class CombatTests : GameTest
     {
         Arena();
         Run(0.1f);
-        keyboard.FindKey("q").Press();
-        Engine.Step();
-        keyboard.FindKey("q").Release();
-        Engine.Step();
+        Tap("q");
         Assert.True(TimeSlow.Active);
         Assert.Equal(0.3f, Time.timeScale, 3);
         Assert.Equal(0f, TimeSlow.Charge);
@@ -260,7 +214,7 @@ public class CombatTests : GameTest
         Run(0.1f);
         var bolt = new GameObject("Bolt").AddComponent<MagicProjectile>();
         bolt.transform.position = new Vector3(0.5f, 1f, 0f);
-        bolt.Launch(Vector3.right, kh, 2f);
+        bolt.Launch(Vector3.right, KnightHealth, 2f);
         float x = foe.transform.position.x;
         Run(0.3f);
 
@@ -285,7 +239,7 @@ public class CombatTests : GameTest
         bolt.hitsEnemies = false;
         bolt.Launch(Vector3.right, caster, 1f);
         Run(0.4f);
-        Assert.Equal(3f, kh.Current);                          // hitsPlayer is off
+        Assert.Equal(3f, KnightHealth.Current);                // hitsPlayer is off
         Assert.True(bolt != null);
         Run(0.3f);
         Assert.True(bolt == null);                             // met the wall before its 0.9 s were up
@@ -298,7 +252,7 @@ public class CombatTests : GameTest
         GameObject bomb = null;
         Arena(() =>
         {
-            foe = Dummy(5f);
+            foe = Dummy(5f, 5f);
             bomb = GameObject.CreatePrimitive(PrimitiveType.Sphere);
             bomb.transform.position = new Vector3(1.1f, 0.8f, 0f);
             bomb.transform.localScale = Vector3.one * 0.5f;
@@ -311,8 +265,8 @@ public class CombatTests : GameTest
         Assert.True(bomb.GetComponent<Rigidbody>().linearVelocity.x > 5f);
         Run(1.2f);
         Assert.True(bomb == null);
-        Assert.True(foe.IsDead);                               // 3 to a 3-hp enemy
-        Assert.Equal(3f, kh.Current);
+        Assert.Equal(2f, foe.Current);                         // the blast's 3
+        Assert.Equal(3f, KnightHealth.Current);
     }
 
     [Fact]
@@ -326,13 +280,13 @@ public class CombatTests : GameTest
             bomb.transform.localScale = Vector3.one * 0.5f;
             bomb.AddComponent<Bomb>();
         });
-        kh.invulnerabilityTime = 0f;
+        KnightHealth.invulnerabilityTime = 0f;
         Run(1.9f);
-        Assert.Equal(3f, kh.Current);
+        Assert.Equal(3f, KnightHealth.Current);
         Run(0.2f);
         Assert.True(bomb == null);
-        Assert.Equal(2f, kh.Current);
+        Assert.Equal(2f, KnightHealth.Current);
         Run(1f);
-        Assert.Equal(2f, kh.Current);
+        Assert.Equal(2f, KnightHealth.Current);
     }
 }

@@ -6,29 +6,6 @@ using Xunit;
 /// <summary>The other side of a fight: the shield bearer, the grunt, the caster, the bats, the goblin and the boss.</summary>
 public class EnemyTests : GameTest
 {
-    GameObject knight;
-    Health kh;
-
-    void Arena(System.Action more, float floorFrom = -20f, float floorTo = 20f)
-    {
-        Load("T", () => { Scenes.Floor(floorFrom, floorTo); knight = Scenes.Knight(Vector3.zero); more?.Invoke(); });
-        kh = knight.GetComponent<Health>();
-    }
-
-    /// <summary>A body for a script: on the Enemy layer, with a capsule and a Health, feet at <paramref name="at"/>.</summary>
-    static T Body<T>(Vector3 at, float hp = 3f) where T : Component
-    {
-        var go = new GameObject(typeof(T).Name);
-        go.layer = LayerMask.NameToLayer("Enemy");
-        go.transform.position = at;
-        new GameObject("Model").transform.SetParent(go.transform, false);
-        var cc = go.AddComponent<CharacterController>();
-        cc.center = new Vector3(0f, 1f, 0f);
-        cc.radius = 0.4f;
-        go.AddComponent<Health>().maxHealth = hp;
-        return go.AddComponent<T>();
-    }
-
     /// <summary>A bolt to clone, kept out of play the way a prefab asset is: its holder is inactive.</summary>
     static MagicProjectile BoltPrefab()
     {
@@ -39,25 +16,18 @@ public class EnemyTests : GameTest
         return bolt;
     }
 
-    static Enemy Still(Enemy e)
-    {
-        e.patrolSpeed = 0f;
-        e.detectRange = 0f;
-        return e;
-    }
-
     [Fact]
     public void J19_ShieldBlocksFrontBlowsUntilItBreaks()
     {
         Enemy foe = null;
-        Arena(() => foe = Still(Scenes.Enemy(new Vector3(1.2f, 0f, 0f)).GetComponent<Enemy>()), floorTo: 1.7f);
+        Arena(() => foe = Dummy(1.2f).GetComponent<Enemy>(), floorTo: 1.7f);
         foe.hasShield = true;
         var fh = foe.GetComponent<Health>();
         Run(0.2f);
 
         PressJ(0.6f);
         Assert.Equal(3f, fh.Current);
-        Assert.True(knight.transform.position.x < -0.05f);     // pushed back off the shield
+        Assert.True(Knight.transform.position.x < -0.05f);     // pushed back off the shield
         PressJ(0.6f);
         Assert.Equal(3f, fh.Current);
         Assert.True(foe.hasShield);
@@ -70,7 +40,7 @@ public class EnemyTests : GameTest
     public void Shield_LetsRearBlowsAndBlowsDuringItsSwingThrough()
     {
         Enemy foe = null;
-        Arena(() => foe = Still(Scenes.Enemy(new Vector3(1.2f, 0f, 0f)).GetComponent<Enemy>()));
+        Arena(() => foe = Dummy(1.2f).GetComponent<Enemy>());
         foe.hasShield = true;
         var fh = foe.GetComponent<Health>();
         Run(0.2f);
@@ -79,10 +49,9 @@ public class EnemyTests : GameTest
 
         Arena(() => foe = Scenes.Enemy(new Vector3(3f, 0f, 0f)).GetComponent<Enemy>());
         foe.hasShield = true;
-        kh.invulnerabilityTime = 10f;
-        for (int i = 0; i < 200 && foe.CurrentState != Enemy.State.Attack; i++) Engine.Step();
-        Assert.Equal(Enemy.State.Attack, foe.CurrentState);
-        Assert.True(foe.AllowDamage(knight.transform.position, false));
+        KnightHealth.invulnerabilityTime = 10f;
+        Assert.True(Until(() => foe.CurrentState == Enemy.State.Attack, 200));
+        Assert.True(foe.AllowDamage(Knight.transform.position, false));
         Assert.Equal(3, foe.shieldHits);                      // no shield hit used up
     }
 
@@ -93,14 +62,14 @@ public class EnemyTests : GameTest
         Arena(() => foe = Scenes.Enemy(new Vector3(5f, 0f, 0f)).GetComponent<Enemy>());
         Run(0.3f);
         Assert.Equal(Enemy.State.Chase, foe.CurrentState);
-        for (int i = 0; i < 200 && foe.CurrentState != Enemy.State.Attack; i++) Engine.Step();
-        Assert.InRange(foe.transform.position.x - knight.transform.position.x, 1.2f, 1.5f);
+        Assert.True(Until(() => foe.CurrentState == Enemy.State.Attack, 200));
+        Assert.InRange(foe.transform.position.x - Knight.transform.position.x, 1.2f, 1.5f);
         Run(0.3f);
-        Assert.Equal(3f, kh.Current);
+        Assert.Equal(3f, KnightHealth.Current);
         Run(0.1f);
-        Assert.Equal(2f, kh.Current);                          // 0.36 s into the swing
+        Assert.Equal(2f, KnightHealth.Current);                // 0.36 s into the swing
 
-        foe.GetComponent<Health>().TakeDamage(5f, knight.transform.position);
+        foe.GetComponent<Health>().TakeDamage(5f, Knight.transform.position);
         Assert.Equal(1, KillRewards.Streak);
         Run(2.6f);
         Assert.True(foe == null);
@@ -132,9 +101,9 @@ public class EnemyTests : GameTest
         Run(0.1f);
         Assert.Equal(RangedEnemy.State.Cast, caster.CurrentState);
         Run(1.4f);
-        Assert.Equal(2f, kh.Current);
+        Assert.Equal(2f, KnightHealth.Current);
         Run(3.1f);
-        Assert.Equal(1f, kh.Current);                          // one cast every 3.1 s
+        Assert.Equal(1f, KnightHealth.Current);                // one cast every 3.1 s
     }
 
     [Fact]
@@ -144,7 +113,7 @@ public class EnemyTests : GameTest
         Arena(() => caster = Body<RangedEnemy>(new Vector3(3f, 0f, 0f)));
         Run(4f);
         Assert.InRange(caster.transform.position.x, 4.5f, 5.2f);   // 3 units of room, stops wanting a unit short
-        Assert.Equal(3f, kh.Current);                          // no boltPrefab, no shot
+        Assert.Equal(3f, KnightHealth.Current);                // no boltPrefab, no shot
     }
 
     [Fact]
@@ -188,20 +157,20 @@ public class EnemyTests : GameTest
             swarm.followers = new[] { f1, f2 };
             swarm.offsets = new[] { Vector3.zero, new Vector3(0.2f, 0f, 0f) };
         });
-        kh.maxHealth = 20f;
-        kh.ResetHealth();
-        kh.invulnerabilityTime = 0f;
+        KnightHealth.maxHealth = 20f;
+        KnightHealth.ResetHealth();
+        KnightHealth.invulnerabilityTime = 0f;
         var bites = new List<float>();
-        kh.Damaged += (a, from) => bites.Add(Time.time);
+        KnightHealth.Damaged += (a, from) => bites.Add(Time.time);
         Assert.False(f1.enabled);
 
-        for (int i = 0; i < 300 && bites.Count == 0; i++) Engine.Step();
+        Assert.True(Until(() => bites.Count > 0));
         Assert.True(lead.CurrentState == FlyingEnemy.State.Dive || lead.CurrentState == FlyingEnemy.State.Stall);
         Run(1.5f);
         Assert.Equal(2, bites.Count);                          // two bats in reach, one bite each
         Assert.InRange(bites[1] - bites[0], 0.79f, 0.85f);     // held apart by the flock's bite gap
 
-        lead.GetComponent<Health>().TakeDamage(5f, knight.transform.position);
+        lead.GetComponent<Health>().TakeDamage(5f, Knight.transform.position);
         Engine.Step();
         Assert.Same(f1, swarm.leader);
         Assert.True(f1.enabled);
@@ -223,7 +192,7 @@ public class EnemyTests : GameTest
         Assert.NotNull(bomb);
         PressJ(1.5f);
         Assert.True(gh.IsDead);                                // 3 from its own bomb
-        Assert.Equal(3f, kh.Current);
+        Assert.Equal(3f, KnightHealth.Current);
     }
 
     [Fact]
@@ -246,7 +215,7 @@ public class EnemyTests : GameTest
             bar.label = label = text.GetComponent<Text>();
             label.text = "KALE BEKÇİSİ";
         });
-        kh.invulnerabilityTime = 100f;
+        KnightHealth.invulnerabilityTime = 100f;
         var tiers = new List<KillRewards.Tier>();
         System.Action<GameObject, KillRewards.Tier, Vector3> heard = (v, tier, at) => tiers.Add(tier);
         KillRewards.Killed += heard;
@@ -255,12 +224,12 @@ public class EnemyTests : GameTest
         Assert.Equal(1f, group.alpha);
 
         var bh = boss.GetComponent<Health>();
-        bh.TakeDamage(10f, knight.transform.position);
+        bh.TakeDamage(10f, Knight.transform.position);
         Assert.True(boss.Enraged);
         Run(0.1f);
         Assert.Equal("KALE BEKÇİSİ  •  ENRAGED", label.text);
         Run(0.6f);
-        bh.TakeDamage(10f, knight.transform.position);
+        bh.TakeDamage(10f, Knight.transform.position);
         KillRewards.Killed -= heard;
         Assert.Equal(new[] { KillRewards.Tier.Boss }, tiers);
         Run(1.6f);                                             // fades at 0.8/s, after the boss hit-stop
@@ -286,6 +255,6 @@ public class EnemyTests : GameTest
         Assert.DoesNotContain(Boss.State.Hit, seen);           // the third hit queues a counter instead
         Assert.Contains(Boss.State.Swing, seen);
         Run(0.5f);
-        Assert.Equal(1f, kh.Current);                          // the swing deals 2
+        Assert.Equal(1f, KnightHealth.Current);                // the swing deals 2
     }
 }

@@ -7,26 +7,16 @@ using Xunit;
 /// <summary>Going between scenes and rooms, the settings, the rings and the playtest bot.</summary>
 public class FlowTests : GameTest
 {
-    static PlayerController Knight() => ScreenTests.Knight();
-
-    void Walk(string key, float seconds)
-    {
-        keyboard.FindKey(key).Press();
-        Run(seconds);
-        keyboard.FindKey(key).Release();
-    }
-
     [Fact]
     public void J43_IntroThenFirstLevel()
     {
         Scenes.RegisterAll();
         SceneManager.LoadScene("Intro");
-        Engine.Step();
-        Assert.NotNull(UnityEngine.Object.FindAnyObjectByType<IntroPlayer>());
-        Run(1.5f);
+        Run(0.6f);
+        Assert.Equal("Intro", SceneManager.GetActiveScene().name);   // fading out for 0.8 s first
+        Run(0.5f);
         Assert.Equal("SampleScene", SceneManager.GetActiveScene().name);
-        Assert.Null(UnityEngine.Object.FindAnyObjectByType<IntroPlayer>());
-        Assert.NotNull(Knight());
+        Assert.NotNull(Knight);
     }
 
     [Fact]
@@ -49,7 +39,7 @@ public class FlowTests : GameTest
         Assert.False(PlaytestBot.Running);
         Assert.Matches(@"\[Bot\] Course: 2 işten 2 tamam, 0 ulaşılmadı, 0 ölüm", log.ToString());
         Assert.Contains("bütün işler bitti", log.ToString());
-        Assert.True(Knight().transform.position.x > 9f);
+        Assert.True(Knight.transform.position.x > 9f);
     }
 
     [Fact]
@@ -69,7 +59,7 @@ public class FlowTests : GameTest
         Assert.Equal(0f, TouchInput.Horizontal);
         Engine.Step();
         Assert.Equal("Next", SceneManager.GetActiveScene().name);
-        Assert.Null(Knight());
+        Assert.Null(Knight);
     }
 
     [Fact]
@@ -103,10 +93,8 @@ public class FlowTests : GameTest
                 ring.catchRadius = radius;
             });
             Run(0.3f);
-            keyboard.FindKey("space").Press();
-            Run(0.8f);
-            keyboard.FindKey("space").Release();
-            bool swinging = Knight().IsSwinging;
+            Hold("space", 0.8f);
+            bool swinging = Knight.IsSwinging;
             Assert.Equal(swinging, UnityEngine.Object.FindAnyObjectByType<LineRenderer>().enabled);
             return swinging;
         }
@@ -128,13 +116,14 @@ public class FlowTests : GameTest
         {
             Scenes.Floor(-5, 20);
             Scenes.Knight(Vector3.zero);
+            Scenes.Enemy(new Vector3(18f, 0f, 0f));
             var door = Scenes.LevelPortal(new Vector3(4f, 0f, 0f), "Vault").GetComponent<LevelPortal>();
             door.opensASideRoom = true;
             door.returnOffset = new Vector3(-3f, 0f, 0f);
         });
-        var hallKnight = Knight();
-        var hallFloor = ScreenTests.Named("Floor");
-        Walk("d", 0.7f);
+        var hallKnight = Knight;
+        var hallFloor = Named("Floor");
+        Hold("d", 0.7f);
         Run(2f);
         Assert.True(SideRoom.Inside);
         Assert.Equal("Vault", SceneManager.GetActiveScene().name);
@@ -142,14 +131,16 @@ public class FlowTests : GameTest
         Assert.False(hallKnight.gameObject.activeInHierarchy);
         Assert.True(SceneManager.GetSceneByName("Hall").isLoaded);
 
-        Walk("d", 0.7f);
+        Hold("d", 0.7f);
         Run(2f);
         Assert.False(SideRoom.Inside);
         Assert.Equal("Hall", SceneManager.GetActiveScene().name);
         Assert.False(SceneManager.GetSceneByName("Vault").isLoaded);
         Assert.True(hallFloor.activeSelf);
-        Assert.Same(hallKnight, Knight());
+        Assert.Same(hallKnight, Assert.Single(All<PlayerController>()));
         Assert.InRange(hallKnight.transform.position.x, 0.9f, 1.1f);
+        UnityEngine.Object.FindAnyObjectByType<Enemy>().GetComponent<Health>().TakeDamage(10f, Vector3.zero);
+        Assert.Equal(1, KillRewards.Streak);                // a kill back in the level still pays
     }
 
     [Fact]
@@ -161,14 +152,10 @@ public class FlowTests : GameTest
             var intro = new GameObject("Intro").AddComponent<IntroPlayer>();
             intro.film = new UnityEngine.Video.VideoClip("opening", 1920, 1080, 60.0);
         });
-        keyboard.FindKey("space").Press();                  // within the 0.6 s lockout
-        Run(1.5f);
-        keyboard.FindKey("space").Release();
+        Hold("space", 1.5f);                                // pressed within the 0.6 s lockout
         Assert.Equal("Film", SceneManager.GetActiveScene().name);
 
-        keyboard.FindKey("space").Press();
-        Run(1f);
-        keyboard.FindKey("space").Release();
+        Hold("space", 1f);
         Assert.Equal("SampleScene", SceneManager.GetActiveScene().name);
     }
 
@@ -196,6 +183,6 @@ public class FlowTests : GameTest
         Engine.Step();
         Assert.False(SideRoom.Inside);
         Assert.False(SceneManager.GetSceneByName("Vault").isLoaded);
-        Assert.NotNull(Knight());
+        Assert.NotNull(Knight);
     }
 }

@@ -5,26 +5,47 @@ using Xunit;
 /// <summary>Traps, hazards and the level's ways on: J10, J25-J29, J36, J37, J39.</summary>
 public class HazardTests : GameTest
 {
-    /// <summary>A guardian standing at <paramref name="at"/>: controller, health and the boss brain.</summary>
-    static Boss Boss(Vector3 at)
+    /// <summary>An ambush room from x 4 to 8, its two foes at 14 and 16 waiting inactive, its gate raised to 7 at x 10.</summary>
+    static ArenaTrap Ambush()
     {
-        var boss = new GameObject("Boss");
-        boss.transform.position = at;
-        boss.AddComponent<CharacterController>().center = Vector3.up;
-        return boss.AddComponent<Boss>();
+        ArenaTrap arena = null;
+        Arena(() =>
+        {
+            var room = new GameObject("Arena");
+            room.transform.position = new Vector3(6, 1.5f, 0);
+            room.AddComponent<BoxCollider>().size = new Vector3(4, 3, 4);
+            arena = room.AddComponent<ArenaTrap>();
+            arena.gate = Scenes.Block("Gate", new Vector3(10, 7, 0), new Vector3(1, 5, 4)).transform;
+            arena.enemies = new[] { Scenes.Enemy(new Vector3(14, 0, 0)), Scenes.Enemy(new Vector3(16, 0, 0)) };
+        }, -10, 30);
+        return arena;
+    }
+
+    /// <summary>The Kraken's shore: the knight at 250, the guardian at 262, a tide over 235-285 that the KrakenTide drives.</summary>
+    static Tide KrakenShore()
+    {
+        Tide tide = null;
+        Load("Kraken", () =>
+        {
+            Scenes.Floor(230, 290);
+            Scenes.Knight(new Vector3(250, 0, 0));
+            Body<Boss>(new Vector3(262, 0, 0));
+            tide = new GameObject("Tide").AddComponent<Tide>();
+            tide.left = 235f; tide.right = 285f;
+            new GameObject("KrakenTide").AddComponent<KrakenTide>();
+        });
+        return tide;
     }
 
     [Fact]
     public void J10_CheckpointMovesSpawnPoint()
     {
         Checkpoint first = null, second = null;
-        Load("T", () =>
+        Arena(() =>
         {
-            Scenes.Floor(-10, 40);
-            Scenes.Knight(Vector3.zero);
             first = Scenes.Checkpoint(new Vector3(4, 0, 0)).GetComponent<Checkpoint>();
             second = Scenes.Checkpoint(new Vector3(8, 0, 0)).GetComponent<Checkpoint>();
-        });
+        }, -10, 40);
         Walk(1f, 0.8f);
         Assert.True(first.Lit);
         Walk(1f, 0.7f);
@@ -45,15 +66,13 @@ public class HazardTests : GameTest
     public void J25_SpikeTrapHurtsOnlyWhenRaised()
     {
         Transform spikes = null;
-        Load("T", () =>
+        Arena(() =>
         {
-            Scenes.Floor(-10, 10);
-            Scenes.Knight(Vector3.zero);
             var trap = new GameObject("SpikeTrap").AddComponent<SpikeTrap>();
             spikes = new GameObject("Spikes").transform;
             spikes.SetParent(trap.transform, false);
             trap.spikes = spikes;
-        });
+        }, -10, 10);
         Run(1.5f);
         Assert.Equal(-0.95f, spikes.localPosition.y, 2);
         Run(0.4f);
@@ -89,14 +108,12 @@ public class HazardTests : GameTest
     [Fact]
     public void J27_ArrowTrapShootsKnightInRange()
     {
-        Load("T", () =>
+        Arena(() =>
         {
-            Scenes.Floor(-10, 20);
-            Scenes.Knight(Vector3.zero);
             var trap = new GameObject("ArrowTrap");
             trap.transform.position = new Vector3(8, 1, 0);
             trap.AddComponent<ArrowTrap>();
-        });
+        }, -10, 20);
         Run(2.1f);
         Assert.Null(Object.FindAnyObjectByType<ArrowTrap.Arrow>());
 
@@ -112,38 +129,22 @@ public class HazardTests : GameTest
     [Fact]
     public void J28_ArenaAmbushSealsUntilFoesDie()
     {
-        ArenaTrap arena = null;
-        GameObject gate = null, a = null, b = null;
-        Load("T", () =>
-        {
-            Scenes.Floor(-10, 30);
-            Scenes.Knight(Vector3.zero);
-            a = Scenes.Enemy(new Vector3(14, 0, 0));
-            b = Scenes.Enemy(new Vector3(16, 0, 0));
-            gate = Scenes.Block("Gate", new Vector3(10, 7, 0), new Vector3(1, 5, 4));
-            var room = new GameObject("Arena");
-            room.transform.position = new Vector3(6, 0, 0);
-            var box = room.AddComponent<BoxCollider>();
-            box.center = new Vector3(0, 1.5f, 0);
-            box.size = new Vector3(4, 3, 4);
-            arena = room.AddComponent<ArenaTrap>();
-            arena.gate = gate.transform;
-            arena.enemies = new[] { a, b };
-        });
+        var arena = Ambush();
+        GameObject a = arena.enemies[0], b = arena.enemies[1];
         Assert.False(a.activeSelf);
         Walk(1f, 0.8f);
-        Assert.NotEqual(ArenaTrap.State.Waiting, arena.Current);
+        Assert.Equal(ArenaTrap.State.Closing, arena.Current);
         Assert.True(a.activeSelf && b.activeSelf);
 
         Run(0.5f);
         Assert.Equal(ArenaTrap.State.Fighting, arena.Current);
-        Assert.Equal(2f, gate.transform.position.y, 2);
+        Assert.Equal(2f, arena.gate.position.y, 2);
 
         a.GetComponent<Health>().TakeDamage(10f, Vector3.zero);
         b.GetComponent<Health>().TakeDamage(10f, Vector3.zero);
         Run(1.4f);
         Assert.Equal(ArenaTrap.State.Done, arena.Current);
-        Assert.Equal(7f, gate.transform.position.y, 2);
+        Assert.Equal(7f, arena.gate.position.y, 2);
     }
 
     [Fact]
@@ -178,15 +179,7 @@ public class HazardTests : GameTest
         Run(1.2f);
         Assert.InRange(Knight.transform.position.x, -5.1f, -4.9f);
 
-        Load("Kraken", () =>
-        {
-            Scenes.Floor(230, 290);
-            Scenes.Knight(new Vector3(250, 0, 0));
-            Boss(new Vector3(262, 0, 0));
-            tide = new GameObject("Tide").AddComponent<Tide>();
-            tide.left = 235f; tide.right = 285f;
-            new GameObject("KrakenTide").AddComponent<KrakenTide>();
-        });
+        tide = KrakenShore();
         Run(0.1f);
         Assert.True(tide.ForcedHigh);
         Assert.Equal(7.5f, tide.ForcedLevel);   // the Kraken wakes with a volley: a surge
@@ -207,10 +200,8 @@ public class HazardTests : GameTest
             Scenes.Floor(-10, 10);
             Scenes.Knight(Vector3.zero);
         });
-        Load("T", () =>
+        Arena(() =>
         {
-            Scenes.Floor(-10, 20);
-            Scenes.Knight(Vector3.zero);
             var go = new GameObject("SecretDoor");
             go.transform.position = new Vector3(1.3f, 0, 0);
             var shell = go.AddComponent<BoxCollider>();
@@ -224,7 +215,7 @@ public class HazardTests : GameTest
             door = go.AddComponent<SecretDoor>();
             door.hoard = hoard;
             door.way = way;
-        });
+        }, -10, 20);
         Assert.False(way.armed);
         Assert.False(hoard.activeSelf);
         for (int i = 0; i < 3 && !door.IsOpen; i++) PressJ(0.6f);
@@ -244,31 +235,24 @@ public class HazardTests : GameTest
     public void J37_BreakableWallShattersIntoRubble()
     {
         Health wall = null;
-        Load("T", () =>
+        Arena(() =>
         {
-            Scenes.Floor(-10, 20);
-            Scenes.Knight(Vector3.zero);
             var go = Scenes.Block("Wall", new Vector3(1.3f, 1.5f, 0), new Vector3(0.6f, 3, 2));
             go.AddComponent<BreakableWall>();
             wall = go.GetComponent<Health>();
-        });
+        }, -10, 20);
         PressJ(0.6f);
         Assert.Equal(2f, wall.Current);
         for (int i = 0; i < 3 && wall != null; i++) PressJ(0.6f);
         Assert.True(wall == null);
-        Assert.NotEmpty(Object.FindObjectsByType<BreakableWall.Rubble>(FindObjectsSortMode.None));
+        Assert.NotEmpty(All<BreakableWall.Rubble>());
     }
 
     [Fact]
     public void J39_LevelPortalFadesIntoNextLevel()
     {
         Engine.RegisterScene("Level2", () => Scenes.Floor(-10, 10));
-        Load("T", () =>
-        {
-            Scenes.Floor(-10, 20);
-            Scenes.Knight(Vector3.zero);
-            Scenes.LevelPortal(new Vector3(4, 0, 0), "Level2");
-        });
+        Arena(() => Scenes.LevelPortal(new Vector3(4, 0, 0), "Level2"), -10, 20);
         Walk(1f, 0.6f);
         var fade = Object.FindAnyObjectByType<CanvasGroup>();
         Assert.NotNull(fade);
@@ -280,22 +264,8 @@ public class HazardTests : GameTest
     [Fact]
     public void ArenaTrap_KnightDeathRearmsRoomAndKeepsTheKilledDown()
     {
-        ArenaTrap arena = null;
-        GameObject gate = null, a = null, b = null;
-        Load("T", () =>
-        {
-            Scenes.Floor(-10, 30);
-            Scenes.Knight(Vector3.zero);
-            a = Scenes.Enemy(new Vector3(14, 0, 0));
-            b = Scenes.Enemy(new Vector3(16, 0, 0));
-            gate = Scenes.Block("Gate", new Vector3(10, 7, 0), new Vector3(1, 5, 4));
-            var room = new GameObject("Arena");
-            room.transform.position = new Vector3(6, 1.5f, 0);
-            room.AddComponent<BoxCollider>().size = new Vector3(4, 3, 4);
-            arena = room.AddComponent<ArenaTrap>();
-            arena.gate = gate.transform;
-            arena.enemies = new[] { a, b };
-        });
+        var arena = Ambush();
+        GameObject a = arena.enemies[0], b = arena.enemies[1];
         Walk(1f, 0.8f);
         Run(0.5f);
         a.GetComponent<Health>().TakeDamage(10f, Vector3.zero);
@@ -304,7 +274,7 @@ public class HazardTests : GameTest
         Assert.False(b.activeSelf);
         Run(1.3f);
         Assert.Equal(ArenaTrap.State.Waiting, arena.Current);
-        Assert.Equal(7f, gate.transform.position.y, 2);
+        Assert.Equal(7f, arena.gate.position.y, 2);
 
         Run(0.6f);   // he is back at the start
         Walk(1f, 0.8f);
@@ -319,17 +289,8 @@ public class HazardTests : GameTest
     [Fact]
     public void KrakenTide_KnightDeathDrainsBossDeathReleasesForGood()
     {
-        Tide tide = null;
-        Boss boss = null;
-        Load("Kraken", () =>
-        {
-            Scenes.Floor(230, 290);
-            Scenes.Knight(new Vector3(250, 0, 0));
-            boss = Boss(new Vector3(262, 0, 0));
-            tide = new GameObject("Tide").AddComponent<Tide>();
-            tide.left = 235f; tide.right = 285f;
-            new GameObject("KrakenTide").AddComponent<KrakenTide>();
-        });
+        var tide = KrakenShore();
+        var boss = Object.FindAnyObjectByType<Boss>();
         Run(0.1f);
         KnightHealth.TakeDamage(3f, Knight.transform.position + Vector3.right);
         Assert.False(tide.ForcedHigh);
@@ -373,36 +334,6 @@ public class HazardTests : GameTest
     }
 
     [Fact]
-    public void SideRoom_LeavingRestoresLevelAndKnightAtTheDoor()
-    {
-        Engine.RegisterScene("Vault", () =>
-        {
-            Scenes.Floor(-10, 10);
-            Scenes.Knight(Vector3.zero);
-            Scenes.LevelPortal(new Vector3(3, 0, 0), "T").GetComponent<LevelPortal>().leadsBackOut = true;
-        });
-        Load("T", () =>
-        {
-            Scenes.Floor(-10, 40);
-            Scenes.Knight(Vector3.zero);
-            Scenes.Enemy(new Vector3(30, 0, 0));
-            Scenes.LevelPortal(new Vector3(6, 1.2f, 0), "Vault").GetComponent<LevelPortal>().opensASideRoom = true;
-        });
-        Walk(1f, 1f);
-        Run(2f);
-        Assert.True(SideRoom.Inside);
-        Walk(1f, 0.6f);
-        Run(2f);
-        Assert.False(SideRoom.Inside);
-        Assert.Equal("T", SceneManager.GetActiveScene().name);
-        Assert.Single(Object.FindObjectsByType<PlayerController>(FindObjectsSortMode.None));
-        Assert.Equal(3f, Knight.transform.position.x, 1);
-
-        Object.FindAnyObjectByType<Enemy>().GetComponent<Health>().TakeDamage(10f, Vector3.zero);
-        Assert.Equal(1, KillRewards.Streak);   // a kill back in the level still pays
-    }
-
-    [Fact]
     public void SecretDoor_TakesBlowsOnlyFromCloseAndWhileShut()
     {
         SecretDoor door = null;
@@ -419,15 +350,13 @@ public class HazardTests : GameTest
     {
         Health wall = null;
         Boss boss = null;
-        Load("T", () =>
+        Arena(() =>
         {
-            Scenes.Floor(-10, 60);
-            Scenes.Knight(Vector3.zero);
-            boss = Boss(new Vector3(50, 0, 0));
+            boss = Body<Boss>(new Vector3(50, 0, 0));
             var go = Scenes.Block("Wall", new Vector3(1.3f, 1.5f, 0), new Vector3(0.6f, 3, 2));
             go.AddComponent<BreakableWall>().sealedUntilDead = boss;
             wall = go.GetComponent<Health>();
-        });
+        }, -10, 60);
         PressJ(0.6f);
         Assert.Equal(3f, wall.Current);
         boss.GetComponent<Health>().TakeDamage(10f, Vector3.zero);
@@ -440,17 +369,15 @@ public class HazardTests : GameTest
     public void TrapDamage_SparesOthersAndAnImmuneKnight()
     {
         Health dummy = null;
-        Load("T", () =>
+        Arena(() =>
         {
-            Scenes.Floor(-10, 10);
-            Scenes.Knight(Vector3.zero);
             var go = new GameObject("Dummy");
             go.layer = LayerMask.NameToLayer("Player");
             go.transform.position = new Vector3(0.5f, 0.5f, 0);
             go.AddComponent<BoxCollider>();
             dummy = go.AddComponent<Health>();
             new GameObject("SpikeTrap").AddComponent<SpikeTrap>();
-        });
+        }, -10, 10);
         KnightHealth.SetInvulnerable(3.2f);
         Run(3.1f);
         Assert.Equal(3f, KnightHealth.Current);
@@ -463,15 +390,13 @@ public class HazardTests : GameTest
     [Fact]
     public void ArrowTrap_IdleOutOfRangeAndStoppedByWalls()
     {
-        Load("T", () =>
+        Arena(() =>
         {
-            Scenes.Floor(-10, 30);
-            Scenes.Knight(Vector3.zero);
             Scenes.Block("Wall", new Vector3(12, 1.5f, 0), new Vector3(1, 3, 2));
             var trap = new GameObject("ArrowTrap");
             trap.transform.position = new Vector3(20, 1, 0);
             trap.AddComponent<ArrowTrap>();
-        });
+        }, -10, 30);
         Run(2.5f);
         Assert.Null(Object.FindAnyObjectByType<ArrowTrap.Arrow>());
 

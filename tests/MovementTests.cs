@@ -20,13 +20,6 @@ public class MovementTests : GameTest
 
     static void Frames(int n) { for (int i = 0; i < n; i++) Engine.Step(); }
 
-    /// <summary>Steps until the condition holds (at most max frames); false if it never did.</summary>
-    static bool Until(Func<bool> done, int max = 300)
-    {
-        for (int i = 0; i < max; i++) { if (done()) return true; Engine.Step(); }
-        return done();
-    }
-
     /// <summary>Steps through a rise and returns the highest y reached.</summary>
     float Peak()
     {
@@ -145,8 +138,8 @@ public class MovementTests : GameTest
         Assert.False(regrabbed);                           // not within 0.4 s
     }
 
-    [Fact]
-    public void J6_ZipLine()
+    /// <summary>A zip line from (0, 5) down to (12, 2), the knight hanging ready under its top end.</summary>
+    ZipLine ZipScene()
     {
         ZipLine zip = null;
         Scene(new Vector3(0f, 3.6f, 0f), () =>
@@ -155,6 +148,13 @@ public class MovementTests : GameTest
             zip.topEnd = new GameObject("Top").transform; zip.topEnd.position = new Vector3(0f, 5f, 0f);
             zip.bottomEnd = new GameObject("Bottom").transform; zip.bottomEnd.position = new Vector3(12f, 2f, 0f);
         });
+        return zip;
+    }
+
+    [Fact]
+    public void J6_ZipLine()
+    {
+        var zip = ZipScene();
         Assert.True(zip.Occupied);
         float early = SpeedOver(0.25f);
         float late = SpeedOver(0.25f);
@@ -171,13 +171,7 @@ public class MovementTests : GameTest
     [Fact]
     public void ZipRules_JumpLetsGoEarlyWithBiggerKick()
     {
-        ZipLine zip = null;
-        Scene(new Vector3(0f, 3.6f, 0f), () =>
-        {
-            zip = new GameObject("ZipLine").AddComponent<ZipLine>();
-            zip.topEnd = new GameObject("Top").transform; zip.topEnd.position = new Vector3(0f, 5f, 0f);
-            zip.bottomEnd = new GameObject("Bottom").transform; zip.bottomEnd.position = new Vector3(12f, 2f, 0f);
-        });
+        var zip = ZipScene();
         Run(0.3f);
         keyboard.FindKey("upArrow").Press();                   // (a touch press is spent by PlayerController first)
         Engine.Step();

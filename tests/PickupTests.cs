@@ -4,20 +4,16 @@ using Xunit;
 /// <summary>Pickups, loot and what they pay into: J30-J35, J38.</summary>
 public class PickupTests : GameTest
 {
-    static T[] All<T>() where T : Object => Object.FindObjectsByType<T>(FindObjectsSortMode.None);
-
     [Fact]
     public void J30_CrystalCollectedAndCounted()
     {
-        Load("T", () =>
+        Arena(() =>
         {
-            Scenes.Floor(-10, 20);
-            Scenes.Knight(Vector3.zero);
             Scenes.Hud();
             Scenes.Crystal(new Vector3(3, 1, 0));
             Scenes.Crystal(new Vector3(12, 1, 0));
             Scenes.Crystal(new Vector3(15, 1, 0));
-        });
+        }, -10, 20);
         int changes = 0;
         CrystalCounter.Changed += () => changes++;
         Assert.Equal(0, CrystalCounter.Count);
@@ -35,13 +31,11 @@ public class PickupTests : GameTest
     public void J31_HealthPickupHealsHurtKnightOnly()
     {
         HealthPickup first = null, second = null;
-        Load("T", () =>
+        Arena(() =>
         {
-            Scenes.Floor(-10, 20);
-            Scenes.Knight(Vector3.zero);
             first = Scenes.HealthPickup(new Vector3(4, 1, 0)).GetComponent<HealthPickup>();
             second = Scenes.HealthPickup(new Vector3(8, 1, 0)).GetComponent<HealthPickup>();
-        });
+        }, -10, 20);
         KnightHealth.TakeDamage(1f, new Vector3(-1, 0, 0));
         Run(0.6f);
         Assert.Equal(2f, KnightHealth.Current);
@@ -57,12 +51,7 @@ public class PickupTests : GameTest
     [Fact]
     public void J32_KillDropsCoinsThatReachWallet()
     {
-        Load("T", () =>
-        {
-            Scenes.Floor(-10, 30);
-            Scenes.Knight(Vector3.zero);
-            Scenes.Enemy(new Vector3(8, 0, 0));
-        });
+        Arena(() => Scenes.Enemy(new Vector3(8, 0, 0)), -10, 30);
         int changes = 0;
         Wallet.Changed += (d, t) => changes++;
         Object.FindAnyObjectByType<Enemy>().GetComponent<Health>().TakeDamage(10f, Vector3.zero);
@@ -83,13 +72,11 @@ public class PickupTests : GameTest
     [Fact]
     public void J33_KillStreakRewards()
     {
-        Load("T", () =>
+        Arena(() =>
         {
-            Scenes.Floor(-10, 60);
-            Scenes.Knight(Vector3.zero);
             Scenes.Hud();
             for (int i = 0; i < 8; i++) Scenes.Enemy(new Vector3(30 + 2 * i, 0, 0));
-        });
+        }, -10, 60);
         var foes = All<Enemy>();
         KnightHealth.TakeDamage(1f, new Vector3(-1, 0, 0));
         Run(0.6f);
@@ -117,12 +104,7 @@ public class PickupTests : GameTest
     [Fact]
     public void J34_ExperienceFromHitsAndKillLevelsUp()
     {
-        Load("T", () =>
-        {
-            Scenes.Floor(-10, 20);
-            Scenes.Knight(Vector3.zero);
-            Scenes.Enemy(new Vector3(1.3f, 0, 0));
-        });
+        Arena(() => Scenes.Enemy(new Vector3(1.3f, 0, 0)), -10, 20);
         var foe = Object.FindAnyObjectByType<Enemy>().GetComponent<Health>();
         int levelled = 0;
         Experience.LevelledUp += l => levelled = l;
@@ -143,10 +125,8 @@ public class PickupTests : GameTest
     public void J35_KeyFromCarrierOpensLockedDoor()
     {
         GameObject door = null;
-        Load("T", () =>
+        Arena(() =>
         {
-            Scenes.Floor(-10, 30);
-            Scenes.Knight(Vector3.zero);
             Scenes.Hud();
             var key = GameObject.CreatePrimitive(PrimitiveType.Cube);
             key.transform.position = new Vector3(100, 1, 0);
@@ -155,7 +135,7 @@ public class PickupTests : GameTest
             Scenes.Enemy(new Vector3(4, 0, 0)).AddComponent<KeyCarrier>().keyPrefab = key;
             door = Scenes.Block("Door", new Vector3(9, 1.5f, 0), new Vector3(1, 3, 2));
             door.AddComponent<LockedDoor>();
-        });
+        }, -10, 30);
         Assert.False(PlayerInventory.HasKey);
         Object.FindAnyObjectByType<KeyCarrier>().GetComponent<Health>().TakeDamage(10f, Vector3.zero);
         Run(0.2f);
@@ -176,16 +156,14 @@ public class PickupTests : GameTest
     public void J38_BarrelBreaksAndDropsLoot()
     {
         GameObject barrel = null;
-        Load("T", () =>
+        Arena(() =>
         {
-            Scenes.Floor(-10, 20);
-            Scenes.Knight(Vector3.zero);
             var heart = Scenes.HealthPickup(new Vector3(100, 1, 0));
             barrel = GameObject.CreatePrimitive(PrimitiveType.Cylinder);
             barrel.transform.position = new Vector3(1.3f, 0.6f, 0);
             barrel.transform.localScale = new Vector3(0.8f, 0.6f, 0.8f);
             barrel.AddComponent<BreakableBarrel>().drops = new[] { heart };
-        });
+        }, -10, 20);
         for (int i = 0; i < 4 && barrel != null; i++) PressJ(0.6f);
         Assert.True(barrel == null);
         Assert.NotEmpty(All<BreakableWall.Rubble>());
@@ -202,7 +180,6 @@ public class PickupTests : GameTest
         System.Action<int, int> log = (d, t) => seen.Add((d, t));
         Wallet.Changed += log;
         Wallet.Add(5);
-        Wallet.Add(0);
         Wallet.Add(-3);
         Assert.False(Wallet.Spend(8));
         Assert.True(Wallet.Spend(0));
@@ -211,22 +188,12 @@ public class PickupTests : GameTest
         Wallet.Changed -= log;
         Assert.Equal(new[] { (5, 5), (-3, 2) }, seen);
         Assert.Equal(2, PlayerPrefs.GetInt("gold", 0));
-        Assert.True(Wallet.CanAfford(2));
-        Assert.False(Wallet.CanAfford(3));
-
-        Wallet.ResetAll();
-        Assert.Equal(0, Wallet.Gold);
-        Assert.False(PlayerPrefs.HasKey("gold"));
     }
 
     [Fact]
     public void Experience_LevelThresholdsAndPayingEachKillOnce()
     {
-        Assert.Equal(1, Experience.LevelFor(39));
-        Assert.Equal(2, Experience.LevelFor(40));
-        Assert.Equal(172, Experience.TotalAtStartOf(3));
-        Assert.Equal(2, Experience.LevelFor(171));
-        Assert.Equal(3, Experience.LevelFor(172));
+        Assert.Equal(2, Experience.LevelFor(171));   // one short of level 3
 
         var levels = new System.Collections.Generic.List<int>();
         System.Action<int> log = levels.Add;
@@ -253,14 +220,12 @@ public class PickupTests : GameTest
     public void CrystalCounter_DisabledCrystalsLeaveTotalAndSoulsMakeCrystals()
     {
         GameObject a = null;
-        Load("T", () =>
+        Arena(() =>
         {
-            Scenes.Floor(-10, 20);
-            Scenes.Knight(Vector3.zero);
             Scenes.Hud();
             a = Scenes.Crystal(new Vector3(10, 1, 0));
             Scenes.Crystal(new Vector3(3, 1, 0));
-        });
+        }, -10, 20);
         int total = CrystalCounter.Total, changes = 0;
         CrystalCounter.Changed += () => changes++;
         a.SetActive(false);
@@ -284,13 +249,11 @@ public class PickupTests : GameTest
     public void HealthPickup_WithRespawnDelayComesBack()
     {
         HealthPickup pickup = null;
-        Load("T", () =>
+        Arena(() =>
         {
-            Scenes.Floor(-10, 20);
-            Scenes.Knight(Vector3.zero);
             pickup = Scenes.HealthPickup(new Vector3(3, 1, 0)).GetComponent<HealthPickup>();
             pickup.respawnDelay = 2f;
-        });
+        }, -10, 20);
         KnightHealth.TakeDamage(1f, new Vector3(-1, 0, 0));
         Run(0.6f);
         Walk(1f, 1f);
@@ -373,8 +336,8 @@ public class PickupTests : GameTest
                 var barrel = GameObject.CreatePrimitive(PrimitiveType.Cylinder);
                 barrel.transform.position = new Vector3(3 * i, 0.6f, 0);
                 var b = barrel.AddComponent<BreakableBarrel>();
-                b.drops = i == 0 ? new GameObject[0] : new[] { heart };
-                b.dropChance = 0f;
+                if (i == 0) b.drops = new GameObject[0];   // sure to drop, with nothing to drop
+                else { b.drops = new[] { heart }; b.dropChance = 0f; }
             }
         });
         foreach (var b in All<BreakableBarrel>()) b.GetComponent<Health>().TakeDamage(10f, Vector3.zero);

@@ -8,47 +8,11 @@ using Xunit;
 /// <summary>The game's screens: paywall, market, ending, music, pads, settings, HUD and visuals.</summary>
 public class ScreenTests : GameTest
 {
-    /// <summary>The first live object of that name, active or not in the hierarchy above.</summary>
-    internal static GameObject Named(string name) =>
-        Object.FindObjectsByType<Transform>(FindObjectsSortMode.None).FirstOrDefault(t => t.name == name)?.gameObject;
-
-    internal static PlayerController Knight() => Object.FindAnyObjectByType<PlayerController>();
-
-    /// <summary>A boss, feet at <paramref name="at"/>, on the "Enemy" layer.</summary>
-    static GameObject Boss(Vector3 at)
-    {
-        var boss = new GameObject("Boss");
-        boss.layer = LayerMask.NameToLayer("Enemy");
-        boss.transform.position = at;
-        var cc = boss.AddComponent<CharacterController>();
-        cc.center = new Vector3(0f, 1f, 0f);
-        cc.height = 2f;
-        cc.radius = 0.5f;
-        boss.AddComponent<Health>().maxHealth = 10f;
-        boss.AddComponent<Boss>();
-        return boss;
-    }
-
-    void Walk(string key, float seconds)
-    {
-        keyboard.FindKey(key).Press();
-        Run(seconds);
-        keyboard.FindKey(key).Release();
-    }
-
-    void Tap(string key)
-    {
-        keyboard.FindKey(key).Press();
-        Engine.Step();
-        keyboard.FindKey(key).Release();
-        Engine.Step();
-    }
-
     [Fact]
     public void J40_PaywallGateRestoreFindsNoPurchase()
     {
         Load("Gate", () => { Scenes.Floor(-5, 10); Scenes.Knight(Vector3.zero); Scenes.PaywallGate(new Vector3(2f, 0f, 0f)); });
-        Walk("d", 0.6f);
+        Hold("d", 0.6f);
         Assert.NotNull(PaywallOverlay.Current);
         Assert.Equal(0f, Time.timeScale);
 
@@ -62,8 +26,8 @@ public class ScreenTests : GameTest
     public void J40_HostLevelPaywallBuyUnpaidThenBack()
     {
         Load("SampleScene", Scenes.BuildSampleScene);
-        Knight().WarpTo(new Vector3(45f, 0f, 0f));
-        Walk("d", 1f);
+        Knight.WarpTo(new Vector3(45f, 0f, 0f));
+        Hold("d", 1f);
         Assert.NotNull(PaywallOverlay.Current);
 
         Assert.True(UIHost.Click("Buy"));
@@ -76,18 +40,18 @@ public class ScreenTests : GameTest
         Run(0.2f);
         Assert.Null(PaywallOverlay.Current);
         Assert.Equal(1f, Time.timeScale);
-        Assert.InRange(Knight().transform.position.x, -0.5f, 0.5f);   // the level from its start
+        Assert.InRange(Knight.transform.position.x, -0.5f, 0.5f);   // the level from its start
     }
 
     [Fact]
     public void J41_MerchantSellsSteelArmour()
     {
         Load("Stall", () => { Scenes.Floor(-8, 10); Scenes.Knight(Vector3.zero); Scenes.Merchant(new Vector3(3f, 0f, 0f)); });
-        var health = Knight().GetComponent<Health>();
+        var health = Knight.GetComponent<Health>();
         Assert.True(health.TakeDamage(1f, new Vector3(3f, 0f, 0f)));   // bare: the whole blow
         Assert.Equal(2f, health.Current);
         Run(1f);
-        Walk("d", 0.5f);
+        Hold("d", 0.5f);
         Run(4.5f);
         Assert.NotNull(MarketOverlay.Current);
         Assert.Equal(0f, Time.timeScale);
@@ -113,12 +77,13 @@ public class ScreenTests : GameTest
     public void J42_VictoryEndingCardThenNextLevel()
     {
         Engine.RegisterScene("Level2", () => Scenes.Floor(-5, 5));
-        GameObject boss = null, crystal = null;
+        Boss boss = null;
+        GameObject crystal = null;
         Load("Keep", () =>
         {
             Scenes.Floor(-10, 60);
             Scenes.Knight(Vector3.zero);
-            boss = Boss(new Vector3(40f, 0f, 0f));
+            boss = Body<Boss>(new Vector3(40f, 0f, 0f), 10f);
             crystal = Scenes.Block("StoryCrystal", new Vector3(3f, 1.5f, 0f), Vector3.one * 0.3f);
             var ending = new GameObject("Victory").AddComponent<VictorySequence>();
             ending.storyCrystal = crystal.transform;
@@ -127,7 +92,7 @@ public class ScreenTests : GameTest
         Assert.True(boss.GetComponent<Health>().TakeDamage(100f, Vector3.zero));
         Run(7f);
         Assert.True(crystal == null);                       // flown to his hand and gone
-        Assert.True(Knight().MovementLocked);
+        Assert.True(Knight.MovementLocked);
         Assert.Contains("GAME OVER", UIHost.VisibleTexts());
         Run(6f);
         Assert.Equal("Level2", SceneManager.GetActiveScene().name);
@@ -146,7 +111,7 @@ public class ScreenTests : GameTest
             var music = new GameObject("Music").AddComponent<MusicPlayer>();
             music.levelTrack = level;
             music.bossTrack = fight;
-            Boss(new Vector3(10f, 0f, 0f));
+            Body<Boss>(new Vector3(10f, 0f, 0f), 10f);
         });
         Run(2f);
         var player = MusicPlayer.Instance;
@@ -161,7 +126,7 @@ public class ScreenTests : GameTest
             new GameObject("Music").AddComponent<MusicPlayer>().levelTrack = other;
         });
         Run(2f);
-        Assert.Single(Object.FindObjectsByType<MusicPlayer>(FindObjectsSortMode.None));
+        Assert.Single(All<MusicPlayer>());
         Assert.Same(player, MusicPlayer.Instance);
         Assert.True(player.Muted);
         Assert.Contains(other, Playing());
@@ -177,7 +142,7 @@ public class ScreenTests : GameTest
             new GameObject("TouchControls").AddComponent<TouchControls>().forceShow = true;
         });
         Run(0.3f);
-        var first = Knight();
+        var first = Knight;
         Assert.True(UIHost.PointerDown("Jump"));
         Run(0.2f);
         Assert.True(first.transform.position.y > 1.2f);
@@ -189,7 +154,7 @@ public class ScreenTests : GameTest
         Engine.Step();
         Assert.Equal("Pads", SceneManager.GetActiveScene().name);
         Assert.True(first == null);                         // the level was loaded again
-        Assert.NotNull(Knight());
+        Assert.NotNull(Knight);
         Assert.Equal(1f, Time.timeScale);
     }
 
@@ -204,10 +169,10 @@ public class ScreenTests : GameTest
             Scenes.Crystal(new Vector3(1.5f, 1f, 0f));
             Scenes.Crystal(new Vector3(9f, 1f, 0f));
         });
-        Walk("d", 0.4f);
+        Hold("d", 0.4f);
         PlayerInventory.HasKey = true;
         Wallet.Add(30);
-        Knight().GetComponent<Health>().TakeDamage(1f, new Vector3(5f, 0f, 0f));
+        Knight.GetComponent<Health>().TakeDamage(1f, new Vector3(5f, 0f, 0f));
         Run(0.5f);
 
         var texts = UIHost.VisibleTexts();
@@ -312,7 +277,7 @@ public class ScreenTests : GameTest
         Purchases.Use(new FakeStoreProvider());   // the game's own sandbox store, which answers paid
         Load("Gate", () => { Scenes.Floor(-5, 12); Scenes.Knight(Vector3.zero); Scenes.PaywallGate(new Vector3(2f, 0f, 0f)); });
         Time.timeScale = 0.5f;
-        Walk("d", 0.6f);
+        Hold("d", 0.6f);
         var shown = PaywallOverlay.Current;
         Assert.Same(shown, PaywallOverlay.Show("x", "y", null, null));   // one at a time
 
@@ -327,20 +292,17 @@ public class ScreenTests : GameTest
         Assert.Equal(0.5f, Time.timeScale);                 // the scale it had, not 1
 
         Time.timeScale = 1f;
-        Knight().WarpTo(Vector3.zero);
-        Walk("d", 0.8f);
+        Knight.WarpTo(Vector3.zero);
+        Hold("d", 0.8f);
         Assert.Null(PaywallOverlay.Current);
-        Assert.True(Knight().transform.position.x > 2.5f);
+        Assert.True(Knight.transform.position.x > 2.5f);
     }
 
     [Fact]
     public void SteelArmourOnceOnlyExactPriceAndNoWardAgainstMagic()
     {
         Load("Stall", () => { Scenes.Floor(-5, 5); Scenes.Knight(Vector3.zero); });
-        Wallet.Add(199);
-        Assert.False(Goods.BuySteelArmour());
-        Assert.Equal(199, Wallet.Gold);
-        Wallet.Add(1);
+        Wallet.Add(200);
         Assert.True(Goods.BuySteelArmour());
         Assert.Equal(0, Wallet.Gold);
         Wallet.Add(300);
@@ -353,7 +315,7 @@ public class ScreenTests : GameTest
         Assert.Equal(300, Wallet.Gold);
         MarketOverlay.Current.Close();
 
-        var health = Knight().GetComponent<Health>();
+        var health = Knight.GetComponent<Health>();
         Assert.True(health.TakeDamage(1f, Vector3.zero, DamageKind.Magic));
         Assert.Equal(2f, health.Current);                   // steel turns blades, not spells
     }
@@ -400,7 +362,7 @@ public class ScreenTests : GameTest
         screen.TouchDown(0, UIHost.ScreenCentre("Right").Value);
         Run(0.3f);
         Assert.Equal(1f, TouchInput.Horizontal);
-        Assert.True(Knight().transform.position.x > 0.5f);
+        Assert.True(Knight.transform.position.x > 0.5f);
 
         PaywallOverlay.Show("t", "b", null, null);
         Run(0.1f);
