@@ -84,9 +84,23 @@ namespace UnityEngine
             }
 
             if (motion.y > 0f) Pass(1, motion.y, CollisionFlags.Above);
+            Aabb unlifted = box;
+            var flagsBefore = flags;
             float lift = stepUp > 0f ? PhysicsWorld.Sweep(ref box, 1, stepUp, blockers, touched) : 0f;
             Pass(0, motion.x, CollisionFlags.Sides);
             Pass(2, motion.z, CollisionFlags.Sides);
+            if (lift > 0f && (flags & CollisionFlags.Sides) != 0)
+            {
+                // Stopped at the step's height (a low ceiling's edge): the move at his own height may go farther.
+                Aabb lifted = box;
+                var liftedFlags = flags;
+                var liftedHits = new List<ControllerColliderHit>(hits);
+                box = unlifted; flags = flagsBefore; hits.Clear();
+                Pass(0, motion.x, CollisionFlags.Sides);
+                Pass(2, motion.z, CollisionFlags.Sides);
+                if (Across(box, unlifted) > Across(lifted, unlifted)) lift = 0f;
+                else { box = lifted; flags = liftedFlags; hits = liftedHits; }
+            }
             float down = Math.Min(motion.y, 0f) - lift;
             if (down < 0f) Pass(1, down, CollisionFlags.Below);
             else if (motion.y <= 0f)
@@ -108,6 +122,8 @@ namespace UnityEngine
                 if (gameObject != null) gameObject.SendToScripts("OnControllerColliderHit", hit);
             return flags;
         }
+
+        static float Across(Aabb moved, Aabb from) => Math.Abs(moved.Min.x - from.Min.x) + Math.Abs(moved.Min.z - from.Min.z);
 
         static Vector3 Normalized(Vector3 v)
         {
