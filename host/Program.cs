@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using System.IO;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
@@ -21,15 +20,10 @@ using UnityEngine.SceneManagement;
 static class Program
 {
     static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
-    const string PrefsVariable = "UNITY_PLAYERPREFS_PATH";
 
     static int Main()
     {
         Console.OutputEncoding = System.Text.Encoding.UTF8;
-        // Saved gold, experience and the rest go beside the host's build, unless the caller says where.
-        if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable(PrefsVariable)))
-            Environment.SetEnvironmentVariable(PrefsVariable, Path.Combine(AppContext.BaseDirectory, "playerprefs.txt"));
-
         InputSystem.AddDevice<Keyboard>();
         InputSystem.AddDevice<Mouse>();
         Scenes.RegisterAll();
