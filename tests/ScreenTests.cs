@@ -296,6 +296,11 @@ public class ScreenTests : GameTest
         Hold("d", 0.8f);
         Assert.Null(PaywallOverlay.Current);
         Assert.True(Knight.transform.position.x > 2.5f);
+
+        Purchases.Revoke();                                 // a cold start of the locked build
+        Assert.False(Purchases.HasFullVersion);
+        Hold("a", 0.8f);
+        Assert.NotNull(PaywallOverlay.Current);             // the gate stops him again
     }
 
     [Fact]
