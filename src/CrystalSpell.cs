@@ -134,7 +134,7 @@ public class CrystalSpell : MonoBehaviour
 
         if (!Ready || myHealth == null || myHealth.IsDead) return;
         if (controller != null && controller.IsStunned) return;
-        if (Pressed()) Cast();
+        if (Pressed() && !TouchControls.ModalUp) Cast();
     }
 
     bool Pressed()

@@ -138,6 +138,7 @@ public class PlayerController : MonoBehaviour
     float verticalVelocity;
     float lastGroundedTime = -10f;
     float lastJumpPressedTime = -10f;
+    bool hanging;
     int airJumpsLeft;
     bool faceCamera;
     bool greeting;
@@ -455,7 +456,8 @@ public class PlayerController : MonoBehaviour
             if (verticalVelocity < 0f) verticalVelocity = -2f;
         }
 
-        if (JumpPressedThisFrame())
+        // While a zip line holds him the jump is left for the rope, which lets go on it.
+        if (!hanging && JumpPressedThisFrame())
             lastJumpPressedTime = TimeSlow.PlayerTime;
 
         // A press within jumpBufferTime (0.12 s) before he lands still jumps on landing;
@@ -589,10 +591,11 @@ public class PlayerController : MonoBehaviour
         if ((flags & CollisionFlags.Sides) != 0 && IsDashing)
             EndDash();
 
-        // Facing: let the wall-jump push take priority briefly.
+        // Facing: let the wall-jump push take priority briefly; the lock is read again here,
+        // since a jump this frame may have just set it.
         if (IsDashing)
             facing = dashDir;
-        else if (!holdingSteering && input != 0f && !IsWallClimbing)
+        else if (!holdingSteering && TimeSlow.PlayerTime >= wallJumpLockUntil && input != 0f && !IsWallClimbing)
             facing = input > 0f ? 1 : -1;
 
         // The greeting pose ends on the first move, dash, jump or attack, and never ends on its
@@ -1005,6 +1008,7 @@ public class PlayerController : MonoBehaviour
 
     public void SetHanging(bool on)
     {
+        hanging = on;
         if (animator != null) animator.SetBool(HangingHash, on);
     }
 

@@ -97,7 +97,7 @@ public class TimeSlow : MonoBehaviour
         // Frame clock for the player: it runs at real speed whether time is slowed or not.
         PlayerTime += Active ? Time.unscaledDeltaTime : Time.deltaTime;
 
-        if (Pressed() && !Active && Charge >= 1f) Begin();
+        if (Pressed() && !Active && Charge >= 1f && !TouchControls.ModalUp) Begin();
         // Measured in unscaled time, so the default 2.6 seconds are real seconds rather than 8.7
         // slowed ones.
         if (Active && Time.unscaledTime >= endAtUnscaled) End();

@@ -256,7 +256,8 @@ public class TouchControls : MonoBehaviour
         }
     }
 
-    static bool ModalUp
+    /// <summary>True while the paywall, the market or the settings menu holds the game.</summary>
+    public static bool ModalUp
     {
         get
         {

@@ -97,6 +97,7 @@ public class MovementTests : GameTest
         Assert.False(climbed);
         TouchInput.PressJump();                                // holding in, yet no hop: he leaps away
         Engine.Step();
+        Assert.Equal(-1, pc.Facing);                           // and turns from the wall
         Assert.InRange(SpeedOver(0.1f), -7.5f, -6f);
     }
 
@@ -173,7 +174,7 @@ public class MovementTests : GameTest
     {
         var zip = ZipScene();
         Run(0.3f);
-        keyboard.FindKey("upArrow").Press();                   // (a touch press is spent by PlayerController first)
+        TouchInput.PressJump();                                // the Jump pad
         Engine.Step();
         Assert.False(zip.Occupied);
         Assert.Equal(5f, pc.VerticalVelocity, 2);

@@ -35,6 +35,11 @@ public class ScreenTests : GameTest
         Assert.Contains("Satın alma tamamlanmadı.", UIHost.VisibleTexts());
         Assert.False(Purchases.HasFullVersion);
         Assert.Equal(0f, Time.timeScale);
+        float x = Knight.transform.position.x;
+        Tap("q");                                           // no time slow behind the paywall
+        Hold("d", 1.5f);
+        Assert.Equal(0f, Time.timeScale);
+        Assert.Equal(x, Knight.transform.position.x);
 
         Assert.True(UIHost.Click("Back"));
         Run(0.2f);
@@ -46,7 +51,11 @@ public class ScreenTests : GameTest
     [Fact]
     public void J41_MerchantSellsSteelArmour()
     {
-        Load("Stall", () => { Scenes.Floor(-8, 10); Scenes.Knight(Vector3.zero); Scenes.Merchant(new Vector3(3f, 0f, 0f)); });
+        Load("Stall", () =>
+        {
+            Scenes.Floor(-8, 10); Scenes.Knight(Vector3.zero); Scenes.Merchant(new Vector3(3f, 0f, 0f));
+            for (int i = 0; i < 4; i++) Scenes.Crystal(new Vector3(0.6f + i * 0.3f, 1f, 0f));
+        });
         var health = Knight.GetComponent<Health>();
         Assert.True(health.TakeDamage(1f, new Vector3(3f, 0f, 0f)));   // bare: the whole blow
         Assert.Equal(2f, health.Current);
@@ -66,9 +75,11 @@ public class ScreenTests : GameTest
         Assert.Equal(50, Wallet.Gold);
         Assert.Contains("ZIRH SENDE", UIHost.VisibleTexts());
 
+        Assert.True(CrystalSpell.Ready);
         Tap("e");
         Assert.Null(MarketOverlay.Current);
         Assert.Equal(1f, Time.timeScale);
+        Assert.True(CrystalSpell.Ready);                   // E closed the market and cast nothing
         Assert.True(health.TakeDamage(1f, Vector3.zero));
         Assert.Equal(2f - 10f / 15f, health.Current, 3);   // steel: +5 against softness 10
     }
