@@ -47,7 +47,8 @@ public static class Scenes
         MainCamera(new Vector3(0f, 2f, -12f));
         Hud();
         new GameObject("TouchControls").AddComponent<TouchControls>();
-        new GameObject("Music").AddComponent<MusicPlayer>();
+        // The music is not in the project: a silent placeholder level track, one second on loop.
+        new GameObject("Music").AddComponent<MusicPlayer>().levelTrack = AudioClip.Create("LevelTrack", 44100, 1, 44100, false);
         foreach (var e in Layout) Place(e.kind, new Vector3(e.x, e.y, 0f), new Vector3(e.w, e.h, 4f));
     }
 
@@ -83,12 +84,15 @@ public static class Scenes
         model.transform.SetParent(knight.transform, false);
         model.AddComponent<Animator>();
         var body = new GameObject("Body", typeof(MeshFilter), typeof(MeshRenderer));
+        body.GetComponent<MeshFilter>().sharedMesh = PlaceholderMesh(PrimitiveType.Capsule);
         body.transform.SetParent(model.transform, false);
         var hand = new GameObject("handslot.r");
         hand.transform.SetParent(model.transform, false);
         hand.transform.localPosition = new Vector3(0.4f, 1f, 0f);
         var sword = new GameObject("1H_Sword", typeof(MeshFilter), typeof(MeshRenderer));
+        sword.GetComponent<MeshFilter>().sharedMesh = PlaceholderMesh(PrimitiveType.Cube);
         sword.transform.SetParent(hand.transform, false);
+        sword.transform.localScale = new Vector3(0.08f, 0.9f, 0.08f);   // a blade's shape
 
         var cc = knight.AddComponent<CharacterController>();
         cc.center = new Vector3(0f, 1f, 0f);   // pivot at his feet
@@ -220,6 +224,15 @@ public static class Scenes
         box.size = new Vector3(1f, 3f, 4f);
         portal.AddComponent<LevelPortal>().targetScene = targetScene;
         return portal;
+    }
+
+    /// <summary>The model's art is not in the project: a primitive's mesh stands in for it, with no collider.</summary>
+    static Mesh PlaceholderMesh(PrimitiveType shape)
+    {
+        var source = GameObject.CreatePrimitive(shape);
+        source.SetActive(false);
+        Object.Destroy(source);
+        return source.GetComponent<MeshFilter>().sharedMesh;
     }
 
     static GameObject Prop(PrimitiveType shape, string name, Vector3 at, Vector3 size)

@@ -197,6 +197,19 @@ public class MovementTests : GameTest
         Run(4f);                                               // out to the end and part way back
         Assert.Equal(platform.transform.position.x, Pos.x, 1);
         Assert.True(pc.IsGrounded);
+
+        // A lift over a floor: his feet ride its top up and back down.
+        Scene(new Vector3(0f, 1f, 0f), () =>
+        {
+            platform = Scenes.Block("Lift", new Vector3(0f, 0.5f, 0f), new Vector3(3f, 1f, 4f)).AddComponent<MovingPlatform>();
+            platform.travel = new Vector3(0f, 3f, 0f);
+        });
+        foreach (float wait in new[] { 2f, 2.5f, 3f })         // rising, at the top, coming down
+        {
+            Run(wait);
+            Assert.Equal(platform.transform.position.y + 0.5f, Pos.y, 1);
+            Assert.True(pc.IsGrounded);
+        }
     }
 
     [Fact]

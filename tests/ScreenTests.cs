@@ -131,12 +131,20 @@ public class ScreenTests : GameTest
 
         player.ToggleMute();
         Assert.Equal(1, PlayerPrefs.GetInt("music_muted"));
-        Load("B", () =>
+        var console = System.Console.Out;
+        var log = new System.IO.StringWriter();
+        System.Console.SetOut(log);
+        try
         {
-            Scenes.Knight(Vector3.zero);
-            new GameObject("Music").AddComponent<MusicPlayer>().levelTrack = other;
-        });
-        Run(2f);
+            Load("B", () =>
+            {
+                Scenes.Knight(Vector3.zero);
+                new GameObject("Music").AddComponent<MusicPlayer>().levelTrack = other;
+            });
+            Run(2f);
+        }
+        finally { System.Console.SetOut(console); }
+        Assert.DoesNotContain("Exception", log.ToString());   // the duplicate is gone before its Start
         Assert.Single(All<MusicPlayer>());
         Assert.Same(player, MusicPlayer.Instance);
         Assert.True(player.Muted);

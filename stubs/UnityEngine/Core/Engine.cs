@@ -268,10 +268,19 @@ namespace UnityEngine
             foreach (var mb in batch)
             {
                 mb.m_startQueued = false;
-                if (mb.m_started || !mb.isActiveAndEnabled) continue;
+                if (mb.m_started || !mb.isActiveAndEnabled || Doomed(mb)) continue;
                 mb.m_started = true;
                 if (Messages.Call(mb, mb.m_msgs.Start) is IEnumerator routine && mb.isActiveAndEnabled) mb.StartCoroutine(routine);
             }
+        }
+
+        /// <summary>Whether a Destroy already waits for it, its GameObject or one above it: such a script gets no
+        /// Start (as when it destroyed itself in Awake) and such a collider pushes nothing out.</summary>
+        internal static bool Doomed(Component c)
+        {
+            if (destroyQueue.Contains(c)) return true;
+            for (var t = c.transform; t != null; t = t.parent) if (destroyQueue.Contains(t.gameObject)) return true;
+            return false;
         }
 
         static void RunUpdates(bool late)

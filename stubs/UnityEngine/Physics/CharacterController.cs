@@ -36,7 +36,7 @@ namespace UnityEngine
             return new Aabb(c - e, c + e);
         }
 
-        /// <summary>Moves by motion, stopping against solid colliders: up first, then sideways (lifted by
+        /// <summary>Moves by motion, stopping against solid colliders: out of any it overlaps, then up first, then sideways (lifted by
         /// stepOffset when it stood on ground, so low ledges are climbed), then down. Sends
         /// OnControllerColliderHit to its own scripts for each collider it was stopped by.</summary>
         public CollisionFlags Move(Vector3 motion)
@@ -60,6 +60,20 @@ namespace UnityEngine
                 if (!b.Touches(reach) || !c.Live) continue;
                 if (PhysicsWorld.InHierarchy(c.transform, transform) || PhysicsWorld.Ignored(this, c)) continue;
                 blockers.Add(new Blocker { Col = c, Box = b });
+            }
+
+            // A collider that has moved into it pushes it out first, the shortest way (overlap recovery).
+            foreach (var o in blockers)
+            {
+                if (!box.Overlaps(o.Box, PhysicsWorld.Tol) || Engine.Doomed(o.Col)) continue;
+                int axis = 0; float shift = float.MaxValue;
+                for (int a = 0; a < 3; a++)
+                {
+                    float ahead = o.Box.MaxOf(a) - box.MinOf(a) + PhysicsWorld.Gap, back = box.MaxOf(a) - o.Box.MinOf(a) + PhysicsWorld.Gap;
+                    if (ahead < Math.Abs(shift)) { axis = a; shift = ahead; }
+                    if (back < Math.Abs(shift)) { axis = a; shift = -back; }
+                }
+                box = box.Offset(Aabb.Set(new Vector3(0f, 0f, 0f), axis, shift));
             }
 
             var flags = CollisionFlags.None;
