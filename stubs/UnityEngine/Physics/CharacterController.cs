@@ -36,8 +36,8 @@ namespace UnityEngine
             return new Aabb(c - e, c + e);
         }
 
-        /// <summary>Moves by motion, stopping against solid colliders: out of any it overlaps, then up first, then sideways (lifted by
-        /// stepOffset when it stood on ground, so low ledges are climbed), then down. Sends
+        /// <summary>Moves by motion, stopping against solid colliders: out of any it overlaps, then up first, then
+        /// sideways (lifted by stepOffset when it stood on ground, so low ledges are climbed), then down. Sends
         /// OnControllerColliderHit to its own scripts for each collider it was stopped by.</summary>
         public CollisionFlags Move(Vector3 motion)
         {
