@@ -99,8 +99,9 @@ public class TimeSlow : MonoBehaviour
 
         if (Pressed() && !Active && Charge >= 1f && !TouchControls.ModalUp) Begin();
         // Measured in unscaled time, so the default 2.6 seconds are real seconds rather than 8.7
-        // slowed ones.
-        if (Active && Time.unscaledTime >= endAtUnscaled) End();
+        // slowed ones. A screen that holds the game keeps it from ending under the pause; it
+        // ends on the first frame after the screen closes.
+        if (Active && Time.unscaledTime >= endAtUnscaled && !TouchControls.ModalUp) End();
 
         if (slowVolume != null)
             slowVolume.weight = Mathf.MoveTowards(slowVolume.weight, Active ? 1f : 0f, volumeFade * Time.unscaledDeltaTime);
