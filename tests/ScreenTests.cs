@@ -41,25 +41,27 @@ public class ScreenTests : GameTest
         Assert.Equal(0f, Time.timeScale);
         Assert.Equal(x, Knight.transform.position.x);
 
-        for (int round = 0; round < 2; round++)
+        BackBringsTheLevelStart();
+
+        Knight.WarpTo(new Vector3(45f, 0f, 0f));                      // a slow begun short of it
+        Tap("q");
+        Assert.True(TimeSlow.Active);
+        Hold("d", 1f);
+        Assert.NotNull(PaywallOverlay.Current);
+        Run(3f);                                                     // past its 2.6 s, under the paywall
+        x = Knight.transform.position.x;
+        Hold("d", 1.5f);
+        Assert.Equal(0f, Time.timeScale);
+        Assert.Equal(x, Knight.transform.position.x);
+        BackBringsTheLevelStart();
+
+        static void BackBringsTheLevelStart()
         {
             Assert.True(UIHost.Click("Back"));
             Run(0.2f);
             Assert.Null(PaywallOverlay.Current);
             Assert.Equal(1f, Time.timeScale);
             Assert.InRange(Knight.transform.position.x, -0.5f, 0.5f);   // the level from its start
-            if (round == 1) break;
-
-            Knight.WarpTo(new Vector3(45f, 0f, 0f));                  // a slow begun short of it
-            Tap("q");
-            Assert.True(TimeSlow.Active);
-            Hold("d", 1f);
-            Assert.NotNull(PaywallOverlay.Current);
-            Run(3f);                                                 // past its 2.6 s, under the paywall
-            x = Knight.transform.position.x;
-            Hold("d", 1.5f);
-            Assert.Equal(0f, Time.timeScale);
-            Assert.Equal(x, Knight.transform.position.x);
         }
     }
 
