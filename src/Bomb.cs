@@ -80,7 +80,7 @@ public class Bomb : MonoBehaviour, IKnockbackTarget
         returned = true;
         GameAudio.SwordHit();
         // Leaves at most 0.9 s of fuse; a bomb with less time left keeps its own timer.
-        timer = Mathf.Min(timer, fuse - 0.9f);   // a quick glow-up, then it goes
+        timer = Mathf.Max(timer, fuse - 0.9f);   // a quick glow-up, then it goes
     }
 
     // Sends the bomb flying in the direction of the push.
@@ -175,8 +175,8 @@ public class Bomb : MonoBehaviour, IKnockbackTarget
         Vector3 boom = transform.position;
         if (burstEffect != null) Instantiate(burstEffect, boom, Quaternion.identity);
         GameAudio.SpellHit(boom);
-        // Through Health like every other thing that touches the knight.
-        TrapDamage.HitBox(boom, Vector3.one * blastRadius, damage, boom);
+        // Through Health like every other thing that touches the knight; a returned bomb spares him.
+        if (!returned) TrapDamage.HitBox(boom, Vector3.one * blastRadius, damage, boom);
         // A returned bomb hurts the enemies caught in the blast, and the
         // knight is credited for what it does to them.
         if (returned)

@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 
 /// <summary>
@@ -31,6 +32,7 @@ public class BreakableBarrel : MonoBehaviour
     Health health;
     Vector3 hitDir = Vector3.right;
     Coroutine wobble;
+    Quaternion rest;
     static PhysicsMaterial wood;
     static int debrisLayer = -1;
     static bool layersReady;
@@ -38,6 +40,7 @@ public class BreakableBarrel : MonoBehaviour
     void Awake()
     {
         health = GetComponent<Health>();
+        rest = transform.rotation;
         health.Died += Burst;
         health.Damaged += OnHit;
         SetupPhysics();
@@ -93,9 +96,9 @@ public class BreakableBarrel : MonoBehaviour
 
     System.Collections.IEnumerator Wobble()
     {
-        // Rest pose is identity in world space, so any starting rotation on the barrel is lost
-        // after a wobble.
-        Quaternion home = Quaternion.identity;
+        // Rest pose is the rotation it was placed with, kept from Awake so a wobble cut short by
+        // the next hit does not become the new rest.
+        Quaternion home = rest;
         // Tilting about up x hitDir leans the top away from the blow.
         Vector3 axis = Vector3.Cross(Vector3.up, hitDir);
         for (float t = 0f; t < 0.45f; t += Time.deltaTime)
@@ -153,7 +156,8 @@ public class BreakableBarrel : MonoBehaviour
 
         // Hoops are unparented before the barrel is destroyed so they survive it; only children
         // named starting with "Hoop" are taken.
-        foreach (Transform child in transform)
+        // A copy of the list, since each hoop taken off shifts the ones after it.
+        foreach (Transform child in transform.Cast<Transform>().ToArray())
         {
             if (child.name.StartsWith("Hoop"))
             {

@@ -36,6 +36,7 @@ public class BreakableWall : MonoBehaviour, IDamageGate
     MaterialPropertyBlock block;
     Vector3 hitFrom;
     Coroutine jolt;
+    Coroutine shrug;
     static PhysicsMaterial stone;
     // All the rubble is one grey smudge, so one material serves every puff.
     static Material dust;
@@ -134,12 +135,13 @@ public class BreakableWall : MonoBehaviour, IDamageGate
         bool open = h == null || h.IsDead;
         // A blow the wall keeps says so: a little jolt, so the player learns what the lock is before reaching for
         // the boss rather than swinging at stone that will not move.
-        if (!open) StartCoroutine(Shrug());
+        if (!open && shrug == null) shrug = StartCoroutine(Shrug());
         return open;
     }
 
     /// <summary>
-    /// Shrug does not stop a running jolt or another shrug, so rapid blows can overlap.
+    /// Shrug does not stop a running jolt; a blow while it shrugs starts no second one, which
+    /// would take the mid-shake position for home.
     /// </summary>
     IEnumerator Shrug()
     {
@@ -150,6 +152,7 @@ public class BreakableWall : MonoBehaviour, IDamageGate
             yield return null;
         }
         transform.position = home;
+        shrug = null;
     }
 
     void OnHit(float amount, Vector3 source)

@@ -242,6 +242,8 @@ public class CoinPickup : MonoBehaviour
             out var hit, 0.1f + Mathf.Max(0.2f, -velocity.y * dt + 0.2f),
             ~0, QueryTriggerInteraction.Ignore))
             restY = hit.point.y + 0.24f;
+        else
+            restY = float.NegativeInfinity;   // past a ledge's edge there is nothing under it yet
 
         // This only applies while falling, so a rising bounce is not pinned back to the ground.
         if (pos.y <= restY && velocity.y < 0f)

@@ -44,7 +44,7 @@ public class DamageVfx : MonoBehaviour
     void OnDamaged(float amount, Vector3 sourcePosition) { Spawn(sourcePosition, hitScale); }
 
     // A source just behind the body, so the death burst sprays the way the body faces.
-    void OnDied() { Spawn(transform.position - transform.right * 0.01f, deathScale); }
+    void OnDied() { Spawn(transform.position - transform.right * 0.1f, deathScale); }
 
     void Spawn(Vector3 sourcePosition, float scale)
     {

@@ -46,6 +46,7 @@ public class DeathFx : MonoBehaviour
     Coroutine running;
     DashAfterimage ghosts;
     SideScrollCamera cam;
+    static PhysicsMaterial steel;
 
     void Awake()
     {
@@ -161,12 +162,14 @@ public class DeathFx : MonoBehaviour
         // Debris when that layer exists, else Ignore Raycast, so the blade does not block
         // raycasts.
         go.layer = debrisLayer >= 0 ? debrisLayer : LayerMask.NameToLayer("Ignore Raycast");
-        go.AddComponent<BoxCollider>().sharedMaterial = new PhysicsMaterial("Steel")
+        // One material for every dropped sword, built the first time.
+        if (steel == null) steel = new PhysicsMaterial("Steel")
         {
             bounciness = 0.35f,
             dynamicFriction = 0.4f,
             staticFriction = 0.5f
         };
+        go.AddComponent<BoxCollider>().sharedMaterial = steel;
 
         Rigidbody rb = go.AddComponent<Rigidbody>();
         rb.mass = 0.6f;

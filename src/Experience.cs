@@ -11,7 +11,8 @@ public static class Experience
 {
 	const string TotalKey = "xp_total";
 
-	// One entry per victim, so a kill cannot pay twice. Cleared on load, so a reloaded instance pays again.
+	// One entry per victim, so a kill cannot pay twice. Cleared when a scene replaces the others, so a reloaded
+	// instance pays again.
 	static readonly HashSet<Health> paidKills = new HashSet<Health>();
 
 	static Experience()
@@ -19,10 +20,10 @@ public static class Experience
 		// A negative stored total is treated as zero.
 		Total = Mathf.Max(0, PlayerPrefs.GetInt(TotalKey, 0));
 		Level = LevelFor(Total);
-		// Cleared on every scene load, additive ones included.
+		// An additive load (a side room) leaves the level's corpses in place, so their record stays too.
 		SceneManager.sceneLoaded += (scene, mode) =>
 		{
-			paidKills.Clear();
+			if (mode == LoadSceneMode.Single) paidKills.Clear();
 		};
 	}
 

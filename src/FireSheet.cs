@@ -98,6 +98,12 @@ public class FireSheet : MonoBehaviour
 		rend.lightProbeUsage = UnityEngine.Rendering.LightProbeUsage.Off;
 	}
 
+	// A sheet that Build made owns its mesh, so the mesh goes with it.
+	void OnDestroy()
+	{
+		if (rend != null) Destroy(GetComponent<MeshFilter>().sharedMesh);
+	}
+
 	/// <summary>0 is cold, 1 is the full lit wall.</summary>
 	public void SetHeat(float heat)
 	{

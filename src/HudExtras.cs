@@ -271,7 +271,7 @@ public class HudExtras : MonoBehaviour
         MakeImage("Coin", new Vector2(rightEdge, -148), new Vector2(24, 24),
                   Color.white, Image.Type.Simple).sprite = CoinSprite();
         goldText = MakeText("Gold", new Vector2(rightEdge + 30, -145), 27, TextAnchor.UpperLeft,
-                            new Color(1f, 0.94f, 0.72f, 1f));
+                            goldColor);
         goldText.rectTransform.sizeDelta = new Vector2(74, 40);
         goldText.verticalOverflow = VerticalWrapMode.Overflow;
         goldText.horizontalOverflow = HorizontalWrapMode.Overflow;
@@ -340,7 +340,7 @@ public class HudExtras : MonoBehaviour
 
     public Color levelColor = new Color(1f, 0.85f, 0.45f, 1f);
     public Color xpColor = new Color(0.45f, 0.95f, 0.75f, 1f);
-    public Color goldColor = new Color(1f, 0.8f, 0.3f, 1f);
+    public Color goldColor = new Color(1f, 0.94f, 0.72f, 1f);
 
     PlayerCombat playerCombat;
     Defence playerGuard;
@@ -448,7 +448,8 @@ public class HudExtras : MonoBehaviour
         rt.anchoredPosition = pos;
         rt.sizeDelta = size;
         RawImage img = go.GetComponent<RawImage>();
-        img.texture = gemRT;
+        // Without the rig's texture the flat gem stands in, as it does for the big icon.
+        img.texture = gemRT != null ? (Texture)gemRT : GemSprite().texture;
         img.color = color;
         img.raycastTarget = false;
         return img;
@@ -972,6 +973,8 @@ public class HudExtras : MonoBehaviour
             Vector2 size = new Vector2(PanelW, glowTall);
             panelRect.sizeDelta = size;
             if (frameRect != null) frameRect.sizeDelta = size;
+            // The hairline sits 9 inside the frame, top and bottom.
+            if (hairline != null) hairline.rectTransform.sizeDelta = new Vector2(462f, glowTall - 18f);
         }
     }
 
@@ -1002,7 +1005,7 @@ public class HudExtras : MonoBehaviour
             gems[i].rectTransform.sizeDelta = new Vector2(size, size);
             // The first "got" slots are lit, so the lit count follows the collected count rather
             // than which crystal was taken.
-            gems[i].color = i < got ? Color.white : gemEmptyColor;
+            gems[i].color = i < got ? (gemRT != null ? Color.white : gemColor) : gemEmptyColor;
         }
     }
 

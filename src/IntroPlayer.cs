@@ -217,13 +217,15 @@ public class IntroPlayer : MonoBehaviour
 
     void FitScreen(int w, int h)
     {
-        // The largest rectangle of the film's own shape that fits the 16:9 area.
+        // The largest rectangle of the film's own shape that fits the canvas. The scaler makes the
+        // canvas 1920x1080 only on a 16:9 screen; on a 4:3 one it is narrower, on a wide phone lower.
         float shape = (float)w / (float)h;
-        float areaW = 1920f, areaH = 1080f;
+        Rect area = ((RectTransform)screen.transform.parent).rect;
+        float areaW = area.width, areaH = area.height;
 
-        // Fit by width first, then by height if that is too tall. A 1440x1080 film: 1920 wide
-        // would need 1440 high, so it becomes 1440x1080 with side bars. A 2.39:1 film stays 1920
-        // wide at about 803 high.
+        // Fit by width first, then by height if that is too tall. On a 16:9 screen a 1440x1080
+        // film: 1920 wide would need 1440 high, so it becomes 1440x1080 with side bars. A 2.39:1
+        // film stays 1920 wide at about 803 high.
         float fitW = areaW, fitH = areaW / shape;
         if (fitH > areaH) { fitH = areaH; fitW = areaH * shape; }
 

@@ -59,6 +59,8 @@ public class KillRewards : MonoBehaviour
 
     void OnEnable()
     {
+        // OnDisable gave the role up; coming back on takes it again unless another holds it.
+        if (instance == null) instance = this;
         playerHealth = GetComponent<Health>();
         if (playerHealth != null)
         {
@@ -74,6 +76,8 @@ public class KillRewards : MonoBehaviour
             playerHealth.Damaged -= OnPlayerHurt;
             playerHealth.Died    -= OnPlayerDied;
         }
+        // A hold cut off here would leave the world slowed: it gives timeScale back as its end does.
+        if (holding) { holding = false; if (!TimeSlow.Active && !SettingsMenu.IsOpen) Time.timeScale = 1f; }
         // Only the owning instance clears the static bonuses, so a disabled duplicate cannot wipe
         // them.
         if (instance == this) { instance = null; DamageBonus = 0f; SpeedMultiplier = 1f; }
@@ -126,9 +130,6 @@ public class KillRewards : MonoBehaviour
     /// <summary>Called by a Health as it dies, with what it was.</summary>
     public static void Report(GameObject victim, Vector3 at)
     {
-        // OnDisable gives the role up, and nothing claimed it back when the knight came on again
-        // (a level held behind a side room); the one in the scene now takes it.
-        if (instance == null) instance = FindAnyObjectByType<KillRewards>();
         // With no KillRewards in the scene, kills pay nothing.
         if (instance == null) return;       // not in this scene
         instance.Pay(victim, at);

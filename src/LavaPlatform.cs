@@ -71,7 +71,8 @@ public class LavaPlatform : MonoBehaviour
             // bounds do join. The bounds are grown by 0.4 across and 0.8 vertically, so adjoining
             // tiles of one row pulse together. This walks every renderer in the scene once.
             foreach (var r in FindObjectsByType<Renderer>(FindObjectsSortMode.None))
-                if (r != rend && r.sharedMaterial == mat && b.Contains(r.bounds.center))
+                if (r != rend && r.sharedMaterial == mat && b.Contains(r.bounds.center)
+                    && r.GetComponent<LavaPlatform>() == null)   // a slab of its own keeps its own glow
                     found.Add(r);
         }
         surfaces = found.ToArray();

@@ -109,6 +109,8 @@ public class PlayerController : MonoBehaviour
     public bool IsDead => dead;
     public bool IsDashing { get; private set; }
     public bool IsSwinging { get; private set; }
+    /// <summary>True while a rope or zip line holds him.</summary>
+    public bool IsHanging => hanging;
     public float VerticalVelocity => verticalVelocity;
     public float CurrentMoveScale => TimeSlow.PlayerTime < moveScaleUntil ? moveScale : 1f;
 

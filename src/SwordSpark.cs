@@ -106,7 +106,7 @@ public class SwordSpark : MonoBehaviour
 
         // Built over a different weapon than last time - rebuild rather than
         // carry a shell for the one that is no longer there.
-        if (shell != null) Destroy(shell.gameObject);
+        if (shell != null) { Destroy(shell.sharedMaterial); Destroy(shell.gameObject); }
 
         var mf = target.GetComponent<MeshFilter>();
         if (mf == null || mf.sharedMesh == null)
@@ -183,8 +183,10 @@ public class SwordSpark : MonoBehaviour
 
         var shape = ps.shape;
         shape.shapeType = ParticleSystemShapeType.MeshSurface;
-        shape.position = mesh.bounds.center;
-        shape.scale = size * sparkSpread;
+        shape.mesh = mesh;
+        // The weapon's own surface, grown by sparkSpread about the middle of its bounds.
+        shape.position = mesh.bounds.center * (1f - sparkSpread);
+        shape.scale = Vector3.one * sparkSpread;
 
         var sol = ps.sizeOverLifetime;
         sol.enabled = true;

@@ -680,6 +680,7 @@ public class VirtualJoystick : MonoBehaviour,
     RectTransform rect;
     Vector2 offset;
     bool held;
+    bool stickSprint;
     int claimedTouch = -1;
 
     static readonly int PressId = Shader.PropertyToID("_Press");
@@ -765,7 +766,9 @@ public class VirtualJoystick : MonoBehaviour,
         TouchInput.Horizontal = Mathf.Abs(h) < deadZone
             ? 0f
             : Mathf.Sign(h) * Mathf.InverseLerp(deadZone, 1f, Mathf.Abs(h));
-        TouchInput.SprintHeld = Mathf.Abs(h) > 0.75f;
+        // Only the stick's own crossings write it, so a held sprint pad is not cleared every frame.
+        bool far = Mathf.Abs(h) > 0.75f;
+        if (far != stickSprint) TouchInput.SprintHeld = stickSprint = far;
 
         if (material != null)
             material.SetFloat(PressId, held ? 1f : 0f);

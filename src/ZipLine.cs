@@ -85,6 +85,9 @@ public class ZipLine : MonoBehaviour
             return;
         }
 
+        // A knight who dies on the rope is let go where he is.
+        if (player.IsDead) { Release(false); return; }
+
         // Ride: speed builds the longer he rides.
         speed = Mathf.Min(maxSpeed, speed + acceleration * Time.deltaTime);
         float length = Vector3.Distance(a, b);
@@ -112,7 +115,8 @@ public class ZipLine : MonoBehaviour
 
     void TryCatch(Vector3 a, Vector3 b)
     {
-        if (player == null || player.IsDead) return;
+        // A knight already on a rope or another line is left to it.
+        if (player == null || player.IsDead || player.IsHanging) return;
         // releasedAt starts at -10, so the first grab is never held back by the delay.
         if (Time.time - releasedAt < regrabDelay) return;
 
@@ -138,6 +142,8 @@ public class ZipLine : MonoBehaviour
         // Occupied and the regrab timer are cleared first so the rope frees even without a player.
         if (player == null) return;
         player.SetHanging(false);
+        // No kick or sound for the dead.
+        if (player.IsDead) return;
 
         // Kick him along and free.
         float dir = Mathf.Sign(bottomEnd.position.x - topEnd.position.x);

@@ -250,16 +250,16 @@ public class CombatTests : GameTest
     {
         Health foe = null;
         GameObject bomb = null;
-        Arena(() =>
+        void PutBomb()
         {
-            foe = Dummy(5f, 5f);
             bomb = GameObject.CreatePrimitive(PrimitiveType.Sphere);
             bomb.transform.position = new Vector3(1.1f, 0.8f, 0f);
             bomb.transform.localScale = Vector3.one * 0.5f;
             bomb.AddComponent<Rigidbody>();
             bomb.AddComponent<Health>().maxHealth = 1f;
             bomb.AddComponent<Bomb>();
-        });
+        }
+        Arena(() => { foe = Dummy(5f, 5f); PutBomb(); });
         Run(0.1f);
         PressJ(0.1f);
         Assert.True(bomb.GetComponent<Rigidbody>().linearVelocity.x > 5f);
@@ -267,6 +267,12 @@ public class CombatTests : GameTest
         Assert.True(bomb == null);
         Assert.Equal(2f, foe.Current);                         // the blast's 3
         Assert.Equal(3f, KnightHealth.Current);
+
+        Arena(PutBomb);                                        // no enemy ahead to meet
+        Run(0.1f);
+        PressJ(0.1f);
+        Run(0.95f);
+        Assert.True(bomb == null);                             // batted early, it kept at most 0.9 s of fuse
     }
 
     [Fact]

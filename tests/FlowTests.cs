@@ -147,11 +147,16 @@ public class FlowTests : GameTest
     public void IntroIgnoresEarlyPressThenLeavesOnPress()
     {
         Scenes.RegisterAll();
+        Screen.SetResolution(2048, 1536, true);                 // a 4:3 tablet
         Load("Film", () =>
         {
             var intro = new GameObject("Intro").AddComponent<IntroPlayer>();
             intro.film = new UnityEngine.Video.VideoClip("opening", 1920, 1080, 60.0);
         });
+        var film = Named("Film").GetComponent<RectTransform>();
+        Rect canvas = ((RectTransform)film.parent).rect;
+        Assert.Equal(canvas.width, film.sizeDelta.x, 2);       // the whole film on screen, bars above and below
+        Assert.True(film.sizeDelta.y < canvas.height);
         Hold("space", 1.5f);                                // pressed within the 0.6 s lockout
         Assert.Equal("Film", SceneManager.GetActiveScene().name);
 

@@ -163,6 +163,22 @@ public class HazardTests : GameTest
         Run(1.3f);
         Assert.Equal(1f, KnightHealth.Current);
 
+        GameObject[] slabs = null;
+        Load("Row", () =>                                      // two slabs of one material, a step apart
+        {
+            var rock = new Material(Shader.Find("Universal Render Pipeline/Lit"));
+            slabs = new[] { Scenes.Block("A", new Vector3(0, -0.5f, 0), new Vector3(3, 1, 4)), Scenes.Block("B", new Vector3(1, -0.5f, 0), new Vector3(3, 1, 4)) };
+            foreach (var s in slabs) s.GetComponent<Renderer>().sharedMaterial = rock;
+            foreach (var s in slabs) s.AddComponent<LavaPlatform>();
+        });
+        Run(0.5f);
+        var glow = new MaterialPropertyBlock();
+        foreach (var s in slabs)
+        {
+            s.GetComponent<Renderer>().GetPropertyBlock(glow);
+            Assert.Equal(s.GetComponent<LavaPlatform>().Heat, glow.GetFloat("_Heat"));   // each glows with its own heat
+        }
+
         Tide tide = null;
         Load("Tide", () =>
         {

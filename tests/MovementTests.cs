@@ -157,12 +157,16 @@ public class MovementTests : GameTest
     {
         var zip = ZipScene();
         Assert.True(zip.Occupied);
+        var other = new GameObject("Other").AddComponent<ZipLine>();   // its top end on his way down
+        other.topEnd = new GameObject("Top2").transform; other.topEnd.position = new Vector3(6f, 3.5f, 0f);
+        other.bottomEnd = new GameObject("Bottom2").transform; other.bottomEnd.position = new Vector3(9f, 1f, 0f);
         float early = SpeedOver(0.25f);
         float late = SpeedOver(0.25f);
         Assert.True(early > 2f && late > early);               // slides down, faster and faster
         var handle = zip.transform.Find("Handle");
         Assert.Equal(handle.position.y - 1.5f, Pos.y, 2);
-        Assert.True(Until(() => !zip.Occupied, 180));
+        Assert.True(Until(() => !zip.Occupied || other.Occupied, 180));
+        Assert.False(other.Occupied);                          // a knight on one rope is not caught by another
         float endX = Pos.x;
         Assert.InRange(endX, 11.5f, 12.01f);
         Run(0.2f);

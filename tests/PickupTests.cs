@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -75,7 +76,7 @@ public class PickupTests : GameTest
         Arena(() =>
         {
             Scenes.Hud();
-            for (int i = 0; i < 8; i++) Scenes.Enemy(new Vector3(30 + 2 * i, 0, 0));
+            for (int i = 0; i < 9; i++) Scenes.Enemy(new Vector3(30 + 2 * i, 0, 0));
         }, -10, 60);
         var foes = All<Enemy>();
         KnightHealth.TakeDamage(1f, new Vector3(-1, 0, 0));
@@ -99,6 +100,13 @@ public class PickupTests : GameTest
         Run(6f);
         Assert.False(KillRewards.Raging);
         Assert.Equal(0f, KillRewards.DamageBonus);
+
+        var knight = Knight.gameObject;
+        foes[8].GetComponent<Health>().TakeDamage(10f, Vector3.zero);
+        Assert.Equal(0.05f, Time.timeScale, 3);                // the hit-stop
+        knight.SetActive(false);                               // taken off in the middle of it
+        Run(0.2f);
+        Assert.Equal(1f, Time.timeScale);
     }
 
     [Fact]
@@ -163,10 +171,12 @@ public class PickupTests : GameTest
             barrel.transform.position = new Vector3(1.3f, 0.6f, 0);
             barrel.transform.localScale = new Vector3(0.8f, 0.6f, 0.8f);
             barrel.AddComponent<BreakableBarrel>().drops = new[] { heart };
+            for (int i = 0; i < 3; i++) new GameObject("Hoop" + i).transform.SetParent(barrel.transform, false);
         }, -10, 20);
         for (int i = 0; i < 4 && barrel != null; i++) PressJ(0.6f);
         Assert.True(barrel == null);
         Assert.NotEmpty(All<BreakableWall.Rubble>());
+        Assert.Equal(3, All<BreakableWall.Rubble>().Count(r => r.name.StartsWith("Hoop")));   // every hoop thrown clear
         var loot = System.Array.Find(All<HealthPickup>(), h => h.transform.position.x < 50);
         Assert.NotNull(loot);
         Assert.Equal(1.3f, loot.transform.position.x, 2);
@@ -271,12 +281,15 @@ public class PickupTests : GameTest
     public void CoinPickup_WaitsForAKnightAndIsLostDownAPit()
     {
         CoinPickup resting = null, falling = null;
-        Load("T", () => Scenes.Floor(-10, 10));
+        Load("T", () => { Scenes.Floor(-10, 10); Scenes.Block("Ledge", new Vector3(-8, 1, 0), new Vector3(2, 2, 4)); });
         resting = CoinPickup.Spawn(new Vector3(0, 2, 0), 3, Vector3.zero);
         falling = CoinPickup.Spawn(new Vector3(20, 2, 0), 1, Vector3.zero);
+        var kicked = CoinPickup.Spawn(new Vector3(-8, 2.6f, 0), 1, new Vector3(5, 0, 0));   // bounces once on the ledge, then off it
         Run(2f);
         Assert.InRange(resting.transform.position.y, 0.23f, 0.31f);   // resting on the floor, bobbing
         Assert.True(falling == null);
+        Assert.True(kicked.transform.position.x > -7f);
+        Assert.InRange(kicked.transform.position.y, 0.23f, 0.31f);    // down on the floor beside the ledge
 
         Scenes.Knight(new Vector3(3, 0, 0));
         Run(1f);

@@ -215,7 +215,7 @@ public class ScreenTests : GameTest
         Assert.Contains("⚔ ANAHTAR", texts);
         Assert.Contains("30", texts);
         Assert.Equal(1, CrystalCounter.Count);
-        Assert.Equal(Color.white, Named("Gem0").GetComponent<RawImage>().color);
+        Assert.Equal(Object.FindAnyObjectByType<HudExtras>().gemColor, Named("Gem0").GetComponent<RawImage>().color);   // the flat gem, lit
         Assert.NotEqual(Color.white, Named("Gem1").GetComponent<RawImage>().color);
         Assert.Equal(2f / 3f, Object.FindAnyObjectByType<HealthBarUI>().fill.fillAmount, 2);
     }
@@ -251,6 +251,10 @@ public class ScreenTests : GameTest
             blast = new GameObject("Blast");
             new GameObject("Flash").AddComponent<Light>().transform.SetParent(blast.transform, false);
             blast.AddComponent<MagicExplosion>();
+            var actor = new GameObject("Actor");                     // faces left
+            actor.transform.SetPositionAndRotation(new Vector3(2f, 0f, 0f), Quaternion.Euler(0f, 180f, 0f));
+            actor.AddComponent<Health>();
+            actor.AddComponent<DamageVfx>().burstPrefab = new GameObject("Burst").AddComponent<ParticleSystem>();
         });
         keyboard.FindKey("d").Press();
         Tap("j");
@@ -261,6 +265,10 @@ public class ScreenTests : GameTest
         Named("1H_Sword").GetComponent<Renderer>().GetPropertyBlock(glow);
         Assert.True(glow.GetFloat("_Swing") > 0.5f);
         Assert.True(Named("Spark").GetComponent<Renderer>().enabled);
+        Assert.Same(Named("1H_Sword").GetComponent<MeshFilter>().sharedMesh, Named("Sparks").GetComponent<ParticleSystem>().shape.mesh);
+        Named("Actor").GetComponent<Health>().TakeDamage(10f, new Vector3(-5f, 0f, 0f));
+        var deathBurst = All<ParticleSystem>().Single(p => p.name == "Burst(Clone)" && p.transform.localScale.x > 1.5f);
+        Assert.True(deathBurst.transform.forward.x < 0f);   // the way the body faces
 
         var lamp = Named("TorchLight").GetComponent<Light>();
         var seen = new System.Collections.Generic.List<float>();
@@ -305,6 +313,13 @@ public class ScreenTests : GameTest
         Engine.Step();
         Assert.False(SettingsMenu.IsOpen);
         Assert.Equal(1f, Time.timeScale);
+
+        var screen = UnityEngine.InputSystem.InputSystem.AddDevice<UnityEngine.InputSystem.Touchscreen>();
+        screen.TouchDown(0, UIHost.ScreenCentre("Stick").Value + new Vector2(40f, 0f));   // steering at a moderate tilt
+        screen.TouchDown(1, UIHost.ScreenCentre("Sprint").Value);                          // with the sprint pad held
+        Run(0.3f);
+        Assert.True(TouchInput.Horizontal > 0f);
+        Assert.True(TouchInput.SprintHeld);
     }
 
     [Fact]

@@ -8,8 +8,8 @@ namespace UnityEngine
     {
         internal float x { get; set; }
         internal float y { get; set; }
-        internal float width { get; set; }
-        internal float height { get; set; }
+        public float width { get; set; }
+        public float height { get; set; }
 
         public Rect(float x, float y, float width, float height)
         {
