@@ -41,9 +41,9 @@ public class LevelPortal : MonoBehaviour
 
     private void Take(Collider other)
     {
-        // Stay fires every physics step, and going blocks the repeat. A disarmed portal or one
-        // with an empty scene does nothing.
-        if (going || !armed || string.IsNullOrEmpty(targetScene)) return;
+        // Stay fires every physics step, and going blocks the repeat. A disarmed portal does
+        // nothing, nor does one with an empty scene unless it is a side room's way out taken inside it.
+        if (going || !armed || (string.IsNullOrEmpty(targetScene) && !(leadsBackOut && SideRoom.Inside))) return;
         var pc = other.GetComponentInParent<PlayerController>();
         if (pc == null) return;
 

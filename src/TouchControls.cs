@@ -247,6 +247,14 @@ public class TouchControls : MonoBehaviour
 
         if (!pollTouches && Touchscreen.current != null)
         {
+            // The touchscreen reported late: the move and action pads it wants are built now.
+            if (!showMoveAndAction && canvas != null)
+            {
+                showMoveAndAction = true;
+                Destroy(canvas.gameObject);
+                spellPad = null;
+                Build();
+            }
             AdoptPads();
         }
 

@@ -109,7 +109,7 @@ public class FlowTests : GameTest
         {
             Scenes.Floor(-5, 10);
             Scenes.Knight(Vector3.zero);
-            var exit = Scenes.LevelPortal(new Vector3(3f, 0f, 0f), "Hall").GetComponent<LevelPortal>();
+            var exit = Scenes.LevelPortal(new Vector3(3f, 0f, 0f), "").GetComponent<LevelPortal>();   // no fallback named
             exit.leadsBackOut = true;
         });
         Load("Hall", () =>

@@ -412,8 +412,10 @@ public class ScreenTests : GameTest
     [Fact]
     public void TouchedPadsLetGoWhileAModalIsUp()
     {
-        var screen = UnityEngine.InputSystem.InputSystem.AddDevice<UnityEngine.InputSystem.Touchscreen>();
         Load("Pads", () => { Scenes.Floor(-5, 10); Scenes.Knight(Vector3.zero); new GameObject("TouchControls").AddComponent<TouchControls>(); });
+        Assert.Null(Named("Right"));
+        var screen = UnityEngine.InputSystem.InputSystem.AddDevice<UnityEngine.InputSystem.Touchscreen>();   // a browser reports it late
+        Engine.Step();
         Assert.False(UIHost.Click("Right"));                // the pads' raycaster is off: touches are polled
         screen.TouchDown(0, UIHost.ScreenCentre("Right").Value);
         Run(0.3f);
