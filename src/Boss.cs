@@ -191,7 +191,8 @@ public class Boss : MonoBehaviour, IKnockbackTarget
         if (player != null)
         {
             // What it needs to know about you: where you are, and where you are going.
-            playerVelocity = dt > 0f ? (player.position - lastPlayerPos) / dt : Vector3.zero;
+            // Over the frame's real time: the clamped step would overstate it below 30 fps.
+            playerVelocity = Time.deltaTime > 0f ? (player.position - lastPlayerPos) / Time.deltaTime : Vector3.zero;
             lastPlayerPos = player.position;
         }
 

@@ -36,7 +36,9 @@ public class BreakableWall : MonoBehaviour, IDamageGate
     MaterialPropertyBlock block;
     Vector3 hitFrom;
     Coroutine jolt;
+    Vector3 joltHome;
     Coroutine shrug;
+    Vector3 shrugHome;
     static PhysicsMaterial stone;
     // All the rubble is one grey smudge, so one material serves every puff.
     static Material dust;
@@ -135,17 +137,21 @@ public class BreakableWall : MonoBehaviour, IDamageGate
         bool open = h == null || h.IsDead;
         // A blow the wall keeps says so: a little jolt, so the player learns what the lock is before reaching for
         // the boss rather than swinging at stone that will not move.
-        if (!open && shrug == null) shrug = StartCoroutine(Shrug());
+        if (!open)
+        {
+            if (shrug != null) { StopCoroutine(shrug); transform.position = shrugHome; }
+            shrug = StartCoroutine(Shrug());
+        }
         return open;
     }
 
     /// <summary>
-    /// Shrug does not stop a running jolt; a blow while it shrugs starts no second one, which
-    /// would take the mid-shake position for home.
+    /// Shrug does not stop a running jolt; a blow while it shrugs starts it again from home, not
+    /// from the mid-shake position.
     /// </summary>
     IEnumerator Shrug()
     {
-        Vector3 home = transform.position;
+        Vector3 home = shrugHome = transform.position;
         for (float t = 0f; t < 0.12f; t += Time.deltaTime)
         {
             transform.position = home + new Vector3(Mathf.Sin(t * 120f) * 0.04f, 0f, 0f);
@@ -167,9 +173,9 @@ public class BreakableWall : MonoBehaviour, IDamageGate
         // gives 0.6. The floor of 1 keeps a zero max from dividing by zero.
         float damage = 1f - health.Current / Mathf.Max(1f, health.maxHealth);
         if (rend != null) { rend.GetPropertyBlock(block); block.SetFloat(DamageId, damage); rend.SetPropertyBlock(block); }
-        // A new blow restarts the jolt rather than stacking a second one. Two coroutines would
-        // each record a mid-jolt position as home and leave the wall offset.
-        if (jolt != null) StopCoroutine(jolt);
+        // A new blow restarts the jolt rather than stacking a second one, from home: one taken
+        // from a mid-jolt position would leave the wall offset.
+        if (jolt != null) { StopCoroutine(jolt); transform.position = joltHome; }
         jolt = StartCoroutine(Jolt());
         Chips(source, 5, 0.7f);
         Dust(transform.position + Vector3.up * Random.Range(0.3f, 1.2f), 6, 0.6f);
@@ -178,7 +184,7 @@ public class BreakableWall : MonoBehaviour, IDamageGate
 
     IEnumerator Jolt()
     {
-        Vector3 home = transform.position;
+        Vector3 home = joltHome = transform.position;
         float away = hitFrom.x <= home.x ? 1f : -1f;
         for (float t = 0f; t < 0.2f; t += Time.deltaTime)
         {

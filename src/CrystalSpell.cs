@@ -67,6 +67,7 @@ public class CrystalSpell : MonoBehaviour
     void OnDestroy()
     {
         if (current == this) current = null;
+        action.Dispose();
     }
 
     InputAction action;

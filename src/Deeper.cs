@@ -117,8 +117,10 @@ public class ArenaTrap : MonoBehaviour
         foreach (GameObject dormant in enemies)
         {
             if (dormant == null) continue;
-            dormant.SetActive(true);
             Health hp = dormant.GetComponent<Health>();
+            // A foe killed in an earlier attempt stays as it is.
+            if (hp != null && hp.IsDead) continue;
+            dormant.SetActive(true);
             // Contains guards against the same foe being listed again when a reset room is sprung
             // a second time.
             if (hp != null && !foes.Contains(hp)) foes.Add(hp);

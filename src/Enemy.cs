@@ -314,12 +314,12 @@ public class Enemy : MonoBehaviour, IKnockbackTarget, IDamageGate
         const float dur = 0.12f;
         for (float k = 0f; k < dur; k += Time.deltaTime)
         {
-            // The shield may have been broken and destroyed mid-flinch.
-            if (t == null) yield break;
+            // The shield may have been broken off or destroyed mid-flinch.
+            if (shieldVisual == null) yield break;
             t.localPosition = home + new Vector3(0f, 0f, -0.06f * (1f - k / dur));
             yield return null;
         }
-        if (t != null) t.localPosition = home;
+        if (shieldVisual != null) t.localPosition = home;
     }
 
     void BreakShield()

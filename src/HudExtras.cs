@@ -209,6 +209,13 @@ public class HudExtras : MonoBehaviour
         Experience.Reset -= RefreshExperience;
         Wallet.Changed -= OnGold;
         Wallet.Reset -= RefreshGold;
+        // The icon rig stands at the scene's root: it, its copied materials and its texture go too.
+        if (gemModel != null)
+        {
+            foreach (Renderer r in gemModel.GetComponentsInChildren<Renderer>()) Destroy(r.sharedMaterial);
+            Destroy(gemModel.parent.gameObject);
+        }
+        if (gemRT != null) Destroy(gemRT);
     }
 
     void OnGold(int change, int total)

@@ -30,6 +30,7 @@ public class MarketOverlay : MonoBehaviour
     private GameObject rig;          // the modelled armour's display rig
     private Transform turning;       // what the turntable spins
     private RenderTexture shot;      // the picture the preview camera renders
+    private Material metal;          // the model's runtime steel
     private Text purse;
     private Text note;
     private Button buyButton;
@@ -188,7 +189,7 @@ public class MarketOverlay : MonoBehaviour
             model.transform.localScale = Vector3.one;
 
             // Its own steel, whatever the model was imported with.
-            var metal = new Material(Shader.Find("Universal Render Pipeline/Lit"))
+            metal = new Material(Shader.Find("Universal Render Pipeline/Lit"))
             {
                 name = "M_MarketSteel (runtime)"
             };
@@ -338,6 +339,7 @@ public class MarketOverlay : MonoBehaviour
         if (rig != null) Destroy(rig);
         // Release frees the GPU storage before the texture object itself is destroyed.
         if (shot != null) { shot.Release(); Destroy(shot); }
+        if (metal != null) Destroy(metal);
         Destroy(gameObject);
     }
 

@@ -155,6 +155,7 @@ public class PlayerCombat : MonoBehaviour
 
     void OnEnable() => attackAction.Enable();
     void OnDisable() => attackAction.Disable();
+    void OnDestroy() => attackAction.Dispose();
 
     float Weighted(float damage) => damage * damageMultiplier;
 

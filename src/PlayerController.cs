@@ -286,6 +286,10 @@ public class PlayerController : MonoBehaviour
             health.Damaged -= OnDamaged;
             health.Died -= OnDied;
         }
+        moveAction.Dispose();
+        jumpAction.Dispose();
+        sprintAction.Dispose();
+        dashAction.Dispose();
     }
 
     void Update()
@@ -342,7 +346,7 @@ public class PlayerController : MonoBehaviour
                 (controller.isGrounded ? 16f : 1.5f) * dt);
             // Z is pushed back to lockedZ on every move, dead or alive, so contacts never drift
             // him off the play plane.
-            controller.Move(new Vector3(horizontalVelocity, verticalVelocity, lockedZ - transform.position.z) * dt);
+            controller.Move(new Vector3(horizontalVelocity * dt, verticalVelocity * dt, lockedZ - transform.position.z));
 
             if (TimeSlow.PlayerTime - deathTime >= deathRespawnDelay)
                 Respawn();

@@ -217,7 +217,7 @@ public class PlaytestBot : MonoBehaviour
                 ? knight.IsSwinging
                 : p.x > n.left - 1.2f && p.x < n.right + 1.2f && Mathf.Abs(p.y - n.at.y) < 2.2f;
             if (here) { step++; onStep = 0f; }
-            else if (onStep > 8f) route = null;
+            else if (onStep > 8f) { route = null; noRouteFor = -1; }
         }
 
         Drive(p, goal, how);

@@ -149,9 +149,9 @@ public class RapunzelTower : MonoBehaviour
         mesh.vertices = vertices;
         mesh.uv = uvs;
         mesh.triangles = triangles;
-        // Bounds set by hand, wider than the flat strip, so the shader's sag and drape are not
-        // culled.
-        mesh.bounds = new Bounds(new Vector3(0f, -0.5f, 0f), new Vector3(3f, 1.2f, 3f));
+        // Bounds set by hand, wider than the flat strip and deeper by the drape, so the shader's
+        // sag and drape are not culled.
+        mesh.bounds = new Bounds(new Vector3(0f, -0.5f, 0f), new Vector3(3f, 1.2f, 3f + 2f * drape));
 
         var bob = new GameObject("Braid");
         bob.transform.SetParent(transform, false);

@@ -53,6 +53,8 @@ public class SecretDoor : MonoBehaviour, IDamageGate
     Health health;
     Transform player;
     MaterialPropertyBlock block;
+    Coroutine shudder;
+    Vector3 shudderHome;
     /// <summary>
     /// Gathered once in Awake, including colliders on the door's own object, which Swing keeps
     /// enabled.
@@ -250,7 +252,9 @@ public class SecretDoor : MonoBehaviour, IDamageGate
         // A hit wakes the seal fully; charge then eases back toward the proximity value.
         charge = 1f;
         GameAudio.Block();
-        StartCoroutine(Shudder());
+        // A hit while it shudders starts it again from home, not from the shaken spot.
+        if (shudder != null) { StopCoroutine(shudder); transform.position = shudderHome; }
+        shudder = StartCoroutine(Shudder());
 
         var camera = Camera.main != null ? Camera.main.GetComponent<SideScrollCamera>() : null;
         if (camera != null) camera.Shake(0.25f, 0.18f);
@@ -258,15 +262,15 @@ public class SecretDoor : MonoBehaviour, IDamageGate
 
     IEnumerator Shudder()
     {
-        // Reads world position at the start, so overlapping hits can leave the door a little off
-        // its place.
-        var home = transform.position;
+        // Reads world position at the start, kept for a hit that starts it again.
+        var home = shudderHome = transform.position;
         for (var t = 0f; t < 0.18f; t += Time.deltaTime)
         {
             transform.position = home + new Vector3(0f, 0f, Mathf.Sin(t * 140f) * 0.05f);
             yield return null;
         }
         transform.position = home;
+        shudder = null;
     }
 
     void Open()

@@ -234,7 +234,8 @@ public class Tide : MonoBehaviour
             float lift = imminent ? 0.9f : 0.35f;
             foam.localScale = new Vector3(right - left, 0.12f + (imminent ? 0.18f : 0f), width + 0.3f);
             var foamRenderer = foam.GetComponent<Renderer>();
-            if (foamRenderer != null && foamRenderer.sharedMaterial != null && foamRenderer.sharedMaterial.HasProperty("_BaseColor"))
+            // Only the foam's own copy: without a water material it wears the shared default.
+            if (waterMaterial != null && foamRenderer != null && foamRenderer.sharedMaterial != null && foamRenderer.sharedMaterial.HasProperty("_BaseColor"))
                 foamRenderer.sharedMaterial.SetColor("_BaseColor", new Color(foamColor.r, foamColor.g, foamColor.b, lift));
         }
 

@@ -76,6 +76,7 @@ public class TimeSlow : MonoBehaviour
     {
         if (Active) End();
         if (current == this) current = null;
+        action.Dispose();
     }
 
     void Start()
