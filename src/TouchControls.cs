@@ -247,15 +247,16 @@ public class TouchControls : MonoBehaviour
 
         if (!pollTouches && Touchscreen.current != null)
         {
-            // The touchscreen reported late: the move and action pads it wants are built now.
-            if (!showMoveAndAction && canvas != null)
+            // The touchscreen reported late: the move and action pads it wants are built now,
+            // and Build adopts them.
+            if (!showMoveAndAction)
             {
                 showMoveAndAction = true;
                 Destroy(canvas.gameObject);
                 spellPad = null;
                 Build();
             }
-            AdoptPads();
+            else AdoptPads();
         }
 
         if (pollTouches)
