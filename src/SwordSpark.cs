@@ -182,7 +182,7 @@ public class SwordSpark : MonoBehaviour
         emission.rateOverTime = sparkCount / 0.7f;
 
         var shape = ps.shape;
-        shape.shapeType = ParticleSystemShapeType.MeshSurface;
+        shape.shapeType = ParticleSystemShapeType.Mesh;
         shape.mesh = mesh;
         // The weapon's own surface, grown by sparkSpread about the middle of its bounds.
         shape.position = mesh.bounds.center * (1f - sparkSpread);

@@ -9,12 +9,12 @@ namespace UnityEngine
     public enum ParticleSystemStopBehavior { StopEmittingAndClear = 0, StopEmitting = 1 }
     public enum ParticleSystemCurveMode { Constant = 0, Curve = 1, TwoCurves = 2, TwoConstants = 3 }
     public enum ParticleSystemGradientMode { Color = 0, Gradient = 1, TwoColors = 2, TwoGradients = 3, RandomColor = 4 }
-    /// <summary>Unity's shape types; MeshSurface is declared because the game names it.</summary>
+    /// <summary>Unity's shape types.</summary>
     public enum ParticleSystemShapeType
     {
         Sphere = 0, Hemisphere = 2, Cone = 4, Box = 5, Mesh = 6, ConeVolume = 7, Circle = 10, SingleSidedEdge = 12,
         MeshRenderer = 13, SkinnedMeshRenderer = 14, BoxShell = 15, BoxEdge = 16, Donut = 17, Rectangle = 18, Sprite = 19,
-        SpriteRenderer = 20, MeshSurface = 100,
+        SpriteRenderer = 20,
     }
 
     [RequireComponent(typeof(ParticleSystemRenderer))]
