@@ -6,7 +6,7 @@ using Xunit;
 public class CombatTests : GameTest
 {
     [Fact]
-    public void J11_DamageImmunityArmourAndHealing()
+    public void DamageImmunityArmourAndHealing()
     {
         Arena();
         Knight.GetComponent<Defence>().basePhysical = 10f;
@@ -42,7 +42,7 @@ public class CombatTests : GameTest
     }
 
     [Fact]
-    public void J12_SwordComboDamagesEnemy()
+    public void SwordComboDamagesEnemy()
     {
         Health foe = null;
         Arena(() => foe = Dummy(1.2f));
@@ -82,7 +82,7 @@ public class CombatTests : GameTest
     }
 
     [Fact]
-    public void J13_ChargedHeavySwingBreaksShield()
+    public void ChargedHeavySwingBreaksShield()
     {
         Health foe = null;
         Arena(() =>
@@ -106,7 +106,7 @@ public class CombatTests : GameTest
     }
 
     [Fact]
-    public void J14_PogoDownStab()
+    public void PogoDownStab()
     {
         Health foe = null;
         Arena(() => { foe = Dummy(0f); Knight.transform.position = new Vector3(0f, 4.5f, 0f); });
@@ -122,7 +122,7 @@ public class CombatTests : GameTest
     }
 
     [Fact]
-    public void J15_AxePickupRaisesDamage()
+    public void AxePickupRaisesDamage()
     {
         GameObject axe = null;
         Health foe = null;
@@ -144,7 +144,7 @@ public class CombatTests : GameTest
     }
 
     [Fact]
-    public void J16_CrystalSpellUnlocksAndCasts()
+    public void CrystalSpellUnlocksAndCasts()
     {
         Health a = null, b = null;
         Arena(() =>
@@ -168,7 +168,7 @@ public class CombatTests : GameTest
     }
 
     [Fact]
-    public void J17_TimeSlow()
+    public void TimeSlowSlowsTheWorldThenEnds()
     {
         Arena();
         Run(0.1f);
@@ -207,7 +207,7 @@ public class CombatTests : GameTest
     }
 
     [Fact]
-    public void J18_MagicBoltHitsOnceAndDetonates()
+    public void MagicBoltHitsOnceAndDetonates()
     {
         Health foe = null;
         Arena(() => foe = Dummy(3f));
@@ -246,7 +246,7 @@ public class CombatTests : GameTest
     }
 
     [Fact]
-    public void J24_BombBattedBackAtEnemy()
+    public void BombBattedBackAtEnemy()
     {
         Health foe = null;
         GameObject bomb = null;

@@ -17,7 +17,7 @@ public class EnemyTests : GameTest
     }
 
     [Fact]
-    public void J19_ShieldBlocksFrontBlowsUntilItBreaks()
+    public void ShieldBlocksFrontBlowsUntilItBreaks()
     {
         Enemy foe = null;
         Arena(() => foe = Dummy(1.2f).GetComponent<Enemy>(), floorTo: 1.7f);
@@ -56,7 +56,7 @@ public class EnemyTests : GameTest
     }
 
     [Fact]
-    public void J20_MeleeEnemyChasesAndStrikes()
+    public void MeleeEnemyChasesAndStrikes()
     {
         Enemy foe = null;
         Arena(() => foe = Scenes.Enemy(new Vector3(5f, 0f, 0f)).GetComponent<Enemy>());
@@ -94,7 +94,7 @@ public class EnemyTests : GameTest
     }
 
     [Fact]
-    public void J21_RangedCasterShootsAtTheKnight()
+    public void RangedCasterShootsAtTheKnight()
     {
         RangedEnemy caster = null;
         Arena(() => { caster = Body<RangedEnemy>(new Vector3(10f, 0f, 0f)); caster.boltPrefab = BoltPrefab(); });
@@ -140,7 +140,7 @@ public class EnemyTests : GameTest
     }
 
     [Fact]
-    public void J22_BatSwarmBitesOncePerGapAndPromotesAFollower()
+    public void BatSwarmBitesOncePerGapAndPromotesAFollower()
     {
         FlyingEnemy lead = null, f1 = null, f2 = null;
         BatSwarm swarm = null;
@@ -196,7 +196,7 @@ public class EnemyTests : GameTest
     }
 
     [Fact]
-    public void J23_BossFightWithHealthBar()
+    public void BossFightWithHealthBar()
     {
         Boss boss = null;
         CanvasGroup group = null;

@@ -8,7 +8,7 @@ using Xunit;
 public class FlowTests : GameTest
 {
     [Fact]
-    public void J43_IntroThenFirstLevel()
+    public void IntroThenFirstLevel()
     {
         Scenes.RegisterAll();
         SceneManager.LoadScene("Intro");
@@ -20,7 +20,7 @@ public class FlowTests : GameTest
     }
 
     [Fact]
-    public void J48_PlaytestBotDrivesLevelAndReports()
+    public void PlaytestBotDrivesLevelAndReports()
     {
         Load("Course", () =>
         {

@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-/// <summary>Traps, hazards and the level's ways on: J10, J25-J29, J36, J37, J39.</summary>
+/// <summary>Traps, hazards and the level's ways on.</summary>
 public class HazardTests : GameTest
 {
     /// <summary>An ambush room from x 4 to 8, its two foes at 14 and 16 waiting inactive, its gate raised to 7 at x 10.</summary>
@@ -38,7 +38,7 @@ public class HazardTests : GameTest
     }
 
     [Fact]
-    public void J10_CheckpointMovesSpawnPoint()
+    public void CheckpointMovesSpawnPoint()
     {
         Checkpoint first = null, second = null;
         Arena(() =>
@@ -63,7 +63,7 @@ public class HazardTests : GameTest
     }
 
     [Fact]
-    public void J25_SpikeTrapHurtsOnlyWhenRaised()
+    public void SpikeTrapHurtsOnlyWhenRaised()
     {
         Transform spikes = null;
         Arena(() =>
@@ -84,7 +84,7 @@ public class HazardTests : GameTest
     }
 
     [Fact]
-    public void J26_SwingingBladeCutsWhenEdgePasses()
+    public void SwingingBladeCutsWhenEdgePasses()
     {
         Transform arm = null;
         Load("T", () =>
@@ -106,7 +106,7 @@ public class HazardTests : GameTest
     }
 
     [Fact]
-    public void J27_ArrowTrapShootsKnightInRange()
+    public void ArrowTrapShootsKnightInRange()
     {
         Arena(() =>
         {
@@ -127,7 +127,7 @@ public class HazardTests : GameTest
     }
 
     [Fact]
-    public void J28_ArenaAmbushSealsUntilFoesDie()
+    public void ArenaAmbushSealsUntilFoesDie()
     {
         var arena = Ambush();
         GameObject a = arena.enemies[0], b = arena.enemies[1];
@@ -148,7 +148,7 @@ public class HazardTests : GameTest
     }
 
     [Fact]
-    public void J29_LavaBurnsTideDrownsKrakenFloods()
+    public void LavaBurnsTideDrownsKrakenFloods()
     {
         Load("Lava", () =>
         {
@@ -206,7 +206,7 @@ public class HazardTests : GameTest
     }
 
     [Fact]
-    public void J36_SecretDoorStruckOpenLeadsToSideRoom()
+    public void SecretDoorStruckOpenLeadsToSideRoom()
     {
         SecretDoor door = null;
         LevelPortal way = null;
@@ -248,7 +248,7 @@ public class HazardTests : GameTest
     }
 
     [Fact]
-    public void J37_BreakableWallShattersIntoRubble()
+    public void BreakableWallShattersIntoRubble()
     {
         Health wall = null;
         Arena(() =>
@@ -265,7 +265,7 @@ public class HazardTests : GameTest
     }
 
     [Fact]
-    public void J39_LevelPortalFadesIntoNextLevel()
+    public void LevelPortalFadesIntoNextLevel()
     {
         Engine.RegisterScene("Level2", () => Scenes.Floor(-10, 10));
         Arena(() => Scenes.LevelPortal(new Vector3(4, 0, 0), "Level2"), -10, 20);

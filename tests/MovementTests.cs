@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
-/// <summary>The knight's movement jobs (J1-J9, J49) and the rules they rest on, through PlayerController.</summary>
+/// <summary>The knight's movement jobs and the rules they rest on, through PlayerController.</summary>
 public class MovementTests : GameTest
 {
     PlayerController pc;
@@ -32,7 +32,7 @@ public class MovementTests : GameTest
     float SpeedOver(float seconds) { float x = Pos.x; Run(seconds); return (Pos.x - x) / seconds; }
 
     [Fact]
-    public void J1_RunAndSprint()
+    public void RunAndSprint()
     {
         Scene(Vector3.zero);
         Assert.True(pc.IsGrounded);
@@ -52,7 +52,7 @@ public class MovementTests : GameTest
     }
 
     [Fact]
-    public void J2_JumpAirJumpAndBufferedPress()
+    public void JumpAirJumpAndBufferedPress()
     {
         Scene(Vector3.zero);
         var space = keyboard.FindKey("space");
@@ -73,7 +73,7 @@ public class MovementTests : GameTest
     }
 
     [Fact]
-    public void J3_WallClimbSlideAndLeap_JumpOnlyWallHasNoGrip()
+    public void WallClimbSlideAndLeap_JumpOnlyWallHasNoGrip()
     {
         GameObject wall = null;
         Scene(Vector3.zero, () => wall = Scenes.Block("Wall", new Vector3(2f, 5f, 0f), new Vector3(1f, 10f, 4f)));
@@ -102,7 +102,7 @@ public class MovementTests : GameTest
     }
 
     [Fact]
-    public void J4_Dash()
+    public void DashBurstsAheadUntouchable()
     {
         Scene(Vector3.zero);
         var health = pc.GetComponent<Health>();
@@ -117,7 +117,7 @@ public class MovementTests : GameTest
     }
 
     [Fact]
-    public void J5_RopeSwingOnGrapplePoint()
+    public void RopeSwingOnGrapplePoint()
     {
         GameObject ring = null;
         Scene(Vector3.zero, () => { ring = new GameObject("Ring"); ring.transform.position = new Vector3(0f, 5f, 0f); ring.AddComponent<GrapplePoint>(); });
@@ -153,7 +153,7 @@ public class MovementTests : GameTest
     }
 
     [Fact]
-    public void J6_ZipLine()
+    public void ZipLineCarriesHimDownAndLetsGoWithAPush()
     {
         var zip = ZipScene();
         Assert.True(zip.Occupied);
@@ -188,7 +188,7 @@ public class MovementTests : GameTest
     }
 
     [Fact]
-    public void J7_MovingPlatformCarriesHim()
+    public void MovingPlatformCarriesHim()
     {
         MovingPlatform platform = null;
         Scene(Vector3.zero, () =>
@@ -217,7 +217,7 @@ public class MovementTests : GameTest
     }
 
     [Fact]
-    public void J8_CrumblingLedgeFallsAndComesBack()
+    public void CrumblingLedgeFallsAndComesBack()
     {
         GameObject ledge = null;
         Scene(Vector3.zero, () =>
@@ -243,7 +243,7 @@ public class MovementTests : GameTest
     }
 
     [Fact]
-    public void J9_DeathRespawnAndFallingOut()
+    public void DeathRespawnAndFallingOut()
     {
         Scene(Vector3.zero, to: 3f);
         var health = pc.GetComponent<Health>();
@@ -270,7 +270,7 @@ public class MovementTests : GameTest
     }
 
     [Fact]
-    public void J49_KnightLandingOnEnemyIsShovedOff()
+    public void KnightLandingOnEnemyIsShovedOff()
     {
         GameObject enemy = null;
         Scene(new Vector3(-0.2f, 3f, 0f), () => enemy = Scenes.Enemy(Vector3.zero));

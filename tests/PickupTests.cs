@@ -2,11 +2,11 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Pickups, loot and what they pay into: J30-J35, J38.</summary>
+/// <summary>Pickups, loot and what they pay into.</summary>
 public class PickupTests : GameTest
 {
     [Fact]
-    public void J30_CrystalCollectedAndCounted()
+    public void CrystalCollectedAndCounted()
     {
         Arena(() =>
         {
@@ -29,7 +29,7 @@ public class PickupTests : GameTest
     }
 
     [Fact]
-    public void J31_HealthPickupHealsHurtKnightOnly()
+    public void HealthPickupHealsHurtKnightOnly()
     {
         HealthPickup first = null, second = null;
         Arena(() =>
@@ -50,7 +50,7 @@ public class PickupTests : GameTest
     }
 
     [Fact]
-    public void J32_KillDropsCoinsThatReachWallet()
+    public void KillDropsCoinsThatReachWallet()
     {
         Arena(() => Scenes.Enemy(new Vector3(8, 0, 0)), -10, 30);
         int changes = 0;
@@ -71,7 +71,7 @@ public class PickupTests : GameTest
     }
 
     [Fact]
-    public void J33_KillStreakRewards()
+    public void KillStreakRewards()
     {
         Arena(() =>
         {
@@ -110,7 +110,7 @@ public class PickupTests : GameTest
     }
 
     [Fact]
-    public void J34_ExperienceFromHitsAndKillLevelsUp()
+    public void ExperienceFromHitsAndKillLevelsUp()
     {
         Arena(() => Scenes.Enemy(new Vector3(1.3f, 0, 0)), -10, 20);
         var foe = Object.FindAnyObjectByType<Enemy>().GetComponent<Health>();
@@ -130,7 +130,7 @@ public class PickupTests : GameTest
     }
 
     [Fact]
-    public void J35_KeyFromCarrierOpensLockedDoor()
+    public void KeyFromCarrierOpensLockedDoor()
     {
         GameObject door = null;
         Arena(() =>
@@ -161,7 +161,7 @@ public class PickupTests : GameTest
     }
 
     [Fact]
-    public void J38_BarrelBreaksAndDropsLoot()
+    public void BarrelBreaksAndDropsLoot()
     {
         GameObject barrel = null;
         Arena(() =>

@@ -9,7 +9,7 @@ using Xunit;
 public class ScreenTests : GameTest
 {
     [Fact]
-    public void J40_PaywallGateRestoreFindsNoPurchase()
+    public void PaywallGateRestoreFindsNoPurchase()
     {
         Load("Gate", () => { Scenes.Floor(-5, 10); Scenes.Knight(Vector3.zero); Scenes.PaywallGate(new Vector3(2f, 0f, 0f)); });
         Hold("d", 0.6f);
@@ -23,7 +23,7 @@ public class ScreenTests : GameTest
     }
 
     [Fact]
-    public void J40_HostLevelPaywallBuyUnpaidThenBack()
+    public void HostLevelPaywallBuyUnpaidThenBack()
     {
         Load("SampleScene", Scenes.BuildSampleScene);
         Knight.WarpTo(new Vector3(45f, 0f, 0f));
@@ -66,7 +66,7 @@ public class ScreenTests : GameTest
     }
 
     [Fact]
-    public void J41_MerchantSellsSteelArmour()
+    public void MerchantSellsSteelArmour()
     {
         Load("Stall", () =>
         {
@@ -102,7 +102,7 @@ public class ScreenTests : GameTest
     }
 
     [Fact]
-    public void J42_VictoryEndingCardThenNextLevel()
+    public void VictoryEndingCardThenNextLevel()
     {
         Engine.RegisterScene("Level2", () => Scenes.Floor(-5, 5));
         Boss boss = null;
@@ -127,7 +127,7 @@ public class ScreenTests : GameTest
     }
 
     [Fact]
-    public void J44_MusicOnePlayerKeptMuteKeptBossTrack()
+    public void MusicOnePlayerKeptMuteKeptBossTrack()
     {
         AudioClip level = AudioClip.Create("level", 44100 * 60, 1, 44100, false);
         AudioClip fight = AudioClip.Create("boss", 44100 * 60, 1, 44100, false);
@@ -169,7 +169,7 @@ public class ScreenTests : GameTest
     }
 
     [Fact]
-    public void J45_TouchPadsJumpAndRestartReloads()
+    public void TouchPadsJumpAndRestartReloads()
     {
         Load("Pads", () =>
         {
@@ -195,7 +195,7 @@ public class ScreenTests : GameTest
     }
 
     [Fact]
-    public void J46_HudShowsGemKeyGoldAndHealth()
+    public void HudShowsGemKeyGoldAndHealth()
     {
         Load("Hud", () =>
         {
@@ -221,7 +221,7 @@ public class ScreenTests : GameTest
     }
 
     [Fact]
-    public void J47_AmbientAndHitVisualsRun()
+    public void AmbientAndHitVisualsRun()
     {
         GameObject tree = null, wall = null, blast = null;
         BladeTrail trail = null;
