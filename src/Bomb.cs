@@ -101,11 +101,11 @@ public class Bomb : MonoBehaviour, IKnockbackTarget
             // Flight time is the horizontal gap over the fixed horizontal speed, floored at 0.15 s
             // so a very close target does not divide by near zero and demand a huge vy.
             float t = Mathf.Max(0.15f, Mathf.Abs(to.x) / returnSpeed);
-            float up = -Physics.gravity.y;
+            float g = -Physics.gravity.y;
             // Solves to.y = vy*t - 0.5*g*t*t for vy, the launch speed that reaches the target
             // height after t seconds. With to = (4.5, 1), speed 9 and g 9.81, t is 0.5 and vy is
             // about 4.45.
-            float vy = (to.y + 0.5f * up * t * t) / t;
+            float vy = (to.y + 0.5f * g * t * t) / t;
             // The clamp keeps the lob between a small hop and 14, so a far or high target gets a
             // capped arc instead of an extreme one.
             rb.linearVelocity = new Vector3(dir * returnSpeed, Mathf.Clamp(vy, 1f, 14f), 0f);

@@ -324,10 +324,10 @@ public class Boss : MonoBehaviour, IKnockbackTarget
             bool wantsToMove = Mathf.Abs(horizontalVelocity) > 0.5f;
             // Counts as progress only above 0.15 units per second of travel; the threshold scales
             // with dt so it means the same at any frame rate.
-            bool gotNowhere = Mathf.Abs(transform.position.x - before.x) > 0.15f * dt;
+            bool madeProgress = Mathf.Abs(transform.position.x - before.x) > 0.15f * dt;
             // Builds up only while it is trying to walk and blocked; any frame with progress, or
             // with no wish to move, resets it to zero.
-            stuckFor = wantsToMove && !gotNowhere ? stuckFor + dt : 0f;
+            stuckFor = wantsToMove && !madeProgress ? stuckFor + dt : 0f;
 
             // Requires a player because BeginLeap reads player.position, and ground contact so it
             // cannot start a leap in mid-air.
@@ -359,10 +359,10 @@ public class Boss : MonoBehaviour, IKnockbackTarget
     {
         // Volley frequency: a volley is forced after three other attacks, or after two when
         // enraged; any leap counts too.
-        int fires = Enraged ? 2 : 3;
+        int attacksBeforeVolley = Enraged ? 2 : 3;
 
         // After a few other attacks, it fires a volley.
-        if (attacksSinceVolley >= fires)
+        if (attacksSinceVolley >= attacksBeforeVolley)
         {
             BeginVolley();
             return true;

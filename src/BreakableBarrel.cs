@@ -208,8 +208,8 @@ public class BreakableBarrel : MonoBehaviour
 
         // Rubble handles the settle and fade; life is jittered about 15% so pieces don't vanish
         // together.
-        BreakableWall.Rubble spin = go.AddComponent<BreakableWall.Rubble>();
-        spin.life = debrisLife * Random.Range(0.85f, 1.15f);
+        BreakableWall.Rubble rubble = go.AddComponent<BreakableWall.Rubble>();
+        rubble.life = debrisLife * Random.Range(0.85f, 1.15f);
         return body;
     }
 

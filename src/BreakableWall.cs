@@ -265,7 +265,7 @@ public class BreakableWall : MonoBehaviour, IDamageGate
             Vector3 push = (away * 0.6f + Vector3.right * awayDir * (0.6f + near * 1.2f) + Vector3.up * Random.Range(0.3f, 0.9f)) * burstForce * rb.mass;
             rb.AddForce(push, ForceMode.Impulse);
             rb.AddTorque(Random.insideUnitSphere * rb.mass * 3f, ForceMode.Impulse);
-            Rubble r2 = go.AddComponent<Rubble>(); r2.life = chunkLife * Random.Range(0.85f, 1.15f);
+            Rubble rubble = go.AddComponent<Rubble>(); rubble.life = chunkLife * Random.Range(0.85f, 1.15f);
         }
 
         Chips(hitFrom, 14, 1.4f);
@@ -337,7 +337,7 @@ public class BreakableWall : MonoBehaviour, IDamageGate
             Rigidbody rb = puff.AddComponent<Rigidbody>();
             rb.useGravity = false; rb.mass = 0.01f; rb.linearDamping = 2.5f;
             rb.AddForce((Random.insideUnitSphere + Vector3.back * 0.8f + Vector3.up * 0.3f) * 0.6f * scale, ForceMode.Impulse);
-            Rubble r2 = puff.AddComponent<Rubble>(); r2.life = Random.Range(0.7f, 1.3f);
+            Rubble rubble = puff.AddComponent<Rubble>(); rubble.life = Random.Range(0.7f, 1.3f);
         }
     }
 

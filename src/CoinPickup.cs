@@ -24,12 +24,12 @@ public class CoinPickup : MonoBehaviour
     {
         // AddComponent runs Awake at once, so the coin is built before value and kick are set.
         // Changing diameter or thickness afterwards does not resize it.
-        var obj = new GameObject("Coin");
-        obj.transform.position = at;
-        var c = obj.AddComponent<CoinPickup>();
-        c.value = value;
-        c.velocity = kick;
-        return c;
+        var go = new GameObject("Coin");
+        go.transform.position = at;
+        var coin = go.AddComponent<CoinPickup>();
+        coin.value = value;
+        coin.velocity = kick;
+        return coin;
     }
 
     // ---------------------------------------------------------------- flight

@@ -68,11 +68,11 @@ public static class CrystalShardCloud
         var indices = new List<int>(vertices.Capacity);
         // A fixed seed means a given count always builds the same data.
         var rng = new System.Random(1234);
-        for (int source = 0; source < count; source++)
+        for (int shard = 0; shard < count; shard++)
         {
             // X is the shard's place in the cloud, from 0 up to (count-1)/count. Y to W are per
             // shard.
-            var rnd = new Vector4(source / (float)count, (float)rng.NextDouble(),
+            var rnd = new Vector4(shard / (float)count, (float)rng.NextDouble(),
                 (float)rng.NextDouble(), (float)rng.NextDouble());
             foreach (var face in faces)
             {

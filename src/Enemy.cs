@@ -126,17 +126,17 @@ public class Enemy : MonoBehaviour, IKnockbackTarget, IDamageGate
         float dy = player != null ? Mathf.Abs(player.position.y - transform.position.y) : 999f;
         // A missing Health counts as a valid target; only a player known to be dead is ignored.
         bool targetValid = playerHealth == null || !playerHealth.IsDead;
-        bool aggrolevel = player != null && targetValid && dy <= verticalTolerance;
+        bool canSeePlayer = player != null && targetValid && dy <= verticalTolerance;
 
         // Solid blocks hide the player.
-        if (aggrolevel && absDx > attackRange)
+        if (canSeePlayer && absDx > attackRange)
         {
             Vector3 eye = transform.position + Vector3.up * 0.9f;
             Vector3 target = player.position + Vector3.up * 0.9f;
             // Only probed outside attack range, so a player right next to it is never hidden by a
             // thin edge between them.
             if (Physics.Linecast(eye, target, PlayerController.EnvironmentMask, QueryTriggerInteraction.Ignore))
-                aggrolevel = false;
+                canSeePlayer = false;
         }
 
         switch (CurrentState)
@@ -151,7 +151,7 @@ public class Enemy : MonoBehaviour, IKnockbackTarget, IDamageGate
                 facing = patrolDir;
                 // ignorePlayerUntil holds it in patrol for a moment after it gave up on a chase it
                 // could not finish.
-                if (aggrolevel && absDx <= detectRange && Time.time >= ignorePlayerUntil)
+                if (canSeePlayer && absDx <= detectRange && Time.time >= ignorePlayerUntil)
                 {
                     CurrentState = State.Chase;
                     blockedTime = 0f;
@@ -159,7 +159,7 @@ public class Enemy : MonoBehaviour, IKnockbackTarget, IDamageGate
                 break;
 
             case State.Chase:
-                if (!aggrolevel || absDx > loseRange)
+                if (!canSeePlayer || absDx > loseRange)
                 {
                     CurrentState = State.Patrol;
                     break;

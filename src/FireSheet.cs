@@ -61,11 +61,11 @@ public class FireSheet : MonoBehaviour
 
 			float phase = Random.value;
 			float speed = Random.Range(0.75f, 1.25f);
-			float wig = height * Random.Range(0.6f, 1.25f) * (back ? 0.8f : 1.0f);
-			float rock = Random.Range(0.6f, 1.4f);
+			float flameHeight = height * Random.Range(0.6f, 1.25f) * (back ? 0.8f : 1.0f);
+			float sway = Random.Range(0.6f, 1.4f);
 			// Per-flame values go in the second UV set for the shader; all four corners get the
 			// same cell so the quad moves as one.
-			var cell = new Vector4(phase, speed, wig, rock);
+			var cell = new Vector4(phase, speed, flameHeight, sway);
 
 			int v = i * 4;
 			// All four corners start at the same point; the shader spreads them into a quad using

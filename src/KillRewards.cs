@@ -148,10 +148,10 @@ public class KillRewards : MonoBehaviour
         StreakChanged?.Invoke(Streak);
 
         // Souls by tier, multiplied as the streak grows, up to three times.
-        int bank = tier == Tier.Boss ? bossSouls : (tier == Tier.Elite ? eliteSouls : commonSouls);
+        int baseSouls = tier == Tier.Boss ? bossSouls : (tier == Tier.Elite ? eliteSouls : commonSouls);
         // Streaks 1 to 4 multiply by 1, 5 to 9 by 2, 10 and up by 3; an elite at streak 7 gives 4
         // × 2 = 8.
-        int count = bank * Mathf.Clamp(1 + Streak / 5, 1, 3);
+        int count = baseSouls * Mathf.Clamp(1 + Streak / 5, 1, 3);
 
         SoulShard.Spawn(at + Vector3.up, count,
                         tier == Tier.Boss ? rageColor : soulTint, tier == Tier.Boss ? 0.34f : 0.26f);
@@ -196,8 +196,8 @@ public class KillRewards : MonoBehaviour
         // Health is what the fight takes from him; it should not dominate that fight
         // either, so the crystal - which buys the spells that make the next one easier
         // - leads.
-        bool health = UnityEngine.Random.value < healthShare;
-        Drop(health ? healthPrefab : crystalPrefab, at + Vector3.up * 0.6f);
+        bool dropHealth = UnityEngine.Random.value < healthShare;
+        Drop(dropHealth ? healthPrefab : crystalPrefab, at + Vector3.up * 0.6f);
     }
 
     void Drop(GameObject prefab, Vector3 at)
@@ -303,17 +303,17 @@ public class KillRewards : MonoBehaviour
         root.transform.SetParent(transform, false);
         root.transform.localPosition = new Vector3(0f, 0.9f, 0f);
 
-        var m = EmberMaterial();
+        var material = EmberMaterial();
         for (int i = 0; i < 7; i++)
         {
-            var m1 = GameObject.CreatePrimitive(PrimitiveType.Sphere);
-            m1.name = "Ember" + i;
-            Destroy(m1.GetComponent<Collider>());
-            m1.transform.SetParent(root.transform, false);
-            m1.transform.localScale = Vector3.one * UnityEngine.Random.Range(0.17f, 0.26f);
+            var mote = GameObject.CreatePrimitive(PrimitiveType.Sphere);
+            mote.name = "Ember" + i;
+            Destroy(mote.GetComponent<Collider>());
+            mote.transform.SetParent(root.transform, false);
+            mote.transform.localScale = Vector3.one * UnityEngine.Random.Range(0.17f, 0.26f);
 
-            var r = m1.GetComponent<Renderer>();
-            r.sharedMaterial             = m;
+            var r = mote.GetComponent<Renderer>();
+            r.sharedMaterial             = material;
             r.shadowCastingMode          = UnityEngine.Rendering.ShadowCastingMode.Off;
 
             var mpb = new MaterialPropertyBlock();

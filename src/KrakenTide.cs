@@ -23,7 +23,7 @@ public class KrakenTide : MonoBehaviour
     public float floodTriggerX = 244.5f;
 
     bool  flooded, released;
-    Health health, player;
+    Health bossHealth, playerHealth;
     Transform playerT;
 
     void Start()
@@ -33,8 +33,8 @@ public class KrakenTide : MonoBehaviour
         // Without a boss nothing is subscribed, and Update stays idle.
         if (boss == null) return;
 
-        health = boss.GetComponent<Health>();
-        if (health != null) health.Died += Release;
+        bossHealth = boss.GetComponent<Health>();
+        if (bossHealth != null) bossHealth.Died += Release;
         boss.VolleyStarted += Surge;
 
         // The knight: where he stands starts the flood, and his death drains it.
@@ -42,16 +42,16 @@ public class KrakenTide : MonoBehaviour
         if (p != null)
         {
             playerT = p.transform;
-            player  = p.GetComponent<Health>();
-            if (player != null) player.Died += Drain;
+            playerHealth = p.GetComponent<Health>();
+            if (playerHealth != null) playerHealth.Died += Drain;
         }
     }
 
     void OnDestroy()
     {
-        if (health != null) health.Died        -= Release;
-        if (boss   != null) boss.VolleyStarted -= Surge;
-        if (player != null) player.Died        -= Drain;
+        if (bossHealth   != null) bossHealth.Died    -= Release;
+        if (boss         != null) boss.VolleyStarted -= Surge;
+        if (playerHealth != null) playerHealth.Died  -= Drain;
     }
 
     void Update()
@@ -59,7 +59,7 @@ public class KrakenTide : MonoBehaviour
         // Floods once; only Drain clears the flag to allow another.
         if (flooded || released || boss == null || tide == null) return;
         if (!boss.IsAwake) return;
-        if (player != null && player.IsDead)   return;
+        if (playerHealth != null && playerHealth.IsDead)   return;
         // If no player was found, the flood starts as soon as the Kraken wakes.
         if (playerT != null && playerT.position.x < floodTriggerX) return;
 

@@ -184,11 +184,11 @@ public class Merchant : MonoBehaviour
                 if (Facing.Is(transform.rotation, heading)) doing = Minding.Walking;
                 break;
             case Minding.Walking:
-                var floor = transform.position.x + paceSpeed * Time.deltaTime * heading;
+                var nextX = transform.position.x + paceSpeed * Time.deltaTime * heading;
                 // The step that would carry him past pitch ± pace is not taken. With pitch.x 0 and
                 // pace 1, he stops once the next x would exceed 1.
-                if ((floor - pitch.x) * heading > pace) { Rest(); break; }
-                transform.position = new Vector3(floor, transform.position.y, transform.position.z);
+                if ((nextX - pitch.x) * heading > pace) { Rest(); break; }
+                transform.position = new Vector3(nextX, transform.position.y, transform.position.z);
                 walking = true;
                 break;
         }

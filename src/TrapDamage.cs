@@ -24,10 +24,10 @@ public static class TrapDamage
     // One-shot overlap for traps that strike their whole zone at once (the ceiling slam).
     public static bool HitBox(Vector3 centre, Vector3 halfExtents, float damage, Vector3 source)
     {
-        int maskPlayer = LayerMask.NameToLayer("Player");
+        int playerLayer = LayerMask.NameToLayer("Player");
 
         // Triggers are included so a trigger-only hit-volume on the player is still found.
-        Collider[] hits = Physics.OverlapBox(centre, halfExtents, Quaternion.identity, 1 << maskPlayer,
+        Collider[] hits = Physics.OverlapBox(centre, halfExtents, Quaternion.identity, 1 << playerLayer,
             QueryTriggerInteraction.Collide);
 
         foreach (Collider c in hits)
