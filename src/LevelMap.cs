@@ -54,16 +54,16 @@ public class LevelMap
     /// <summary>How far sideways he gets while covering dy of height in the air.</summary>
     public float SpanTo(float dy)
     {
-        bool two = dy > rise;
+        bool needsDoubleJump = dy > rise;
         // gravity is taken as negative, and up is the time to the top of a single jump. With rise
         // 2, gravity -20 and speed 8: up = 0.447, and dy 0 gives a span of 8 * (0.447 + 0.447) =
         // 7.16.
         float up = Mathf.Sqrt(2f * rise / -gravity);
-        float fall = ((two ? doubleRise : rise) - dy);
+        float fall = ((needsDoubleJump ? doubleRise : rise) - dy);
         if (fall < 0f) return 0f;
         // Above a single jump's reach, both jumps' climb time is counted. With doubleRise 4 and dy
         // 3, the span is 8 * (0.894 + 0.316) = 9.68. Past doubleRise the span is 0.
-        return speed * ((two ? up * 2f : up) + Mathf.Sqrt(2f * fall / -gravity));
+        return speed * ((needsDoubleJump ? up * 2f : up) + Mathf.Sqrt(2f * fall / -gravity));
     }
 
     private void Gather()
@@ -155,9 +155,9 @@ public class LevelMap
         float dy = ledge.at.y - ring.at.y;
         if (dy > 0) return;                       // nothing is reached by going up from here
         // A drop of 4 gives 5 + 2 * 4 = 13. The cap of 14 applies from a drop of about 5.06.
-        float fall = Mathf.Min(14f, 5f + Mathf.Sqrt(-dy) * 4f);   // a longer drop carries him further
+        float reach = Mathf.Min(14f, 5f + Mathf.Sqrt(-dy) * 4f);   // a longer drop carries him further
         float over = Mathf.Abs(ring.at.x - Mathf.Clamp(ring.at.x, ledge.left, ledge.right));
-        if (over > fall) return;
+        if (over > reach) return;
         Join(ring, ledge, Move.Rope, over + 3f);
     }
 

@@ -82,9 +82,9 @@ public class MusicPlayer : MonoBehaviour
     /// Takes over whichever of the given tracks are actually assigned; null never
     /// overwrites a track already held.
     /// </summary>
-    public void AdoptTracks(AudioClip level, AudioClip bossTheme, AudioClip victory)
+    public void AdoptTracks(AudioClip levelTheme, AudioClip bossTheme, AudioClip victory)
     {
-        if (level != null) levelTrack = level;
+        if (levelTheme != null) levelTrack = levelTheme;
         if (bossTheme != null) bossTrack = bossTheme;
         if (victory != null) victoryTrack = victory;
     }

@@ -272,21 +272,21 @@ public class PlayerCombat : MonoBehaviour
         {
             // The index is clamped so an array shorter than the combo cannot be read past its end.
             float duration = heavySwing ? heavyDuration : attackDurations[Mathf.Clamp(comboIndex, 0, attackDurations.Length - 1)];
-            float t2 = (Now - attackStartTime) / duration;
-            SetTrail(t2 >= trailStart && t2 <= trailEnd);
+            float t = (Now - attackStartTime) / duration;
+            SetTrail(t >= trailStart && t <= trailEnd);
 
             // A swing deals its hit at most once, on the first frame at or past the hit time.
-            if (!hitApplied && t2 >= (heavySwing ? heavyHitTime : hitWindowStart))
+            if (!hitApplied && t >= (heavySwing ? heavyHitTime : hitWindowStart))
             {
                 hitApplied = true;
-                float kill = KillRewards.DamageBonus;
+                float killBonus = KillRewards.DamageBonus;
                 if (heavySwing)
                 {
-                    ApplyHit(Weighted(heavyDamage) + kill, true, hitboxOffset, heavyHitboxSize, heavyKnockback);
+                    ApplyHit(Weighted(heavyDamage) + killBonus, true, hitboxOffset, heavyHitboxSize, heavyKnockback);
                 }
                 else
                 {
-                    ApplyHit(Weighted(attackDamage[Mathf.Clamp(comboIndex, 0, attackDamage.Length - 1)]) + kill, false,
+                    ApplyHit(Weighted(attackDamage[Mathf.Clamp(comboIndex, 0, attackDamage.Length - 1)]) + killBonus, false,
                         hitboxOffset, hitboxSize, hitKnockback);
                 }
             }
@@ -294,12 +294,12 @@ public class PlayerCombat : MonoBehaviour
             if (pressed)
             {
                 // Remembered from partway in, not only at the comboWindowStart mark.
-                if (cancelOnHit || t2 >= comboWindowStart) { if (!heavySwing) nextQueued = true; }
+                if (cancelOnHit || t >= comboWindowStart) { if (!heavySwing) nextQueued = true; }
             }
 
             // The swing has landed and is well enough along that the next one may take over. Cut it and
             // go, rather than standing there letting the last frames of the animation play out.
-            bool cut = hitApplied && t2 >= (cancelOnHit ? quickCancelTime : comboCancelTime);
+            bool cut = hitApplied && t >= (cancelOnHit ? quickCancelTime : comboCancelTime);
             if (!heavySwing && nextQueued && cut)
             {
                 lastAttackEndTime = Now;
@@ -319,7 +319,7 @@ public class PlayerCombat : MonoBehaviour
                 return;
             }
 
-            if (t2 >= 1f)
+            if (t >= 1f)
             {
                 IsAttacking = false;
                 SetTrail(false);

@@ -582,9 +582,9 @@ public class PlayerController : MonoBehaviour
 
         float slideOff = TimeSlow.PlayerTime < slideOffUntil ? slideOffVelocity : 0f;
 
-        Vector3 velocity = new Vector3(horizontalVelocity + slideOff, verticalVelocity, 0f) * dt + platformCarry;
-        velocity.z = lockedZ - transform.position.z;
-        CollisionFlags flags = controller.Move(velocity);
+        Vector3 motion = new Vector3(horizontalVelocity + slideOff, verticalVelocity, 0f) * dt + platformCarry;
+        motion.z = lockedZ - transform.position.z;
+        CollisionFlags flags = controller.Move(motion);
 
         // Hitting a ceiling kills upward speed at once, so he does not stick under it until
         // gravity wins.
@@ -904,10 +904,10 @@ public class PlayerController : MonoBehaviour
         // The angle is measured from straight down, positive towards +x, so 0 means hanging still
         // beneath the ring.
         swingAngle = Mathf.Atan2(toHand.x, -toHand.y);
-        Vector3 pendulum = new Vector3(Mathf.Cos(swingAngle), Mathf.Sin(swingAngle), 0f);
+        Vector3 tangent = new Vector3(Mathf.Cos(swingAngle), Mathf.Sin(swingAngle), 0f);
         // Only the part of his incoming velocity along the swing tangent is kept, turned into
         // angular speed by dividing by the rope length.
-        swingVel = Vector3.Dot(new Vector3(horizontalVelocity, verticalVelocity, 0f), pendulum) / ropeLength;
+        swingVel = Vector3.Dot(new Vector3(horizontalVelocity, verticalVelocity, 0f), tangent) / ropeLength;
 
         ring.Attach(transform);
 

@@ -60,7 +60,7 @@ public class PlaytestBot : MonoBehaviour
     private int failsHere;              // failures close together, which is him stuck and not a hard fight
     private float shakeUntil;
     private int shakeDir;
-    private int at;
+    private int errandIndex;
     private float onGoal;
     private float runTime;
     private float stillFor;
@@ -175,8 +175,8 @@ public class PlaytestBot : MonoBehaviour
         wasDead = dead;
         if (dead) { TouchInput.Clear(); return; }
 
-        if (at >= errands.Count) { Finish("bütün işler bitti"); return; }
-        var e = errands[at];
+        if (errandIndex >= errands.Count) { Finish("bütün işler bitti"); return; }
+        var e = errands[errandIndex];
 
         if (e.done != null && e.done()) { reached++; Note("tamam: " + e.what, p); Next(); return; }
         if (e.done == null && Vector3.Distance(p, e.where) < arriveWithin) { reached++; Next(); return; }
@@ -204,7 +204,7 @@ public class PlaytestBot : MonoBehaviour
             return;
         }
 
-        if (route == null && noRouteFor != at) { PlanRoute(p, e.where); noRouteFor = at; }
+        if (route == null && noRouteFor != errandIndex) { PlanRoute(p, e.where); noRouteFor = errandIndex; }
         Vector3 goal = e.where;
         LevelMap.Move how = LevelMap.Move.Jump;
         if (route != null && step < route.Count)
@@ -226,7 +226,7 @@ public class PlaytestBot : MonoBehaviour
 
     private void Next()
     {
-        at++;
+        errandIndex++;
         onGoal = 0f; closest = float.MaxValue; sinceCloser = 0f;
         route = null; step = 0; onStep = 0f;
     }
@@ -265,14 +265,14 @@ public class PlaytestBot : MonoBehaviour
             swingLastX = p.x;
             swinging += Time.deltaTime;
             int pushing = Mathf.Abs(vx) < 0.001f ? 0 : (vx > 0f ? 1 : -1);
-            float here = goal.x - p.x;
-            TouchInput.Horizontal = pushing != 0 ? pushing : Mathf.Sign(here);
+            float toGoal = goal.x - p.x;
+            TouchInput.Horizontal = pushing != 0 ? pushing : Mathf.Sign(toGoal);
             TouchInput.SprintHeld = false;
             if (swinging > ropePatience) { TouchInput.PressJump(); return; }   // held out to here - off, and the ground is his
-            if (pushing == 0 && swinging > 0.4f) TouchInput.Horizontal = Mathf.Sign(here);
+            if (pushing == 0 && swinging > 0.4f) TouchInput.Horizontal = Mathf.Sign(toGoal);
             // Pumping: it pushes the way he is already going, and lets go on the way up
             // when that is the way he is aiming.
-            if (pushing != 0 && here > 0f == pushing > 0 && knight.VerticalVelocity > 0.5f)
+            if (pushing != 0 && toGoal > 0f == pushing > 0 && knight.VerticalVelocity > 0.5f)
                 TouchInput.PressJump();
             return;
         }

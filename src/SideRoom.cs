@@ -35,7 +35,7 @@ public static class SideRoom
     public static void Enter(string scene, Vector3 returnAt, float fadeTime, Color fadeColor, Light glow)
     {
         // One room at a time, and never a second trip while a fade is still running.
-        if (Inside || string.IsNullOrEmpty(scene) || Run().busy) return;
+        if (Inside || string.IsNullOrEmpty(scene) || EnsureRunner().busy) return;
         runner.busy = true;
         // Removed first so a repeated Enter never listens twice.
         SceneManager.sceneLoaded -= OnSceneLoaded;
@@ -48,7 +48,7 @@ public static class SideRoom
     /// </summary>
     public static void Leave(float fadeTime, Color fadeColor, Light glow)
     {
-        if (!Inside || Run().busy) return;
+        if (!Inside || EnsureRunner().busy) return;
         runner.busy = true;
         runner.StartCoroutine(Leaving(fadeTime, fadeColor, glow));
     }
@@ -131,7 +131,7 @@ public static class SideRoom
         runner = null;
     }
 
-    static Runner Run()
+    static Runner EnsureRunner()
     {
         if (runner == null)
         {

@@ -231,12 +231,12 @@ public class Tide : MonoBehaviour
             if (waves != null) waves.position = new Vector3(centre, Level + 0.02f, 0f);
 
             // The foam grows thicker and more opaque while the rise is imminent, then falls back.
-            float lift = imminent ? 0.9f : 0.35f;
+            float foamAlpha = imminent ? 0.9f : 0.35f;
             foam.localScale = new Vector3(right - left, 0.12f + (imminent ? 0.18f : 0f), width + 0.3f);
             var foamRenderer = foam.GetComponent<Renderer>();
             // Only the foam's own copy: without a water material it wears the shared default.
             if (waterMaterial != null && foamRenderer != null && foamRenderer.sharedMaterial != null && foamRenderer.sharedMaterial.HasProperty("_BaseColor"))
-                foamRenderer.sharedMaterial.SetColor("_BaseColor", new Color(foamColor.r, foamColor.g, foamColor.b, lift));
+                foamRenderer.sharedMaterial.SetColor("_BaseColor", new Color(foamColor.r, foamColor.g, foamColor.b, foamAlpha));
         }
 
         Drown();

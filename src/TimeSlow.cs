@@ -112,8 +112,8 @@ public class TimeSlow : MonoBehaviour
     {
         if (TouchInput.ConsumeTimePress()) return true;
         if (action.WasPressedThisFrame()) return true;
-        var key = Keyboard.current;
-        return key != null && key.qKey.wasPressedThisFrame;
+        var keyboard = Keyboard.current;
+        return keyboard != null && keyboard.qKey.wasPressedThisFrame;
     }
 
     void Begin()

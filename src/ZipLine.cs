@@ -121,8 +121,8 @@ public class ZipLine : MonoBehaviour
         if (Time.time - releasedAt < regrabDelay) return;
 
         // Only takes someone whose hands are near the top end.
-        var playerPos = player.transform.position + Vector3.up * handOffset;
-        if (Vector3.Distance(playerPos, a) > catchRadius) return;
+        var handPos = player.transform.position + Vector3.up * handOffset;
+        if (Vector3.Distance(handPos, a) > catchRadius) return;
 
         Occupied = true;
         progress = 0f;
