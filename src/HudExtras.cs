@@ -249,19 +249,19 @@ public class HudExtras : MonoBehaviour
     void BuildExperience()
     {
         // A medallion: dark metal inside a gold band.
-        Image coin = MakeImage("Medallion", new Vector2(36, -131), new Vector2(36, 36),
-                               Color.white, Image.Type.Simple);
-        coin.sprite = MedallionSprite();
+        Image medallion = MakeImage("Medallion", new Vector2(36, -131), new Vector2(36, 36),
+                                    Color.white, Image.Type.Simple);
+        medallion.sprite = MedallionSprite();
 
         // The number sits inside the medallion rather than beside it.
         levelBadge = MakeText("Level", Vector2.zero, 20, TextAnchor.MiddleCenter, levelColor);
-        levelBadge.rectTransform.SetParent(coin.rectTransform, false);
+        levelBadge.rectTransform.SetParent(medallion.rectTransform, false);
         levelBadge.rectTransform.anchorMin = Vector2.zero;
         levelBadge.rectTransform.anchorMax = Vector2.one;
         levelBadge.rectTransform.offsetMin = Vector2.zero;
         // The text is raised one unit so the number looks centred inside the band.
         levelBadge.rectTransform.offsetMax = new Vector2(0, -1);
-        medallionRect = coin.rectTransform;
+        medallionRect = medallion.rectTransform;
 
         float rightEdge = 344f;     // where the XP bar ends and the gold begins
         // The XP bar runs from 92 to 12 units short of the right edge, so it is 240 wide.
@@ -378,8 +378,8 @@ public class HudExtras : MonoBehaviour
                                 Image.Type.Sliced, statsRoot);
         if (frameSprite != null) { frame.sprite = frameSprite; frame.pixelsPerUnitMultiplier = 0.6f; }
 
-        Color icon = new Color(0.86f, 0.88f, 0.95f, 1f);
-        Color mgFar = new Color(0.62f, 0.72f, 1f, 1f);   // magic reads blue
+        Color plainColor = new Color(0.86f, 0.88f, 0.95f, 1f);
+        Color magicColor = new Color(0.62f, 0.72f, 1f, 1f);   // magic reads blue
         statValues = new Text[4];
         statShown = new float[4];
         // NaN here forces Write to fill in every column on its first call.
@@ -392,11 +392,11 @@ public class HudExtras : MonoBehaviour
             bool magic = i == 1 || i == 3;
             float x = 30f + w * i;
             MakeImage("StatIcon" + i, new Vector2(x + 4f, -11f), new Vector2(30f, 30f),
-                      magic ? mgFar : icon, Image.Type.Simple, statsRoot)
+                      magic ? magicColor : plainColor, Image.Type.Simple, statsRoot)
                 .sprite = i < 2 ? (i == 0 ? SwordSprite() : SparkSprite())
                                 : (i == 2 ? ShieldSprite() : WardSprite());
             Text t = MakeText("StatValue" + i, Vector2.zero, 22, TextAnchor.MiddleLeft,
-                              magic ? mgFar : icon);
+                              magic ? magicColor : plainColor);
             t.rectTransform.SetParent(statsRoot, false);
             t.rectTransform.anchoredPosition = new Vector2(x + 38f, -9f);
             t.rectTransform.sizeDelta = new Vector2(w - 40f, 34f);
@@ -414,12 +414,12 @@ public class HudExtras : MonoBehaviour
         if (playerGuard == null) playerGuard = FindAnyObjectByType<Defence>();
         // Without a player the figures fall back to the neutral 1.00.
         float attack = playerCombat != null ? playerCombat.damageMultiplier : 1f;
-        float spell = Goods.MagicMultiplier;
+        float magicMultiplier = Goods.MagicMultiplier;
         // The wards are shown as one minus the guard's share for each kind.
         float physical = playerGuard != null ? 1f - playerGuard.Share(DamageKind.Physical) : 1f;
         float magic = playerGuard != null ? 1f - playerGuard.Share(DamageKind.Magic) : 1f;
         Write(0, attack, true);
-        Write(1, spell, true);
+        Write(1, magicMultiplier, true);
         Write(2, physical, false);
         Write(3, magic, false);
     }
@@ -972,16 +972,16 @@ public class HudExtras : MonoBehaviour
         }
 
         // The top panel and its frame shrink when no spell line is shown.
-        float glowTall = (spell != null) && spell.text.Length > 0 ? PanelH : 156f;
+        float panelHeight = (spell != null) && spell.text.Length > 0 ? PanelH : 156f;
         // Sizes are written only when the height differs by more than half a unit, not every
         // frame.
-        if (panelRect != null && Mathf.Abs(panelRect.sizeDelta.y - glowTall) > 0.5f)
+        if (panelRect != null && Mathf.Abs(panelRect.sizeDelta.y - panelHeight) > 0.5f)
         {
-            Vector2 size = new Vector2(PanelW, glowTall);
+            Vector2 size = new Vector2(PanelW, panelHeight);
             panelRect.sizeDelta = size;
             if (frameRect != null) frameRect.sizeDelta = size;
             // The hairline sits 9 inside the frame, top and bottom.
-            if (hairline != null) hairline.rectTransform.sizeDelta = new Vector2(462f, glowTall - 18f);
+            if (hairline != null) hairline.rectTransform.sizeDelta = new Vector2(462f, panelHeight - 18f);
         }
     }
 
@@ -1064,11 +1064,11 @@ public class HudExtras : MonoBehaviour
 
         GameObject camGo = new GameObject("GemCam");
         camGo.transform.SetParent(rig.transform, false);
-        Renderer[] parts2 = model.GetComponentsInChildren<Renderer>();
+        Renderer[] renderers = model.GetComponentsInChildren<Renderer>();
         // The bounds start from the first renderer; parts is above zero here, so the array is
         // never empty.
-        Bounds b = parts2[0].bounds;
-        foreach (Renderer r in parts2) b.Encapsulate(r.bounds);
+        Bounds b = renderers[0].bounds;
+        foreach (Renderer r in renderers) b.Encapsulate(r.bounds);
         // The camera sits 3 units in front of the crystal's centre, well inside its 0.1 to 10 clip
         // range.
         camGo.transform.position = new Vector3(b.center.x, b.center.y, b.center.z - 3f);

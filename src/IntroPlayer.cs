@@ -132,7 +132,7 @@ public class IntroPlayer : MonoBehaviour
     System.Collections.IEnumerator FadeAndLoad()
     {
         // The fade starts from the current volume, so the music does not jump.
-        float ps = source != null ? source.volume : 0f;
+        float startVolume = source != null ? source.volume : 0f;
 
         // Unscaled, so the fade still runs with timeScale at 0. With fadeOut 0.8, at t = 0.4 k is
         // 0.5: half volume, half-black overlay. A fadeOut of 0 or less skips the loop and loads at
@@ -140,7 +140,7 @@ public class IntroPlayer : MonoBehaviour
         for (float t = 0f; t < fadeOut; t += Time.unscaledDeltaTime)
         {
             float k = t / fadeOut;
-            if (source != null) source.volume = Mathf.Lerp(ps, 0f, k);
+            if (source != null) source.volume = Mathf.Lerp(startVolume, 0f, k);
             if (fade   != null) fade.alpha     = k;
             yield return null;
         }
@@ -179,9 +179,9 @@ public class IntroPlayer : MonoBehaviour
         Stretch(black.GetComponent<RectTransform>());
         black.GetComponent<Image>().color = Color.black;
 
-        var sg = new GameObject("Film", typeof(RectTransform), typeof(CanvasRenderer), typeof(RawImage));
-        sg.transform.SetParent(go.transform, false);
-        screen       = sg.GetComponent<RawImage>();
+        var filmObject = new GameObject("Film", typeof(RectTransform), typeof(CanvasRenderer), typeof(RawImage));
+        filmObject.transform.SetParent(go.transform, false);
+        screen       = filmObject.GetComponent<RawImage>();
         screen.color = Color.white;
         var rt = screen.rectTransform;
         rt.anchorMin = rt.anchorMax = new Vector2(0.5f, 0.5f);

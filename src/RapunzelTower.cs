@@ -153,18 +153,18 @@ public class RapunzelTower : MonoBehaviour
         // sag and drape are not culled.
         mesh.bounds = new Bounds(new Vector3(0f, -0.5f, 0f), new Vector3(3f, 1.2f, 3f + 2f * drape));
 
-        var bob = new GameObject("Braid");
-        bob.transform.SetParent(transform, false);
-        bob.transform.localPosition = hairRoot;
+        var braidObject = new GameObject("Braid");
+        braidObject.transform.SetParent(transform, false);
+        braidObject.transform.localPosition = hairRoot;
         // Scaled rather than authored in metres, so the shader's sag and curl stay in
         // proportion whatever length is tried.
-        bob.transform.localScale = new Vector3(1f, hairLength, 1f);
+        braidObject.transform.localScale = new Vector3(1f, hairLength, 1f);
 
-        bob.AddComponent<MeshFilter>().sharedMesh = mesh;
-        braidRenderer = bob.AddComponent<MeshRenderer>();
+        braidObject.AddComponent<MeshFilter>().sharedMesh = mesh;
+        braidRenderer = braidObject.AddComponent<MeshRenderer>();
         braidRenderer.sharedMaterial = hairMaterial;
         braidRenderer.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
-        braid = bob.transform;
+        braid = braidObject.transform;
 
         block = new MaterialPropertyBlock();
         block.SetFloat(WidthId, hairWidth);

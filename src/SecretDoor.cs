@@ -150,9 +150,9 @@ public class SecretDoor : MonoBehaviour, IDamageGate
         // Starts fully transparent; Update fades it in.
         hint.color = new Color(0.75f, 0.9f, 1f, 0f);
 
-        var shadow = textObject.AddComponent<Outline>();
-        shadow.effectColor = new Color(0f, 0f, 0f, 0.9f);
-        shadow.effectDistance = new Vector2(2.5f, -2.5f);
+        var outline = textObject.AddComponent<Outline>();
+        outline.effectColor = new Color(0f, 0f, 0f, 0.9f);
+        outline.effectDistance = new Vector2(2.5f, -2.5f);
 
         hintRoot = canvas.transform;
     }

@@ -139,9 +139,9 @@ public class SettingsMenu : MonoBehaviour
     {
         schemeLabel.text = GameSettings.Controls == GameSettings.Scheme.Joystick
             ? "Kontroller: Joystick" : "Kontroller: Tuşlar";
-        bool player = MusicPlayer.Instance != null;
-        muteButton.interactable = player;
-        muteLabel.text = player && MusicPlayer.Instance.Muted ? "Müzik: Kapalı" : "Müzik: Açık";
+        bool hasMusicPlayer = MusicPlayer.Instance != null;
+        muteButton.interactable = hasMusicPlayer;
+        muteLabel.text = hasMusicPlayer && MusicPlayer.Instance.Muted ? "Müzik: Kapalı" : "Müzik: Açık";
         musicLabel.text = "Müzik sesi: %" + Mathf.RoundToInt(GameSettings.Music * 100f);
     }
 

@@ -143,12 +143,12 @@ public class TouchControls : MonoBehaviour
 
         float m = margin;
         float s = padSize;
-        float topY = -(m * 0.6f + restartSize * 0.5f);
-        float sitTy = -(m * 0.5f + restartSize * 0.5f);
+        float restartX = -(m * 0.6f + restartSize * 0.5f);
+        float topRowY = -(m * 0.5f + restartSize * 0.5f);
 
         if (showRestart)
         {
-            MakePad("Restart", new Vector2(1, 1), new Vector2(topY, sitTy), restartSize,
+            MakePad("Restart", new Vector2(1, 1), new Vector2(restartX, topRowY), restartSize,
                 TouchButton.Action.Restart, Icon.Restart, restartGlow);
         }
 
@@ -157,21 +157,21 @@ public class TouchControls : MonoBehaviour
         if (showMute)
         {
             // Beside restart, with a 20px gap.
-            float sitTx = topY - restartSize * 0.5f - 20f - muteSize * 0.5f;
-            var sGo = MakePad("Settings", new Vector2(1, 1), new Vector2(sitTx, sitTy),
+            float settingsX = restartX - restartSize * 0.5f - 20f - muteSize * 0.5f;
+            var settingsGo = MakePad("Settings", new Vector2(1, 1), new Vector2(settingsX, topRowY),
                 muteSize, TouchButton.Action.Settings, Icon.None, muteGlow);
             var gearGo = new GameObject("Gear", typeof(RectTransform), typeof(CanvasRenderer), typeof(Image));
-            gearGo.transform.SetParent(sGo.transform, false);
-            var gRect = gearGo.GetComponent<RectTransform>();
-            gRect.anchorMin = Vector2.zero;
-            gRect.anchorMax = Vector2.one;
+            gearGo.transform.SetParent(settingsGo.transform, false);
+            var gearRect = gearGo.GetComponent<RectTransform>();
+            gearRect.anchorMin = Vector2.zero;
+            gearRect.anchorMax = Vector2.one;
             // Inset so the gear reads as a control rather than filling the circle.
-            gRect.offsetMin = new Vector2(24, 24);
-            gRect.offsetMax = new Vector2(-24, -24);
-            var gImg = gearGo.GetComponent<Image>();
-            gImg.sprite = GearSprite();
-            gImg.color = icon;
-            gImg.raycastTarget = false;
+            gearRect.offsetMin = new Vector2(24, 24);
+            gearRect.offsetMax = new Vector2(-24, -24);
+            var gearImage = gearGo.GetComponent<Image>();
+            gearImage.sprite = GearSprite();
+            gearImage.color = icon;
+            gearImage.raycastTarget = false;
         }
 
         EnsureMenu();
@@ -375,9 +375,9 @@ public class TouchControls : MonoBehaviour
         if (canvas == null)
             return;
 
-        bool jumpPadUp = canvas.transform.Find("Stick") != null;
+        bool stickUp = canvas.transform.Find("Stick") != null;
         bool wantsJoystick = GameSettings.Controls == GameSettings.Scheme.Joystick;
-        if (wantsJoystick == jumpPadUp)
+        if (wantsJoystick == stickUp)
             return;
 
         TouchInput.Clear();
@@ -410,15 +410,15 @@ public class TouchControls : MonoBehaviour
     /// </summary>
     void MakeStick(Vector2 centre, float size)
     {
-        var byPad = MakePad("Stick", new Vector2(0, 0), centre, size,
+        var stickBase = MakePad("Stick", new Vector2(0, 0), centre, size,
             TouchButton.Action.None, Icon.None, jumpGlow);
 
         var knobGo = MakePad("Knob", new Vector2(0.5f, 0.5f), Vector2.zero, size * 0.42f,
             TouchButton.Action.None, Icon.None, jumpGlow);
-        knobGo.transform.SetParent(byPad.transform, false);
+        knobGo.transform.SetParent(stickBase.transform, false);
         knobGo.GetComponent<Image>().raycastTarget = false;
 
-        var stick = byPad.AddComponent<VirtualJoystick>();
+        var stick = stickBase.AddComponent<VirtualJoystick>();
         stick.knob = knobGo.GetComponent<RectTransform>();
         stick.radius = size * 0.32f;
         stick.material = knobGo.GetComponent<TouchButton>().material;

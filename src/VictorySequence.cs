@@ -192,14 +192,14 @@ public class VictorySequence : MonoBehaviour
             // The goal is read again each frame because the knight is still free to move until the
             // lock below.
             float goal = player.position.x + standoff * side;
-            var   q    = princess.transform.position;
-            q.x = Mathf.MoveTowards(q.x, goal, walkSpeed * Time.deltaTime);
-            q.y = player.position.y;
-            princess.transform.position = q;
+            var   pos  = princess.transform.position;
+            pos.x = Mathf.MoveTowards(pos.x, goal, walkSpeed * Time.deltaTime);
+            pos.y = player.position.y;
+            princess.transform.position = pos;
 
             // The 0.02 tolerance ends the walk; MoveTowards lands exactly on the goal anyway, so
             // this only matters if the knight drifts.
-            if (Mathf.Abs(q.x - goal) < 0.02f) break;
+            if (Mathf.Abs(pos.x - goal) < 0.02f) break;
             yield return null;
         }
 
@@ -357,8 +357,8 @@ public class VictorySequence : MonoBehaviour
             // Disabled so the knight's collider cannot pick it up as ordinary loot.
             if (c != null) c.enabled = false;
 
-            Crystal kind = crystal.GetComponent<Crystal>();
-            if (kind != null) CrystalCounter.Unregister(kind);   // not a treasure
+            Crystal crystalPickup = crystal.GetComponent<Crystal>();
+            if (crystalPickup != null) CrystalCounter.Unregister(crystalPickup);   // not a treasure
         }
 
         if (shadow != null)
@@ -408,11 +408,11 @@ public class VictorySequence : MonoBehaviour
             Vector3 hand = player.position + new Vector3(
                                 0.5f * (crystal.transform.position.x >= player.position.x ? 1f : -1f),
                                 1.1f, 0f);
-            Vector3 ease = crystal.transform.position;
+            Vector3 start = crystal.transform.position;
 
             for (float t = 0f; t < 0.5f; t += Time.deltaTime)
             {
-                crystal.transform.position = Vector3.Lerp(ease, hand,
+                crystal.transform.position = Vector3.Lerp(start, hand,
                     Mathf.SmoothStep(0f, 1f, t / 0.5f));
                 yield return null;
             }
@@ -663,9 +663,9 @@ public class VictorySequence : MonoBehaviour
         }
 
         // Unscaled time so the card fades even with time stopped.
-        for (float t0 = 0f; t0 < fadeInTime; t0 += Time.unscaledDeltaTime)
+        for (float t = 0f; t < fadeInTime; t += Time.unscaledDeltaTime)
         {
-            group.alpha = Mathf.SmoothStep(0f, 1f, t0 / fadeInTime);
+            group.alpha = Mathf.SmoothStep(0f, 1f, t / fadeInTime);
             yield return null;
         }
         group.alpha = 1f;
@@ -673,18 +673,18 @@ public class VictorySequence : MonoBehaviour
 
     UnityEngine.UI.Text MakeLabel(Transform parent, Vector2 offset, Color color)
     {
-        var obj = new GameObject("Label", typeof(RectTransform), typeof(CanvasRenderer),
-                                 typeof(UnityEngine.UI.Text));
-        obj.transform.SetParent(parent, false);
+        var go = new GameObject("Label", typeof(RectTransform), typeof(CanvasRenderer),
+                                typeof(UnityEngine.UI.Text));
+        go.transform.SetParent(parent, false);
 
-        var rt = obj.GetComponent<RectTransform>();
+        var rt = go.GetComponent<RectTransform>();
         rt.anchorMin = rt.anchorMax = new Vector2(0.5f, 0.5f);
         rt.pivot = new Vector2(0.5f, 0.5f);
         // Raised a little above centre.
         rt.anchoredPosition = offset + new Vector2(0f, 60f);
         rt.sizeDelta = new Vector2(1400f, 220f);
 
-        var text = obj.GetComponent<UnityEngine.UI.Text>();
+        var text = go.GetComponent<UnityEngine.UI.Text>();
         text.font = endingFont;
         text.fontSize  = 132;
         text.fontStyle = FontStyle.Bold;
