@@ -135,7 +135,7 @@ public class Boss : MonoBehaviour, IKnockbackTarget
     float lastDodgeTime = -10f;
 
     // Which melee attack came last, so jab and swing alternate.
-    Boss.State lastMelee = State.Swing;
+    State lastMelee = State.Swing;
     Vector3 playerVelocity;
     Vector3 lastPlayerPos;
 

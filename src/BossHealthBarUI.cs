@@ -61,7 +61,7 @@ public class BossHealthBarUI : MonoBehaviour
         {
             // The bar's health fraction, with 0 when maxHealth is zero or less so it does not
             // divide by zero.
-            float fraction = health.maxHealth > 0f ? (float)health.Current / health.maxHealth : 0f;
+            float fraction = health.maxHealth > 0f ? health.Current / health.maxHealth : 0f;
             // Moves toward the real value at 1.5 per second, so a drop from full to half takes
             // about a third of a second.
             shownFraction = Mathf.MoveTowards(shownFraction, fraction, 1.5f * Time.deltaTime);

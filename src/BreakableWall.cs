@@ -261,7 +261,7 @@ public class BreakableWall : MonoBehaviour, IDamageGate
             // Pieces nearer the blow fly harder; all of them get pushed the way the swing went.
             float near = 1f - Mathf.Clamp01(Vector3.Distance(center, hitFrom) / (b.size.magnitude + 0.1f));
             // The z nudge tips every piece toward negative z as well as outward from the centre.
-            Vector3 away = (center - b.center); away.z -= 0.6f; away.Normalize();
+            Vector3 away = center - b.center; away.z -= 0.6f; away.Normalize();
             Vector3 push = (away * 0.6f + Vector3.right * awayDir * (0.6f + near * 1.2f) + Vector3.up * Random.Range(0.3f, 0.9f)) * burstForce * rb.mass;
             rb.AddForce(push, ForceMode.Impulse);
             rb.AddTorque(Random.insideUnitSphere * rb.mass * 3f, ForceMode.Impulse);

@@ -538,7 +538,7 @@ public class HudExtras : MonoBehaviour
             // The point is a triangle from y = 0.32 down to -0.95, whose half-width grows from
             // zero up to 0.88.
             bool point = y < 0.32f && y > -0.95f && Mathf.Abs(x) < 0.88f * (y + 0.95f) / 1.27f;
-            return lobes | point;
+            return lobes || point;
         };
         heartSprite = Generated("Heart", 64, 64, (u, v) =>
         {

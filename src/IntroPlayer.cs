@@ -219,7 +219,7 @@ public class IntroPlayer : MonoBehaviour
     {
         // The largest rectangle of the film's own shape that fits the canvas. The scaler makes the
         // canvas 1920x1080 only on a 16:9 screen; on a 4:3 one it is narrower, on a wide phone lower.
-        float shape = (float)w / (float)h;
+        float shape = (float)w / h;
         Rect area = ((RectTransform)screen.transform.parent).rect;
         float areaW = area.width, areaH = area.height;
 

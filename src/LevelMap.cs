@@ -59,7 +59,7 @@ public class LevelMap
         // 2, gravity -20 and speed 8: up = 0.447, and dy 0 gives a span of 8 * (0.447 + 0.447) =
         // 7.16.
         float up = Mathf.Sqrt(2f * rise / -gravity);
-        float fall = ((needsDoubleJump ? doubleRise : rise) - dy);
+        float fall = (needsDoubleJump ? doubleRise : rise) - dy;
         if (fall < 0f) return 0f;
         // Above a single jump's reach, both jumps' climb time is counted. With doubleRise 4 and dy
         // 3, the span is 8 * (0.894 + 0.316) = 9.68. Past doubleRise the span is 0.

@@ -221,8 +221,7 @@ public class MarketOverlay : MonoBehaviour
         }
         else
         {
-            Debug.LogWarning("[MarketOverlay] Resources/" + "ArmorMetal"
-                + " is missing; the stand stays empty.");
+            Debug.LogWarning("[MarketOverlay] Resources/ArmorMetal is missing; the stand stays empty.");
             // With no model, a camera of reach 1 still renders the backdrop colour into `shot`.
             MakeCamera(1f);
         }

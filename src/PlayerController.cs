@@ -331,8 +331,7 @@ public class PlayerController : MonoBehaviour
         else if (perchedOn != null && TimeSlow.PlayerTime > perchUntil)
         {
             // Off it (walked off, or it vanished). Stop ignoring it.
-            if (perchedOn != null)
-                Physics.IgnoreCollision(controller, perchedOn, false);
+            Physics.IgnoreCollision(controller, perchedOn, false);
             perchedOn = null;
         }
 
@@ -485,7 +484,7 @@ public class PlayerController : MonoBehaviour
                 verticalVelocity = jumpVelocity;
                 ConsumeJump();
             }
-            else if ((IsWallSliding || (enableWallJump && wall != 0)))
+            else if (IsWallSliding || (enableWallJump && wall != 0))
             {
                 float intoWall = input != 0f ? Mathf.Sign(input) : 0f;
                 // A hop needs the stick held into the wall, grip allowed, and a hop left;

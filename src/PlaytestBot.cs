@@ -310,7 +310,7 @@ public class PlaytestBot : MonoBehaviour
         // Standing still where he should be moving is a reason to jump too.
         bool stuck = stillFor > 0.3f;
         if (how == LevelMap.Move.Rope && knight.IsGrounded && Mathf.Abs(dx) < 3.5f) { TouchInput.PressJump(); TouchInput.JumpHeld = true; }
-        else if (((wall || (gapAhead && !goingDown)) | getClear | stuck) && knight.IsGrounded) { TouchInput.PressJump(); TouchInput.JumpHeld = true; }
+        else if ((wall || (gapAhead && !goingDown) || getClear || stuck) && knight.IsGrounded) { TouchInput.PressJump(); TouchInput.JumpHeld = true; }
         else TouchInput.JumpHeld = wall || getClear;                       // holding climbs further than tapping
         // Held the whole way up, instead of stalling on the lip.
         if (getClear && !knight.IsGrounded && knight.VerticalVelocity > 0f) TouchInput.JumpHeld = true;
@@ -364,7 +364,7 @@ public class PlaytestBot : MonoBehaviour
     private bool Ahead(Vector3 p, int dir)
     {
         int layer = LayerMask.NameToLayer("Enemy");
-        return Physics.OverlapBox(p + new Vector3(1f * (dir == 0 ? 1 : dir), 0.9f, 0f),
+        return Physics.OverlapBox(p + new Vector3(dir == 0 ? 1 : dir, 0.9f, 0f),
                                   new Vector3(1.2f, 1.4f, 1f), Quaternion.identity,
                                   1 << layer, QueryTriggerInteraction.Collide).Length > 0;
     }

@@ -176,7 +176,7 @@ public class SecretDoor : MonoBehaviour, IDamageGate
             var near = Mathf.Clamp01(1f - (distance - reach) / Mathf.Max(0.5f, noticeRange - reach));
 
             // It remembers being struck, so a worn seal stays lit even from further away
-            var wear = health.maxHealth > 0 ? 1f - health.Current / (float)health.maxHealth : 0f;
+            var wear = health.maxHealth > 0 ? 1f - health.Current / health.maxHealth : 0f;
 
             // Wear is capped at 0.85 so a worn seal stays below a fresh hit's full charge.
             near = Mathf.Max(near, wear * 0.85f);

@@ -47,7 +47,7 @@ public class SpikeTrap : MonoBehaviour
         if (t < downTime)
             depth = 0f;
         else if (t < downTime + warnTime)
-            depth = Mathf.Sin((t) * 90f) * 0.03f + 0.04f;            // a fast, small tremor as it goes
+            depth = Mathf.Sin(t * 90f) * 0.03f + 0.04f;            // a fast, small tremor as it goes
         else
         {
             // Depth goes 0 to 1 over riseTime (0.08 s) and then stays at 1 for the rest of upTime.
