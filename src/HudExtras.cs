@@ -52,7 +52,7 @@ public class HudExtras : MonoBehaviour
         if (barSprite == null && healthBG) barSprite = healthBG.GetComponent<Image>().sprite;
 
         // Backing panel and gold frame behind everything.
-        Image panel = MakeImage("Panel", new Vector2(22, -20), new Vector2(480, 182),
+        Image panel = MakeImage("Panel", new Vector2(PanelX, PanelY), new Vector2(PanelW, PanelH),
                                 panelColor, Image.Type.Sliced);
         // The generated plate replaces the bar sprite that MakeImage sets, and its colour is
         // darkened and kept at least 0.92 opaque.
@@ -62,7 +62,7 @@ public class HudExtras : MonoBehaviour
         // Sibling order sets the drawing order: the panel goes first, then the frame, then the
         // hairline, so they sit behind the scene's bars.
         panel.transform.SetAsFirstSibling();
-        Image frame = MakeImage("Frame", new Vector2(22, -20), new Vector2(480, 182), gold,
+        Image frame = MakeImage("Frame", new Vector2(PanelX, PanelY), new Vector2(PanelW, PanelH), gold,
                                 Image.Type.Sliced);
         if (frameSprite != null)
         {
@@ -80,13 +80,13 @@ public class HudExtras : MonoBehaviour
         if (healthBG)
         {
             RectTransform bg = healthBG.GetComponent<RectTransform>();
-            bg.anchoredPosition = new Vector2(92, -40);
-            bg.sizeDelta = new Vector2(386, 26);
+            bg.anchoredPosition = new Vector2(BarX, -40);
+            bg.sizeDelta = new Vector2(BarW, 26);
             Transform fill = healthBG.Find("HealthBarFill");
             // The fill may be missing; DressBar still dresses the track and adds its outline.
             DressBar(healthBG.GetComponent<Image>(), fill ? fill.GetComponent<Image>() : null, 0.9f);
         }
-        Image divider = MakeImage("Divider", new Vector2(92, -72), new Vector2(386, 10),
+        Image divider = MakeImage("Divider", new Vector2(BarX, -72), new Vector2(BarW, 10),
                                   gold * new Color(1, 1, 1, 0.8f), Image.Type.Sliced);
         if (dividerSprite != null)
         {
@@ -95,7 +95,7 @@ public class HudExtras : MonoBehaviour
             divider.pixelsPerUnitMultiplier = 0.9f;
         }
         else
-            divider.rectTransform.sizeDelta = new Vector2(386, 2);
+            divider.rectTransform.sizeDelta = new Vector2(BarW, 2);
 
         BuildGemRig();
         // The 3D icon is used only when the rig built a texture; otherwise the generated flat gem,
@@ -113,13 +113,13 @@ public class HudExtras : MonoBehaviour
         gemRow.anchorMin = new Vector2(0, 1);
         gemRow.anchorMax = new Vector2(0, 1);
         gemRow.pivot = new Vector2(0, 1);
-        gemRow.anchoredPosition = new Vector2(92, -82);
-        gemRow.sizeDelta = new Vector2(386, 30);
+        gemRow.anchoredPosition = new Vector2(BarX, -82);
+        gemRow.sizeDelta = new Vector2(BarW, 30);
 
         keyBadge = MakeText("KeyBadge", new Vector2(372, -84), 22, TextAnchor.UpperLeft,
                             new Color(1f, 0.88f, 0.45f));
 
-        timeBg = MakeImage("TimeBarBG", new Vector2(92, -118), new Vector2(386, 12),
+        timeBg = MakeImage("TimeBarBG", new Vector2(BarX, -118), new Vector2(BarW, 12),
                            new Color(0, 0, 0, 0.7f), Image.Type.Sliced);
         timeFill = MakeImage("TimeBarFill", Vector2.zero, Vector2.zero,
                              new Color(0.7f, 0.55f, 1f), Image.Type.Filled, timeBg.rectTransform);
@@ -129,7 +129,7 @@ public class HudExtras : MonoBehaviour
         timeFill.rectTransform.offsetMax = Vector2.zero;
         DressBar(timeBg, timeFill, 0.55f);
 
-        spell = MakeText("Spell", new Vector2(92, -132), 20, TextAnchor.UpperLeft,
+        spell = MakeText("Spell", new Vector2(BarX, -132), 20, TextAnchor.UpperLeft,
                          new Color(0.62f, 0.85f, 1f));
         BuildExperience();
         BuildStats();
@@ -265,7 +265,7 @@ public class HudExtras : MonoBehaviour
 
         float rightEdge = 344f;     // where the XP bar ends and the gold begins
         // The XP bar runs from 92 to 12 units short of the right edge, so it is 240 wide.
-        xpBg = MakeImage("XpBarBG", new Vector2(92, -153), new Vector2(rightEdge - 92 - 12, 12),
+        xpBg = MakeImage("XpBarBG", new Vector2(BarX, -153), new Vector2(rightEdge - BarX - 12, 12),
                          new Color(0, 0, 0, 0.7f), Image.Type.Sliced);
         xpFill = MakeImage("XpBarFill", Vector2.zero, Vector2.zero,
                            xpColor, Image.Type.Filled, xpBg.rectTransform);

@@ -50,7 +50,7 @@ public static class SpellOrb
         if (material.HasProperty("_CoreColor")) material.SetColor("_CoreColor", new Color(0.9f, 0.97f, 1f, 1f));
         if (material.HasProperty("_EdgeColor")) material.SetColor("_EdgeColor", OrbColor);
         if (material.HasProperty("_BaseColor")) material.SetColor("_BaseColor", OrbColor);
-        if (material.HasProperty("_Intensity")) material.SetFloat("_Intensity", 3f);
+        if (material.HasProperty(IntensityId)) material.SetFloat(IntensityId, 3f);
         if (material.HasProperty("_Rise")) material.SetFloat("_Rise", 0f);
         return material;
     }

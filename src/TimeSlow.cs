@@ -127,7 +127,7 @@ public class TimeSlow : MonoBehaviour
         // slowed world.
         PlayerDeltaScale = 1f / slowScale;
         endAtUnscaled = Time.unscaledTime + duration;
-        if (playerAnimator != null) playerAnimator.speed = 1f / slowScale;
+        if (playerAnimator != null) playerAnimator.speed = PlayerDeltaScale;
         GameAudio.TimeSlow();
     }
 
